@@ -1,0 +1,6 @@
+namespace Betriebswerk
+{
+    public partial class App : Shared.BaseApplication
+    {
+    }
+}

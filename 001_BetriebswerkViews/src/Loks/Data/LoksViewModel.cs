@@ -1,0 +1,30 @@
+using Shared.Views;
+
+
+namespace Betriebswerk.Views.Loks.Data;
+
+
+/// <summary>
+/// Wraps one Lok record for the grid; each property reads or writes the record field of the same
+/// name.
+/// </summary>
+public class LoksViewModel(Shared.Database.Record record) : AbstractViewModel(record)
+{
+    public string Name
+    {
+        get => GetPropertyText();
+        set => SetProperty(value);
+    }
+
+    public int Adresse
+    {
+        get => GetPropertyNumber();
+        set => SetProperty(value);
+    }
+
+    public string LastUpdate
+    {
+        get => GetPropertyText();
+        set => SetProperty(value);
+    }
+}

@@ -1,0 +1,42 @@
+using System.Collections.Generic;
+using Shared.Model;
+using Shared.Zentralen;
+
+namespace Shared.Decoder.Default;
+
+/// <summary>
+/// Placeholder decoder with no values to write, read or show; only the long-address flag and 128
+/// steps are set.
+/// </summary>
+public class DefaultLongAddress : DecoderBase, DecoderInterface
+{
+    public List<DecoderValueInterface> WriteValues()
+    {
+        return new List<DecoderValueInterface>();
+    }
+
+    public List<DecoderValueInterface> ReadValues()
+    {
+        return new List<DecoderValueInterface>();
+    }
+
+    public List<DecoderValueInterface> GetFields()
+    {
+        return new List<DecoderValueInterface>();
+    }
+
+    public int GetCvSetVersion()
+    {
+        return 1;
+    }
+
+    public bool UseLongAddress()
+    {
+        return true;
+    }
+
+    public int GetFahrstufen()
+    {
+        return 128;
+    }
+}

@@ -1,0 +1,134 @@
+using Shared.TrainControl;
+using Shared.Zentralen;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Windows;
+using System.Windows.Controls;
+using System.Text.Json;
+
+namespace Shared.TrainControl
+{
+    /// <summary>
+    /// Interaktionslogik für TrainComposition.xaml
+    /// </summary>
+    public partial class TrainComposition : FormWindow
+    {
+        IZentrale _zentrale;
+        static TrainComposition? _instance = null;
+        int _no = 0;
+        private TrainComposition(Window owner) : base(owner)
+        {
+            InitializeComponent();
+            Loaded += OnLoadedLocal;
+            Closed += OnClosed;
+            TrainManager.GetInstance().ZuegeChanged += OnZuegeChanged;
+        }
+
+        private static void Check()
+        {
+            if (_instance != null)
+            {
+                _instance.Close();
+            }
+        }
+
+        /// <summary>
+        /// Only one composition window exists; opening a new one closes the previous window.
+        /// </summary>
+        public static TrainComposition GetInstance(Window owner)
+        {
+            Check();
+            _instance = new TrainComposition(owner);
+            return _instance;
+        }
+
+        protected async void OnLoadedLocal(object sender, EventArgs e)
+        {
+            AktualisiereDarstellung();
+            // Awaiting here lets the first display show only trains already registered; later
+            // additions redraw through ZuegeChanged.
+            _zentrale = await ZentralenManager.GetZentrale("4");
+            Train train = new Train(_zentrale, 1);
+            train.AddUnitAtEnd(new TrainUnit(3, true));
+            train.AddUnitAtEnd(new TrainUnit(4));
+            TrainManager.GetInstance().AddZug(train);
+            Train train2 = new Train(_zentrale, 2);
+            train2.AddUnitAtEnd(new TrainUnit(3, true));
+            TrainManager.GetInstance().AddZug(train2);
+            Train train3 = new Train(_zentrale, 3);
+            train3.AddUnitAtEnd(new TrainUnit(3, false));
+            TrainManager.GetInstance().AddZug(train3);
+        }
+
+        private void OnClosed(object? sender, EventArgs e)
+        {
+            // clean-up subscription to avoid leaks
+            TrainManager.GetInstance().ZuegeChanged -= OnZuegeChanged;
+        }
+
+        private void OnZuegeChanged(object? sender, EventArgs e)
+        {
+            this.AktualisiereDarstellung();
+        }
+
+        private void AktualisiereDarstellung()
+        {
+            // Rebuilds the whole view from the manager on every change.
+            Trains.Children.Clear();
+
+            IEnumerable<Train> zuege = TrainManager.GetInstance().GetZuege();
+
+
+            foreach (Train zug in zuege)
+            {
+                StackPanel row = new StackPanel
+                {
+                    Orientation = Orientation.Horizontal
+                };
+
+                row.Margin = new Thickness(0, 5, 0, 5);
+
+                StackPanel stackPanel = row;
+
+                foreach (TrainUnit unit in zug.Units)
+                {
+                    stackPanel.Children.Add(new TrainControl(unit));
+                }
+
+                Trains.Children.Add(stackPanel);
+            }
+        }
+
+        private void ErstelleZug(object sender, RoutedEventArgs e)
+        {
+        }
+
+        private void ZuegeZusammenfuehren(object sender, RoutedEventArgs e)
+        {
+            // Merges the second registered train into the first; with fewer than two trains
+            // nothing happens.
+            Train? zug1 = TrainManager.GetInstance().GetZuege().ElementAtOrDefault(0);
+            Train? zug2 = TrainManager.GetInstance().GetZuege().ElementAtOrDefault(1);
+            if (zug1 != null && zug2 != null)
+            {
+                zug1.AppendTrain(zug2);
+                TrainManager.GetInstance().RemoveZug(zug2);
+            }
+        }
+
+
+        private void Speed_Changed(object sender, RoutedPropertyChangedEventArgs<double> e)
+        {
+            CurrentSpeed.Content = SpeedSlider.Value + "km/h";
+            // Speed applies only to the first registered train.
+            Train? zug = TrainManager.GetInstance().GetZuege().FirstOrDefault();
+            if (zug != null)
+            {
+                // Slider gives a double from 0 to 200, rounded to whole km/h, e.g. 72.6 becomes
+                // 73.
+                zug.Kmh = (int)Math.Round(SpeedSlider.Value);
+            }
+        }
+    }
+}

@@ -149,7 +149,7 @@ public class Database : IOnStartupInitializationComponent
                         record.Values.Add(new LazyCell
                         {
                             Target = value.Target,
-                            Value = value.Value.ToString(),
+                            Value = value.Value?.ToString(),
                             Key = value.Key,
                             Type = Cell.Relation
                         });
@@ -161,8 +161,8 @@ public class Database : IOnStartupInitializationComponent
                         if(value.Type == Cell.Number && int.TryParse(value.Value.ToString(), out int val)){
                             record.Values.Add(new Cell(value.Key, val));
                         } else if(value.Type == Cell.Boolean) {
-                            // Only the exact text "true" counts as true; "True" turns into false.
-                            record.Values.Add(new Cell(value.Key, value.Value.ToString() == "true"));
+                            // Kept as text like Record.SetValue writes it, so GetBoolValue parses "True" and "true".
+                            record.Values.Add(new Cell { Key = value.Key, Value = value.Value.ToString(), Type = Cell.Boolean });
                         } else {
                             record.Values.Add(new Cell(value.Key, value.Value.ToString()));
                         }

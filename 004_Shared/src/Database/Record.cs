@@ -127,8 +127,7 @@ public class Record : INotifyPropertyChanged
             {
                 if (cell.Key == key)
                 {
-                    // Bools are stored as "True"/"False" text, while ParseRecord reads only "true"
-                    // as true on reload.
+                    // Bools are stored as "True"/"False" text, which ParseRecord keeps on reload.
                     cell.Value = value.ToString();
                     cell.Type = Cell.Boolean;
                     OnItemChanged(key);

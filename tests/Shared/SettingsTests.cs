@@ -1,0 +1,30 @@
+using Shared.Settings;
+using Xunit;
+
+namespace Tests.Shared
+{
+    [Collection("Database")]
+    public class SettingsTests
+    {
+        [Fact]
+        public void ValueSavedInOneSectionIsReadBackThereOnly()
+        {
+            using var db = new TestDatabase("Betriebswerk", init: false);
+            IniParser.SetValue("Camera", "Kamera 1");
+            IniParser.SetValue("LaengenMassstab", 160, "General");
+            IniParser.SetValue("Dev", true, "General");
+            IniParser.SaveIniFile();
+
+            IniParser.Init("ESTW");
+            Assert.Equal("", IniParser.GetString("Camera"));
+            Assert.Equal(160, IniParser.GetInt("LaengenMassstab", 87, "General"));
+            Assert.True(SettingsStore.GetBoolValue("Dev"));
+
+            IniParser.Init("Betriebswerk");
+            Assert.Equal("Kamera 1", new SettingsStore()["Camera"]);
+            Assert.Equal("Kamera 1", IniParser.GetString("Camera", "", "General_Betriebswerk"));
+            Assert.Contains("General_Betriebswerk", IniParser.GetSections());
+            Assert.Equal(7, SettingsStore.GetIntValue("Fehlt", 7));
+        }
+    }
+}

@@ -38,9 +38,9 @@ public class Server : Filesystem.Filesystem
 
         await _instance.Init(logger);
 
-        _instance.statusWindow = ConnectionStatus.GetInstance();
-        _instance.statusWindow.UpdateServerStatus(ConnectionStatus.Status.Disconnected, NichtGestartet);
-        _instance.ip = ip;
+        _instance.UpdateStatus(ConnectionStatus.Status.Disconnected, NichtGestartet);
+        // Without an address the server listens on this machine's, which the lock file then names.
+        _instance.ip = ip == "" ? GetLocalIPv4() : ip;
         _instance.port = port;
 
         return _instance;
@@ -85,7 +85,7 @@ public class Server : Filesystem.Filesystem
     {
         try
         {
-            statusWindow.UpdateServerStatus(ConnectionStatus.Status.Connecting, WirdGestartet);
+            UpdateStatus(ConnectionStatus.Status.Connecting, WirdGestartet);
 
             server = new TcpListener(IPAddress.Parse(ip), port);
             server.Start();
@@ -97,12 +97,12 @@ public class Server : Filesystem.Filesystem
             // Kurz warten bis der Server bereit ist
             await Task.Delay(100);
 
-            statusWindow.UpdateServerStatus(ConnectionStatus.Status.Connected,Gestartet);
+            UpdateStatus(ConnectionStatus.Status.Connected,Gestartet);
             logger.LogMessage($"TCP-Server gestartet auf Port {port}");
         }
         catch (Exception ex)
         {
-            statusWindow.UpdateServerStatus(ConnectionStatus.Status.Disconnected, Beendet);
+            UpdateStatus(ConnectionStatus.Status.Disconnected, Beendet);
             logger.LogMessage("Fehler beim Starten: " + ex.Message);
             throw;
         }
@@ -120,7 +120,7 @@ public class Server : Filesystem.Filesystem
 
             cancellationTokenSource?.Cancel();
 
-            statusWindow.UpdateServerStatus(ConnectionStatus.Status.Disconnected, Beendet);
+            UpdateStatus(ConnectionStatus.Status.Disconnected, Beendet);
             logger.LogMessage("TCP-Server gestoppt");
         }
 
@@ -236,7 +236,7 @@ public class Server : Filesystem.Filesystem
         string remoteEndpointKey = remote?.ToString() ?? Guid.NewGuid().ToString();
         string remoteName = (remote as IPEndPoint)?.Address.ToString() ?? remoteEndpointKey;
         _connectedClients[remoteEndpointKey] = remoteName;
-        NotifyConnectedClients();
+        if (HasApplication) NotifyConnectedClients();
         try
         {
             using var c = client;
@@ -265,7 +265,7 @@ public class Server : Filesystem.Filesystem
                         {
                             case nameof(GetRecord):
                                 InitRecords(parts[1]);
-                                response = _records[parts[1]].ContainsKey(parts[2]) ? _records[parts[1]][parts[2]] : null;
+                                response = _records[parts[1]].ContainsKey(parts[2]) ? _records[parts[1]][parts[2]].Replace("\n", "").Replace("\r", "") : null;
                                 break;
                             case nameof(RecordExists):
                                 InitRecords(parts[1]);
@@ -292,7 +292,7 @@ public class Server : Filesystem.Filesystem
                                 {
                                     foreach (string key in _records[parts[1]].Keys)
                                     {
-                                        if (key.Contains(parts[2] + "_"))
+                                        if (key.StartsWith(parts[2] + "_"))
                                         {
                                             tmp[key] = _records[parts[1]][key];
                                         }
@@ -364,10 +364,27 @@ public class Server : Filesystem.Filesystem
         {
             // Client aus der Liste entfernen
             _connectedClients.TryRemove(remoteEndpointKey, out _);
-            NotifyConnectedClients();
+            if (HasApplication) NotifyConnectedClients();
         }
     }
     
+    // The status window needs a running WPF application; without one (e.g. in the tests) the server runs
+    // without it. Application.Current is looked up by name, so that where WPF is missing none of its types is
+    // loaded: a method that names the window fails as a whole there.
+    private static bool HasApplication =>
+        Type.GetType("System.Windows.Application, PresentationFramework")?.GetProperty("Current")?.GetValue(null) != null;
+
+    private void UpdateStatus(ConnectionStatus.Status status, string text)
+    {
+        if (HasApplication) UpdateStatusWindow(status, text);
+    }
+
+    private void UpdateStatusWindow(ConnectionStatus.Status status, string text)
+    {
+        statusWindow ??= ConnectionStatus.GetInstance();
+        statusWindow.UpdateServerStatus(status, text);
+    }
+
 private void NotifyConnectedClients()
 {
     statusWindow?.UpdateServerConnectedClients(_connectedClients.Values.ToList());

@@ -1,0 +1,53 @@
+using System.Net;
+using System.Net.Sockets;
+using Shared.Database.Driver.InMemoryFilesystem;
+using Shared.Settings;
+using Xunit;
+using Db = Shared.Database.Database;
+using Record = Shared.Database.Record;
+
+namespace Tests.Shared
+{
+    [Collection("Database")]
+    public class DatabaseServerTests
+    {
+        [Fact]
+        public async Task DriverCallsGoThroughTheServerItsProgramStarted()
+        {
+            using var db = new TestDatabase();
+            // Written by the Filesystem driver, indented, before the server is chosen.
+            await Db.SaveRecord(new Record("Historie") { ParentId = "7" }.SetValue("Text", "a\r\nb"));
+            await Db.SaveRecord(new Record("Historie") { ParentId = "17" }.SetValue("Text", "c"));
+
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            IniParser.SetValue("DatabaseDriver", "InMemoryFilesystem.Client");
+            IniParser.SetValue(Client.SettingsPort, port);
+            await db.Database.Initialize(db);
+            string lockFile = Path.Combine(db.Folder, "Test", "lockfile");
+            Assert.EndsWith("\n" + port, File.ReadAllText(lockFile));
+
+            Assert.Equal("a\r\nb", (await Db.LoadRecord("Historie", "7_1")).GetTextValue("Text"));
+            Assert.Equal("7_1", Assert.Single(await Db.LoadRecordsForParent("Historie", "7")).Key);
+
+            var lok = new Record("Lok").SetValue("Name", "218 001");
+            await Db.SaveRecord(lok);
+            Assert.Equal("1", lok.Id);
+            Assert.Equal("218 001", (await Db.LoadRecord("Lok", "1")).GetTextValue("Name"));
+            Assert.True(File.Exists(Path.Combine(db.Folder, "Test", "Lok", "1")));
+            Assert.Equal(new[] { "Historie", "Lok" }, await Db.GetTypes());
+            await Db.DeleteRecord(lok);
+            Assert.False(await Db.RecordExists("Lok", "1"));
+            Assert.Null(await Db.LoadRecord("Lok", "1", true));
+            await Db.SetVersion(new Version(1, 2, 3));
+            Assert.Equal(new Version(1, 2, 3), await Db.GetVersion());
+            // The server's ERROR answer is thrown by the client.
+            await Assert.ThrowsAnyAsync<Exception>(() => Db.DeleteRecord("Lok", ".."));
+
+            await db.Database.Shutdown(db);
+            Assert.False(File.Exists(lockFile));
+        }
+    }
+}

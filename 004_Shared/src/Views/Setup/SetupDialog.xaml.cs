@@ -37,7 +37,7 @@ namespace Shared.Views.Setup
             sPanel.Children.Clear();
             // Every type implementing IModuleSetup under the namespace prefix gets its own setup
             // section, in the order the helper returns them.
-            string[] modulenames = ModuleHelper.GetModules(typeof(IModuleSetup).FullName, _namespacePrefix);
+            List<string> modulenames = ModuleHelper.GetModules(typeof(IModuleSetup).FullName, _namespacePrefix);
             foreach (string modulename in modulenames)
             {
                 InitModuleSetup(modulename);
@@ -51,9 +51,9 @@ namespace Shared.Views.Setup
 
         private void Speichern_Click(object sender, RoutedEventArgs e)
         {
-            // The completion flag is stored per namespace prefix, so each application using this
-            // library keeps its own first-run state.
-            IniParser.SetValue("SetupCompleted", true, _namespacePrefix);
+            // The completion flag is stored in the program's own section, as the database keys the
+            // setup writes, so each application using this library keeps its own first-run state.
+            IniParser.SetValue("SetupCompleted", true, "");
             IniParser.SaveIniFile();
             // Raised only after the ini file is saved, so listeners read persisted settings.
             OnSaveSettings?.Invoke(this, new SettingsSavedEventArgs());

@@ -23,8 +23,9 @@ namespace Shared
                     catch (ReflectionTypeLoadException ex)
                     {
                         // An assembly that loads only partly still contributes the types that did
-                        // load.
-                        return ex.Types.Where(t => t != null);
+                        // load. A nested type of a type that did not load throws on reading its
+                        // namespace, so only top-level types count.
+                        return ex.Types.Where(t => t != null && (t.Attributes & TypeAttributes.VisibilityMask) <= TypeAttributes.Public);
                     }
                 })
                 .Where(t =>

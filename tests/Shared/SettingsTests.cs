@@ -26,5 +26,29 @@ namespace Tests.Shared
             Assert.Contains("General_Betriebswerk", IniParser.GetSections());
             Assert.Equal(7, SettingsStore.GetIntValue("Fehlt", 7));
         }
+
+        [Fact]
+        public void SettingsFormWritesSuiteWideKeysToGeneral()
+        {
+            using var db = new TestDatabase("Betriebswerk", init: false);
+            var form = new SettingsStore();
+            form["Dev"] = "True";
+            form["LaengenMassstab"] = "160";
+            form["Debug"] = "True";
+
+            Assert.True(IniParser.GetBool("Dev", false, "General"));
+            Assert.Equal(160, IniParser.GetInt("LaengenMassstab", 87, "General"));
+            Assert.False(IniParser.GetBool("Debug", false, "General"));
+            Assert.Equal("", IniParser.GetString("Dev", "", "General_Betriebswerk"));
+
+            IniParser.SaveIniFile();
+
+            // A program section holding Dev itself does not hide the suite-wide value.
+            IniParser.Init("ESTW");
+            IniParser.SetValue("Dev", false);
+            Assert.True(SettingsStore.GetBoolValue("Dev"));
+            Assert.Equal("True", new SettingsStore()["Dev"]);
+            Assert.False(SettingsStore.GetBoolValue("Debug"));
+        }
     }
 }

@@ -6,10 +6,7 @@ namespace Shared.Settings
 	using System.Reflection;
 	using Shared.Form;
 	using Shared.Forms;
-	using Shared.SignalR.General;
 	using System.ComponentModel;
-	using Shared.Helper;
-	using Shared.Windows;
 
 	/// <summary>
 	/// Interaktionslogik für SettingsWindow.xaml

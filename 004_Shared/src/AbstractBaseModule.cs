@@ -6,7 +6,7 @@ namespace Shared
 {
     /// <summary>
     /// Module singleton base of the programs (Betriebswerk, DBAdmin, ESTW). Its settings form holds
-    /// the suite-wide keys.
+    /// the suite-wide keys, which SettingsStore writes to section General (Dev, LaengenMassstab).
     /// </summary>
     public abstract class AbstractBaseModule : IModule
     {

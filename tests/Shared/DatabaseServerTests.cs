@@ -24,6 +24,7 @@ namespace Tests.Shared
             int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             listener.Stop();
             IniParser.SetValue("DatabaseDriver", "InMemoryFilesystem.Client");
+            IniParser.SetValue(Client.SettingsIP, IPAddress.Loopback);
             IniParser.SetValue(Client.SettingsPort, port);
             await db.Database.Initialize(db);
             string lockFile = Path.Combine(db.Folder, "Test", "lockfile");

@@ -15,6 +15,10 @@ namespace Shared.Database.Driver.InMemoryFilesystem;
 public class Client : IDatabaseDriver
 {
     public const string SettingsPort = "DatabasePort";
+    /// <summary>
+    /// The address the server listens on; empty means this machine's address.
+    /// </summary>
+    public const string SettingsIP = "DatabaseIP";
     private const int DefaultPort = 4711;
     private const string Error = "ERROR###";
 
@@ -26,7 +30,7 @@ public class Client : IDatabaseDriver
 
     public async Task Init(IApplicationLogger logger)
     {
-        _server = await Server.CreateInstance(logger, port: IniParser.GetInt(SettingsPort, DefaultPort));
+        _server = await Server.CreateInstance(logger, IniParser.GetString(SettingsIP), IniParser.GetInt(SettingsPort, DefaultPort));
         if (_server.TryAcquireLock())
         {
             await _server.Start(logger);
@@ -134,6 +138,7 @@ public class Client : IDatabaseDriver
     public void AddSettingsForm(ISettingsManager manager, StackPanel stackPanel)
     {
         Filesystem.Filesystem.AddTheSettingsForm(stackPanel);
+        FormHelper.GetInstance().AddTextField(stackPanel, "Datenbankserver Adresse:", SettingsIP);
         FormHelper.GetInstance().AddNumberField(stackPanel, "Datenbankserver Port:", SettingsPort);
     }
 

@@ -1,5 +1,4 @@
 using Shared.TrainControl.RollingStock;
-using Shared.TrainControl.Train;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;

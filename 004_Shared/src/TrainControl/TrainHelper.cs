@@ -287,8 +287,8 @@ namespace Shared.TrainControl
                 [false] = new Dictionary<int, int>()
             };
             Dictionary<bool, Dictionary<int, int>> geschwindigkeiten = GetFahrstufeToMmProSekunde(vehicle);
-            int idxSlow1 = vehicle.GetReferenzwertDurchrutschenFahrstufe(1);
-            int idxSlow2 = vehicle.GetReferenzwertDurchrutschenFahrstufe(2);
+            int idxSlow1 = vehicle.GetReferenzwertDurchrutschenFahrstufe(1, true);
+            int idxSlow2 = vehicle.GetReferenzwertDurchrutschenFahrstufe(2, true);
             
             foreach (bool direction in new[] { true, false })
             {

@@ -1,4 +1,3 @@
-using Shared.Database.Import;
 using Shared.Zentralen.Events;
 using System;
 using System.Threading.Tasks;

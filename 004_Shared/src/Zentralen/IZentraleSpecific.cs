@@ -1,7 +1,5 @@
 using Shared.Database;
 using Shared.Database.Driver;
-using Shared.Database.Import;
-using Shared.Extensions;
 
 using Shared.Zentralen.Events;
 

@@ -1,6 +1,4 @@
 using Shared.Database;
-using Shared.HTTP;
-using Shared.UpdateService.Abfrage;
 using System;
 using System.Collections.Generic;
 using System.Reflection;

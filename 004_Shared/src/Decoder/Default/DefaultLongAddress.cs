@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Shared.Model;
 using Shared.Zentralen;
 
 namespace Shared.Decoder.Default;
@@ -33,6 +32,14 @@ public class DefaultLongAddress : DecoderBase, DecoderInterface
     public bool UseLongAddress()
     {
         return true;
+    }
+
+    /// <summary>
+    /// Reset to factory values: 8 written to CV 8.
+    /// </summary>
+    public List<DecoderValueInterface> ResetValues()
+    {
+        return new List<DecoderValueInterface> { new ConfigurationVariable(8, 8) };
     }
 
     public int GetFahrstufen()

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Shared.Model;
 using Shared.Zentralen;
 
 namespace Shared.Decoder.Default;
@@ -32,6 +31,14 @@ public class DefaultShortAddress : DecoderBase, DecoderInterface
     public bool UseLongAddress()
     {
         return false;
+    }
+
+    /// <summary>
+    /// Reset to factory values: 8 written to CV 8.
+    /// </summary>
+    public List<DecoderValueInterface> ResetValues()
+    {
+        return new List<DecoderValueInterface> { new ConfigurationVariable(8, 8) };
     }
 
     public int GetFahrstufen()

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
-using Shared.Model;
 using Shared.Zentralen;
 
 namespace Shared.Decoder.ESU;
@@ -90,6 +89,14 @@ public class LokSound5 : DecoderBase, DecoderInterface
     public bool UseLongAddress()
     {
         return true;
+    }
+
+    /// <summary>
+    /// Reset to factory values: 8 written to CV 8.
+    /// </summary>
+    public List<DecoderValueInterface> ResetValues()
+    {
+        return new List<DecoderValueInterface> { new ConfigurationVariable(8, 8) };
     }
 
     public int GetFahrstufen()

@@ -75,7 +75,7 @@ namespace Shared.Views.Zentralen
         /// This handler replaces the base add behaviour: a new record is edited in the form instead
         /// of being added as a grid row.
         /// </summary>
-        private void BtnAdd_Click(object sender, RoutedEventArgs e)
+        protected override void BtnAdd_Click(object sender, RoutedEventArgs e)
         {
             // The type name must match GetDatabaseType so the saved record shows up in this list.
             Record Rec = new("Zentrale");

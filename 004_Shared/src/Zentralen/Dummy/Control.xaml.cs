@@ -65,7 +65,7 @@ namespace Shared.Zentralen.Dummy
     protected async void OnLoadedLocal(object sender, EventArgs e)
     {
       // existierende CV werden einmal geladen
-      Dictionary<int, Record> existingCV = await Database.Database.LoadRecords(DatabaseTypes.DummyCV);
+      Dictionary<string, Record> existingCV = await Database.Database.LoadRecords(DatabaseTypes.DummyCV);
       foreach (Record item in existingCV.Values)
       {
         AddCvField(item);

@@ -9,7 +9,6 @@ using System.Text.Json;
 using System.Threading.Tasks;
 using System.Windows.Controls;
 using Shared.Database;
-using Shared.Database.Model;
 using Shared.Form;
 using Shared.Settings;
 using Shared.Zentralen.Events;
@@ -729,7 +728,7 @@ namespace Shared.Zentralen.Uhlenbrock
             // 5 and sw2 0x30 (second half, occupied) give 5 * 2 + 2 = 12.
             int contactAddress = baseContact * 2 + (isSecondHalf ? 2 : 1);
 
-            Control.GetInstance().SetSensorStatus(contactAddress, isOccupied);
+            Control.GetInstance(this).SetSensorStatus(contactAddress, isOccupied);
             
             // Stored after the controller has been notified, then passed on to the sensor manager.
             _sensorStates[contactAddress] = isOccupied;

@@ -15,21 +15,11 @@ using Shared.Zentralen.Events;
 
 namespace Shared.Zentralen.Uhlenbrock
 {
-    public class IBCOM : IZentraleSpecific<IBCOM>, IZentrale, IDisposable
+    public class IBCOM : LocoNetProtocol, IZentraleSpecific<IBCOM>, IZentrale
     {
         private SerialPort? _serialPort;
-        private readonly object _sync = new();
         private string _portName = "COM3";
         private int _baudRate = 115200;
-        private readonly List<byte> _rxBuffer = new();
-
-        private readonly Dictionary<int, byte> _addressToSlot = new();
-        private readonly Dictionary<int, TaskCompletionSource<byte>> _pendingSlotRequests = new();
-
-        private readonly Dictionary<int, bool> _trainDirections = new();
-        private readonly Dictionary<int, bool> _sensorStates = new();
-        private readonly Dictionary<byte, byte[]> _slotData = new();
-        private readonly HashSet<byte> _activatedSlots = new();
 
         private Record _settings;
 
@@ -84,24 +74,14 @@ namespace Shared.Zentralen.Uhlenbrock
         public event Action<int, bool>? TrackFeedbackReceived;
         public event EventHandler<bool>? ConnectionStateChange;
         /// <summary>
-        /// The IZentrale versions of these events discard subscribers. Only the public events with
-        /// the same names can be subscribed to, through an IBCOM reference.
+        /// The IZentrale version of this event discards subscribers. Only the public event with
+        /// the same name can be subscribed to, through an IBCOM reference.
         /// </summary>
-        event EventHandler<PowerStateChangeArgs>? IZentrale.PowerStateChange
-        {
-            add { }
-            remove { }
-        }
-        public event EventHandler<TrainDirectionChangeArgs>? TrainDirectionChange;
-        public event EventHandler<TrainSpeedChangeArgs>? TrainSpeedChange;
-        public event EventHandler<TrainFunctionChangeArgs>? TrainFunctionChange;
-        public event EventHandler<TurnoutChangedArgs>? TurnoutChanged;
         event EventHandler<ConnectionStateChangeArgs>? IZentrale.ConnectionStateChange
         {
             add { }
             remove { }
         }
-        public event EventHandler<bool>? PowerStateChange;
 
         public void BuildConfigForm(Panel panel)
         {
@@ -135,415 +115,20 @@ namespace Shared.Zentralen.Uhlenbrock
             return true;
         }
        
-        public Task<ConfigurationVariable> ReadCV(int cv)
-        {
-            return Task.FromResult<ConfigurationVariable>(null!);
-        }
-
-        public Task<bool> WriteCV(ConfigurationVariable cv)
-        {
-            return Task.FromResult(false);
-        }
-
-        public Task<bool> POM(int adresse, ConfigurationVariable cv)
-        {
-            return Task.FromResult(false);
-        }
-
-        public async Task SetTrainSpeed(int Adresse, int Speed)
-        {
-            byte slot = await ResolveSlotForAddressAsync(Adresse);
-    
-            // Slot 0 means the slot request timed out or was never answered. Nothing is sent.
-            if (slot == 0)
-            {
-                Console.WriteLine($"[IBCOM] Fehler: Kein Slot für Lok {Adresse} erhalten");
-                return;
-            }
-
-            // Slot data exists only after an E7 response for this slot, either from
-            // LoadAllActiveSlots or from the OPC_LOCO_ADR reply.
-            if (!_slotData.TryGetValue(slot, out var currentData))
-            {
-                Console.WriteLine($"[IBCOM] FEHLER: Keine Slot-Daten verfügbar!");
-                return;
-            }
-
-            byte spd;
-
-            // Speed mapping: 0 -> 0x00, 1 -> 0x02, n -> n+1 capped at 127. For example, 50 -> 51,
-            // 126 -> 127 and 300 -> 127. Value 0x01 is never produced because in LocoNet it is the
-            // emergency-stop speed.
-            if (Speed == 0)
-            {
-                spd = 0x00;  // Halt
-            }
-            else if (Speed == 1)
-            {
-                spd = 0x02;  // Langsamste Fahrt
-            }
-            else
-            {
-                spd = (byte)Math.Min(127, Speed + 1);
-            }
-            
-            // An address with no known direction defaults to forward, matching GetTrainDirection.
-            bool forward = _trainDirections.TryGetValue(Adresse, out var dir) ? dir : true;
-            // Keeps bits 0..4 (F0-F4) from the stored slot and rebuilds bit 5 (direction). For
-            // example, stored 0x3F & 0x1F = 0x1F, and forward gives 0x3F.
-            byte dirf = (byte)(currentData[6] & 0x1F);
-            if (forward)
-                dirf |= 0x20;
-
-            // Starts from the last slot frame received or sent, so fields that are not touched
-            // here go back to the station unchanged.
-            byte[] frame = (byte[])currentData.Clone();
-    
-            frame[0] = 0xEF;      // OPC_WR_SL_DATA
-            frame[3] = 0x33;      // STAT1 = 0x33
-    
-            frame[5] = spd;       // SPD (Geschwindigkeit)
-            frame[6] = dirf;      // DIRF (Richtung + Funktionen F0-F4)
-    
-            // Checksumme neu berechnen
-            frame[13] = CalcLocoNetChecksum(frame.Take(13));
-    
-            SendFrame(frame);
-    
-            // Stores the written frame as the new slot state so that later speed, direction and
-            // function writes build on it without waiting for a read-back.
-            _slotData[slot] = frame;
-    
-            await Task.Delay(100);
-        }
-
-        public async Task SetTrainDirection(int Adresse, bool forward)
-        {
-            // Recorded before the slot lookup, so the direction is remembered even if the lookup
-            // fails, and SetTrainSpeed uses it later.
-            _trainDirections[Adresse] = forward;
-
-            byte slot = await ResolveSlotForAddressAsync(Adresse);
-    
-            if (slot == 0)
-            {
-                Console.WriteLine($"[IBCOM] Fehler: Kein Slot für Lok {Adresse} erhalten");
-                return;
-            }
-
-            if (!_slotData.TryGetValue(slot, out var currentData))
-            {
-                Console.WriteLine($"[IBCOM] FEHLER: Keine Slot-Daten verfügbar!");
-                return;
-            }
-
-            byte dirf = (byte)(currentData[6] & 0x1F);
-            if (forward)
-                dirf |= 0x20;
-
-            byte[] frame = (byte[])currentData.Clone();
-            frame[0] = 0xEF;      // OPC_WR_SL_DATA
-            frame[3] = 0x33;      // STAT1
-            frame[6] = dirf;      // DIRF (Richtung + Funktionen F0-F4)
-    
-            // Checksumme neu berechnen
-            frame[13] = CalcLocoNetChecksum(frame.Take(13));
-            SendFrame(frame);
-            
-            Console.WriteLine($"[IBCOM] Richtung für Lok {Adresse} (Slot {slot}) = {(forward ? "Vorwärts" : "Rückwärts")}");
-    
-            _slotData[slot] = frame;
-    
-            await Task.Delay(50);
-        }
-
-        public bool GetTrainDirection(int Adresse)
-        {
-            if (!_trainDirections.TryGetValue(Adresse, out var dir))
-            {
-                return true;
-            }
-
-            return dir;
-        }
-
-        public async Task LoadAllActiveSlots()
-        {
-            Console.WriteLine("[IBCOM] Lade alle aktiven Slots...");
-
-            // Polls slots 1..119 (1..9 in Dev mode) at 30 ms intervals, which takes about 3.6 s.
-            // Replies arrive asynchronously and fill _slotData, which the speed, direction and
-            // function writes require.
-            for (byte slot = 1; slot < (SettingsStore.GetBoolValue("Dev", false) ? 10 : 120); slot++)
-            {
-                var frame = new List<byte>
-                {
-                    0xBB,  // OPC_RQ_SL_DATA
-                    slot,  // SLOT
-                    0x00   // Leerbyte
-                };
-
-                frame.Add(CalcLocoNetChecksum(frame));
-                SendFrame(frame);
-
-                await Task.Delay(30);
-            }
-
-            Console.WriteLine("[IBCOM] Alle Slots abgefragt");
-        }
-
-        public async Task SetTrainFunction(int Adresse, int functionNumber, bool state)
-        {
-            byte slot = await ResolveSlotForAddressAsync(Adresse);
-            
-            if (slot == 0)
-            {
-                Console.WriteLine($"[IBCOM] Fehler: Kein Slot für Lok {Adresse} erhalten");
-                return;
-            }
-
-            if (!_slotData.TryGetValue(slot, out var currentData))
-            {
-                Console.WriteLine($"[IBCOM] FEHLER: Keine Slot-Daten verfügbar!");
-                return;
-            }
-
-            // Frame klonen
-            byte[] frame = (byte[])currentData.Clone();
-            frame[0] = 0xEF;      // OPC_WR_SL_DATA
-            frame[3] = 0x33;      // STAT1
-    
-            // F0 is bit 4 of DIRF. F1-F4 are bits 0-3, so F3 gives mask 1 << 2 = 0x04.
-            if (functionNumber == 0)
-            {
-                // F0: DIRF Bit 4 (0x10)
-                if (state)
-                    frame[6] |= 0x10;   // EIN: Bit setzen
-                else
-                    frame[6] &= 0xEF;   // AUS: Bit löschen
-            }
-            else if (functionNumber >= 1 && functionNumber <= 4)
-            {
-                // F1-F4: DIRF Bits 0-3
-                int bitPosition = functionNumber - 1;  // F1→0, F2→1, F3→2, F4→3
-                byte mask = (byte)(1 << bitPosition);
-        
-                if (state)
-                    frame[6] |= mask;
-                else
-                    frame[6] &= (byte)~mask;
-            }
-            else if (functionNumber >= 5 && functionNumber <= 8)
-            {
-                // F5-F8: SND Bits 0-3 (Byte 8)
-                int bitPosition = functionNumber - 5;  // F5→0, F6→1, F7→2, F8→3
-                byte mask = (byte)(1 << bitPosition);
-        
-                if (state)
-                    frame[8] |= mask;
-                else
-                    frame[8] &= (byte)~mask;
-            }
-            else
-            {
-                // Functions above F8 and negative numbers send nothing.
-                Console.WriteLine($"[IBCOM] Funktion F{functionNumber} wird noch nicht unterstützt (nur F0-F8)");
-                return;
-            }
-            
-            // Checksumme neu berechnen
-            frame[13] = CalcLocoNetChecksum(frame.Take(13));
-    
-            SendFrame(frame);
-    
-            Console.WriteLine($"[IBCOM] Funktion F{functionNumber} für Lok {Adresse} (Slot {slot}) = {(state ? "EIN" : "AUS")}");
-    
-            _slotData[slot] = frame;
-    
-            await Task.Delay(50);
-        }
-        
-        /// <summary>
-        /// Writes speed and DIRF, then requests the slot again after 100 ms, so the E7 reply
-        /// overwrites _slotData with the station's view.
-        /// </summary>
-        private async Task WriteSlotDataAsync(byte slot, byte speed, byte dirf)
-        {
-            if (!_slotData.TryGetValue(slot, out var currentData))
-            {
-                Console.WriteLine($"[IBCOM] FEHLER: Keine Slot-Daten für Slot {slot} verfügbar!");
-                return;
-            }
-
-            var frame = (byte[])currentData.Clone();
-    
-            frame[0] = 0xEF;      // OPC_WR_SL_DATA
-            
-            frame[5] = speed;
-            frame[6] = dirf;
-    
-            frame[13] = CalcLocoNetChecksum(frame.Take(13));
-    
-            SendFrame(frame);
-    
-            Console.WriteLine($"[IBCOM] Slot {slot} aktualisiert: Speed={speed}, DIRF={dirf:X2}");
-    
-            await Task.Delay(100);
-    
-            var requestFrame = new List<byte>
-            {
-                0xBB,  // OPC_RQ_SL_DATA
-                slot,  // SLOT
-                0x00   // Leerbyte
-            };
-            requestFrame.Add(CalcLocoNetChecksum(requestFrame));
-            SendFrame(requestFrame);
-    
-            Console.WriteLine($"[IBCOM] Slot {slot} Status abgefragt (RQ_SL_DATA)");
-    
-            await Task.Delay(50);
-        }
-        
-        /// <summary>
-        /// The slot is marked active only after the 100 ms wait. A second call during that wait
-        /// sends MOVE_SLOTS again.
-        /// </summary>
-        private async Task ActivateSlotAsync(byte slot)
-        {
-            if (_activatedSlots.Contains(slot))
-            {
-                return;
-            }
-
-            var frame = new List<byte>
-            {
-                0xBA,  // OPC_MOVE_SLOTS
-                slot,  // SRC
-                slot   // DEST (gleicher Slot = Aktivieren)
-            };
-    
-            frame.Add(CalcLocoNetChecksum(frame));
-            SendFrame(frame);
-    
-            Console.WriteLine($"[IBCOM] Slot {slot} wird aktiviert (MOVE_SLOTS)");
-    
-            await Task.Delay(100);
-            _activatedSlots.Add(slot);
-            
-        }
-        
-        /// <summary>
-        /// Returns the cached slot, joins a request already in flight for the same address, or
-        /// sends OPC_LOCO_ADR and waits up to 2 s. Returns 0 on timeout.
-        /// </summary>
-        private async Task<byte> ResolveSlotForAddressAsync(int dccAddress)
-        {
-            lock (_sync)
-            {
-                // The cache is filled only by HandleSlotDataResponse, and only for addresses above
-                // 0.
-                if (_addressToSlot.TryGetValue(dccAddress, out var cachedSlot))
-                {
-                    return cachedSlot;
-                }
-            }
-
-            TaskCompletionSource<byte>? existingRequest = null;
-
-            lock (_sync)
-            {
-                if (_pendingSlotRequests.TryGetValue(dccAddress, out existingRequest))
-                {
-                    Console.WriteLine($"[IBCOM] Warte auf laufende Slot-Anfrage für Lok {dccAddress}");
-                }
-                else
-                {
-                    var tcs = new TaskCompletionSource<byte>();
-                    _pendingSlotRequests[dccAddress] = tcs;
-                    existingRequest = null;
-                }
-            }
-            
-            if (existingRequest != null)
-            {
-                return await existingRequest.Task;
-            }
-
-            // Read outside the lock. The entry was inserted just above by this call.
-            var tcs2 = _pendingSlotRequests[dccAddress];
-            
-            // The address is split into two 7-bit halves. For 300: low = 300 & 0x7F = 0x2C, high =
-            // 2, and (2 << 7) | 0x2C = 300.
-            byte addrLow = (byte)(dccAddress & 0x7F);
-            byte addrHigh = (byte)((dccAddress >> 7) & 0x7F);
-            
-            var frame = new List<byte>
-            {
-                0xBF,           // OPC_LOCO_ADR
-                addrHigh,       // ADR_H
-                addrLow         // ADR_L
-            };
-
-            frame.Add(CalcLocoNetChecksum(frame));
-            SendFrame(frame);
-            
-            Console.WriteLine($"[IBCOM] Slot-Anfrage für Lok {dccAddress} gesendet (High: 0x{addrHigh:X2}, Low: 0x{addrLow:X2})");
-            
-            
-            var timeoutTask = Task.Delay(2000);
-            var completedTask = await Task.WhenAny(tcs2.Task, timeoutTask);
-
-            lock (_sync)
-            {
-                // Removed on both paths. On success HandleSlotDataResponse has usually removed it
-                // already, and Remove on a missing key does nothing.
-                _pendingSlotRequests.Remove(dccAddress);
-            }
-
-            if (completedTask == timeoutTask)
-            {
-                Console.WriteLine($"[IBCOM] TIMEOUT bei Slot-Anfrage für Lok {dccAddress}");
-                // Completes the shared TCS with 0, so callers that joined this request also get
-                // the failure value.
-                tcs2.TrySetResult(0);
-                return 0;
-            }
-
-            return await tcs2.Task;
-        }
-
         #endregion
 
         #region Serial Communication Methods
 
-        private void SendFrame(byte[] frame)
+        /// <summary>
+        /// Every send path throws when the port is closed, including PowerOff from Dispose and
+        /// the finalizer.
+        /// </summary>
+        protected override void SendRawData(byte[] frame)
         {
-            // Every send path throws when the port is closed, including PowerOff from Dispose and
-            // the finalizer.
             if (_serialPort == null || !_serialPort.IsOpen)
                 throw new InvalidOperationException("Serielle Verbindung zur IBCOM ist nicht geöffnet.");
 
-            // Serialises writes from UI calls, the turnout continuation and slot polling so that
-            // frames do not interleave on the wire.
-            lock (_sync)
-                _serialPort.Write(frame, 0, frame.Length);
-        }
-
-        private void SendFrame(List<byte> frameList)
-        {
-            SendFrame(frameList.ToArray());
-        }
-
-        /// <summary>
-        /// LocoNet checksum: XOR of all preceding bytes, inverted, so XOR over the whole frame
-        /// including the checksum gives 0xFF. For OPC_GPON: 0x83 ^ 0xFF = 0x7C.
-        /// </summary>
-        private byte CalcLocoNetChecksum(System.Collections.Generic.IEnumerable<byte> bytes)
-        {
-            byte xor = 0;
-            foreach (var b in bytes)
-                xor ^= b;
-            return (byte)(0xFF ^ xor);
+            _serialPort.Write(frame, 0, frame.Length);
         }
 
         private void SerialPortOnDataReceived(object sender, SerialDataReceivedEventArgs e)
@@ -557,200 +142,25 @@ namespace Shared.Zentralen.Uhlenbrock
             var buf = new byte[toRead];
             _serialPort.Read(buf, 0, toRead);
 
-            // The buffer is shared across DataReceived calls, and the parser reads the slot and
-            // pending-request maps, so both happen under the same lock as
-            // ResolveSlotForAddressAsync.
-            lock (_sync)
-            {
-                _rxBuffer.AddRange(buf);
-                ParseRxBuffer();
-            }
+            ProcessReceivedData(buf);
         }
 
-        /// <summary>
-        /// Parst Bytes aus dem Puffer und zerlegt sie in vollständige LocoNet-Frames.
-        /// </summary>
-        private void ParseRxBuffer()
+        protected override void OnTrackFeedback(int contactAddress, bool isOccupied)
         {
-            // Runs under _sync (taken by the caller), so frame handlers and the feedback events
-            // they raise execute while that lock is held.
-            while (_rxBuffer.Count >= 1)
-            {
-                byte opc = _rxBuffer[0];
-                int frameLen = GuessFrameLength(opc);
-
-                // A partial frame stays in _rxBuffer until the next DataReceived call appends the
-                // rest.
-                if (_rxBuffer.Count < frameLen)
-                {
-                    return;
-                }
-
-                var frame = _rxBuffer.GetRange(0, frameLen).ToArray();
-                _rxBuffer.RemoveRange(0, frameLen);
-                HandleLocoNetFrame(frame);
-            }
-        }
-
-        /// <summary>
-        /// Determines the expected length of a LocoNet-Frame based on the OPC.
-        ///
-        /// LocoNet basics:
-        /// - If bit 7 of the OPC is 0: 1-byte frame (legacy / short commands)
-        /// - If bit 7 of the OPC is 1: Extended opcodes
-        /// - Bits 6..5 define the frame length for these opcodes group:
-        ///     00 -> 2-byte     (OPC + byte1)
-        ///     01 -> 4-byte     (OPC + 3 bytes)
-        ///     10 -> 6-byte     (OPC + 5 bytes)
-        ///     11 -> length byte present (variable length)
-        ///
-        /// In this implementation, OPC_WR_SL_DATA (0xEF) and OPC_SL_RD_DATA (0xE7) are handled
-        /// as special cases with a total length of 14 bytes
-        /// (OPC + 13 fields, including checksum).
-        /// </summary>
-        private int GuessFrameLength(byte opc)
-        {
-            // Bit 7 = 0 → no extended opcode, assume 1-byte frame
-            if ((opc & 0x80) == 0)
-            {
-                return 1;
-            }
-
-            // Special handling for slot read/write responses
-            if (opc == 0xE7 || opc == 0xEF)
-            {
-                // Standard LocoNet slot data response length
-                return 14;
-            }
-
-            // Determine length based on bits 6..5
-            switch ((opc & 0x60) >> 5)
-            {
-                case 0x0: return 2; // 2-byte message
-                case 0x1: return 4; // 4-byte message
-                case 0x2: return 6; // 6-byte message
-                case 0x3: return 1; // Length byte present – placeholder
-                default:  return 1;
-            }
-        }
-
-        private void HandleLocoNetFrame(byte[] frame)
-        {
-            if (frame.Length == 0)
-                return;
-
-            byte opc = frame[0];
-
-            switch (opc)
-            {
-                case 0xB1:
-                case 0xB2:
-                    HandleFeedbackFrame(frame);
-                    break;
-
-                case 0xE7:
-                    HandleSlotDataResponse(frame);
-                    break;
-
-                case 0x82:
-                case 0x83:
-                case 0xB3:
-                case 0xB4:
-                case 0xB5:
-                case 0xB6:
-                case 0xB7:
-                case 0xB8:
-                case 0xB9:
-                case 0xBA:
-                case 0xBB:
-                case 0xBC:
-                case 0xBD:
-                case 0xBE:
-                case 0xBF:
-                    break;
-            }
-        }
-
-        private void HandleSlotDataResponse(byte[] frame)
-        {
-            if (frame.Length < 14)
-            {
-                Console.WriteLine($"[IBCOM] E7 Frame zu kurz: {frame.Length} Bytes");
-                return;
-            }
-
-            byte slot = frame[2];
-            byte addrLow = frame[4];
-            byte dirf = frame[6];
-            byte addrHigh = frame[9];
-
-            // Same 7-bit split as the request, so the reply matches the pending request keyed by
-            // this address.
-            int dccAddress = (addrHigh << 7) | addrLow;
-            bool isForward = (dirf & 0x20) != 0;
-            
-            lock (_sync)
-            {
-                // Address 0 marks a free slot. Its data is still stored, but it is not entered in
-                // the address map.
-                if (dccAddress > 0)
-                {
-                    _addressToSlot[dccAddress] = slot;
-                    _trainDirections[dccAddress] = isForward;
-                }
-                _slotData[slot] = (byte[])frame.Clone();
-
-                if (_pendingSlotRequests.TryGetValue(dccAddress, out var tcs))
-                {
-                    tcs.TrySetResult(slot);
-                    _pendingSlotRequests.Remove(dccAddress);
-                }
-            }
-        }        
-
-        private void HandleFeedbackFrame(byte[] frame)
-        {
-            if (frame.Length < 4)
-                return;
-
-            byte adrLow = frame[1];
-            byte sw2 = frame[2];
-
-            // Only the low 4 bits of sw2 carry address bits. Bits 4 and 5 are the state and the
-            // half.
-            int addrHigh = (sw2 & 0x0F);
-            int baseContact = (addrHigh << 7) | (adrLow & 0x7F);
-
-            bool isSecondHalf = (sw2 & 0x20) != 0;
-            bool isOccupied   = (sw2 & 0x10) != 0;
-
-            // Each base contact yields two consecutive numbers, starting at 1. For example, adrLow
-            // 5 and sw2 0x30 (second half, occupied) give 5 * 2 + 2 = 12.
-            int contactAddress = baseContact * 2 + (isSecondHalf ? 2 : 1);
-
             Control.GetInstance(this).SetSensorStatus(contactAddress, isOccupied);
-            
-            // Stored after the controller has been notified, then passed on to the sensor manager.
-            _sensorStates[contactAddress] = isOccupied;
-            OnTrackFeedback(contactAddress, isOccupied);
+            base.OnTrackFeedback(contactAddress, isOccupied);
         }
-	        
-        protected virtual void OnTrackFeedback(int contactAddress, bool isOccupied)
-        {
-	        SensorenManager.SensorMeldung(this, contactAddress.ToString(), isOccupied);
-        }
-        
 
         #endregion
 
         #region Public IBCOM Methods
 
-        public void Dispose()
+        public override void Dispose()
         {
 	        // Power-off is sent only while the port is open, so disposing after a failed Start
 	        // does not throw.
 	        if (_serialPort != null && _serialPort.IsOpen)
-		        PowerOff();
+		        base.Dispose();
             
 	        if (_serialPort != null)
 	        {
@@ -759,86 +169,6 @@ namespace Shared.Zentralen.Uhlenbrock
 		        _serialPort.Dispose();
 		        _serialPort = null;
 	        }
-        }
-        
-        public void PowerOn()
-        {
-            var frame = new List<byte>
-            {
-                0x83   // OPC_GPON
-            };
-            byte chk = CalcLocoNetChecksum(frame);
-            frame.Add(chk);
-            SendFrame(frame);
-            Console.WriteLine("[IBCOM] Power ON gesendet");
-        }
-
-        public void PowerOff()
-        {
-            var frame = new List<byte>
-            {
-                0x82   // OPC_GPOFF
-            };
-            byte chk = CalcLocoNetChecksum(frame);
-            frame.Add(chk);
-            SendFrame(frame);
-            Console.WriteLine("[IBCOM] Power OFF gesendet");
-        }
-
-        /// <summary>
-        /// Schaltet eine Weiche an/aus an der IBCOM.
-        /// closed = true  -> Weiche "gerade"
-        /// closed = false -> Weiche "abzweigend"
-        /// </summary>
-        public void SwitchTurnout(int turnoutNumber, bool closed)
-        {
-            int addrNum = turnoutNumber - 1;
-
-            // Accepts turnouts 1..2048, which become wire addresses 0..2047 (11 bits).
-            if (addrNum < 0 || addrNum > 2047)
-            {
-                Console.WriteLine($"[IBCOM] Ungültige Weichenadresse: {turnoutNumber} (erwartet 1..2048)");
-                return;
-            }
-
-            // For turnout 200: addrNum 199, low = 0x47, high = 1.
-            byte addrLow  = (byte)(addrNum & 0x7F);
-            byte addrHigh = (byte)((addrNum >> 7) & 0x0F);
-
-            // DXC-Hardware: closed=true -> Bit gesetzt -> zeigt Weiche als "geschlossen/geradeaus" an
-            bool on = closed;
-            // 0x08 turns the output on and 0x10 selects the closed direction. The second frame
-            // repeats the direction without 0x08 to turn the output off.
-            byte sw2On = (byte)(addrHigh | (on ? 0x10 : 0x00) | 0x08);
-
-            var frameOn = new List<byte>
-            {
-                0xB0,
-                addrLow,
-                sw2On
-            };
-            frameOn.Add(CalcLocoNetChecksum(frameOn));
-
-            Console.WriteLine($"[IBCOM] Weichenbefehl ON: Addr={turnoutNumber}, Zustand={(closed ? "CLOSED/GERADE" : "THROWN/ABZWEIG")}");
-            SendFrame(frameOn);
-
-            byte sw2Off = (byte)(addrHigh | (on ? 0x10 : 0x00));
-
-            var frameOff = new List<byte>
-            {
-                0xB0,
-                addrLow,
-                sw2Off
-            };
-            frameOff.Add(CalcLocoNetChecksum(frameOff));
-
-            // The off frame is sent 100 ms later on a thread-pool thread. If the port closes in
-            // the meantime, SendFrame throws inside the continuation and the caller is never told.
-            Task.Delay(100).ContinueWith(_ =>
-            {
-                SendFrame(frameOff);
-                Console.WriteLine($"[IBCOM] Weichenbefehl OFF: Addr={turnoutNumber}");
-            });
         }
 
         #endregion

@@ -526,7 +526,7 @@ private async void DownloadUpdate(ManifestEntry manifestEntry)
 
         foreach (Record record in defaultDatasets)
         {
-            Record dataRecord = await Database.LoadRecord(recordType, record.Id, includeHistory: true);
+            Record dataRecord = await Database.LoadRecord(recordType, record.Id, nullWhenNotFound: true);
 
             if (dataRecord == null)
             {

@@ -1,9 +1,5 @@
-using ESTW.Backend.Datasource.Model.Config;
-using ESTW.Backend.Datasource.Model.GleisbildObjekte;
-using ESTW.Model;
 using Shared;
 using Shared.Database;
-using Shared.Module;
 
 namespace ESTW;
 

@@ -6,14 +6,14 @@ using static System.Net.Mime.MediaTypeNames;
 
 namespace ESTW.Tool
 {
-    public class FormFieldBuilder
+    public static class FormFieldBuilder
     {
 
         /// <summary>
         /// async void: returns before the items are loaded, so the combo box is added to the
         /// container later and exceptions are not observable by the caller.
         /// </summary>
-        public static async void AddComboxBoxBereich(StackPanel container, Shared.Database.Record record, Action<object, Shared.Database.Record>? callback = null)
+        public static async void AddComboxBoxBereich(this StackPanel container, Shared.Database.Record record, Action<object, Shared.Database.Record>? callback = null)
         {
 
             var bereiche = await Shared.Database.Database.LoadRecords("Bereich");
@@ -98,7 +98,7 @@ namespace ESTW.Tool
             return cb_selectbereich;
         }
 
-        public static TextBox AddTextBox(StackPanel container, Shared.Database.Record record, string name, string labelText, Action<object, Shared.Database.Record>? callback = null)
+        public static TextBox AddTextBox(this StackPanel container, Shared.Database.Record record, string name, string labelText, Action<object, Shared.Database.Record>? callback = null)
         {
             var label = new Label
             {
@@ -127,7 +127,7 @@ namespace ESTW.Tool
             return textbox;
         }
 
-        public static void AddCheckBox(StackPanel container, Shared.Database.Record record, string name, string labelText, Action<object, Shared.Database.Record>? callback = null)
+        public static void AddCheckBox(this StackPanel container, Shared.Database.Record record, string name, string labelText, Action<object, Shared.Database.Record>? callback = null)
         {
             var checkbox = new CheckBox
             {

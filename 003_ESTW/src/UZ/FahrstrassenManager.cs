@@ -4,7 +4,6 @@ using System.Threading.Tasks;
 using ESTW.Bedienplatz.Element;
 using ESTW.Bedienplatz.Element.Lupe.Gleis;
 using ESTW.Bedienplatz.Element.Status;
-using ESTW.UZ.Antwort;
 using ESTW.UZ.Bedienauftrag;
 using ESTW.UZ.Stellauftrag;
 using Shared.Database;

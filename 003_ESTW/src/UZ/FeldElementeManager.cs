@@ -259,7 +259,7 @@ public class FeldElementeManager
             zustand.SetValue("ElementDavor", "");
             zustand.SetValue("ElementDanach", "");
             zustand.SetValue("ReserviertAuftrag", "");
-            zustand.SetValue("FahrtrasseZustand", (int)Bedienplatz.Element.Status.GleisStatus.FREI);
+            zustand.SetValue("FahrtrasseZustand", (int)Bedienplatz.Element.Status.GleisStatus.Frei);
         }
         PersistZustaende();
     }

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Sockets;
 using System.Text;
-using ESTW.Test;
 
 namespace ESTW.UZ;
 

@@ -433,7 +433,7 @@ namespace ESTW.UZ
                     BÜController.GetInstance().RegisterBÜ(senderStream, nachricht[1]);
                     break;
                 case "BÜEINGESCHALTET":
-                    BÜController.GetInstance().SetStatus(nachricht[1], nachricht[2].ToLower() == "true" ? ESTW.Bedienplatz.Element.Status.BÜStatus.aktiv : ESTW.Bedienplatz.Element.Status.BÜStatus.inaktiv);
+                    BÜController.GetInstance().SetStatus(nachricht[1], nachricht[2].ToLower() == "true" ? ESTW.Bedienplatz.Element.Status.BÜStatus.Ein : ESTW.Bedienplatz.Element.Status.BÜStatus.Aus);
                     break;
                 case "BÜGESICHERT":
                     BÜController.GetInstance().SetGesichert(nachricht[1]);

@@ -133,8 +133,8 @@ namespace ESTW.UZ.Bedienauftrag
 
         public override bool IstAusfuehrbar(Record aktuellerZustand)
         {
-            // The signal must show Hp0 or Hp2. A missing aspect reads as 0.
-            return aktuellerZustand.GetTextValue("ReserviertAuftrag", "") == "" && (aktuellerZustand.GetNumberValue("HauptSignalbild", 0) == (int)Bedienplatz.Element.Status.SignalStatus.Hp0 || aktuellerZustand.GetNumberValue("HauptSignalbild", 0) == (int)Bedienplatz.Element.Status.SignalStatus.Hp2);
+            // The signal must show Halt or no aspect yet: a missing aspect reads as 0 (Ignore).
+            return aktuellerZustand.GetTextValue("ReserviertAuftrag", "") == "" && (aktuellerZustand.GetNumberValue("HauptSignalbild", 0) == (int)Bedienplatz.Element.Status.SignalStatus.Halt || aktuellerZustand.GetNumberValue("HauptSignalbild", 0) == (int)Bedienplatz.Element.Status.SignalStatus.Ignore);
         }
     }
 

@@ -5,7 +5,6 @@ using ESTW.Tool;
 using ESTW.UZ.Bedienauftrag;
 using ESTW.UZ.Stellauftrag;
 using Shared.Database;
-using Shared.Database.Objects;
 using System.Collections.Generic;
 using System.Net.Sockets;
 using System.Threading.Tasks;

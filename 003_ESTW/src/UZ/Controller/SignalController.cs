@@ -37,8 +37,8 @@ namespace ESTW.UZ.Controller
         {
             // Without an explicit status, the stored main aspect is used. If none is stored, Hp0
             // is assumed.
-            SignalStatus? zielsignalstatus = signalstatus != null ? signalstatus : (SignalStatus?)FeldElementeManager.GetInstance().GetFeldelementZustand(signalname).GetNumberValue("HauptSignalbild", (int)SignalStatus.Hp0);
-            SignalStatus vorsignalstatus = zielsignalstatus == SignalStatus.Fahrt ? SignalStatus.Fahrt_Erwartet : SignalStatus.Halt_Erwartet;
+            SignalStatus? zielsignalstatus = signalstatus != null ? signalstatus : (SignalStatus?)FeldElementeManager.GetInstance().GetFeldelementZustand(signalname).GetNumberValue("HauptSignalbild", (int)SignalStatus.Halt);
+            SignalStatus vorsignalstatus = zielsignalstatus == SignalStatus.Fahrt ? SignalStatus.FahrtErwarten : SignalStatus.HaltErwarten;
             if (signalstatus != null)
             {
                 // If a signal is blocked, its distant signals are left unchanged.

@@ -21,10 +21,10 @@ namespace ESTW.UZ.Stellauftrag
         /// </summary>
         protected override async void Init(string typ, string elementTyp, string separator)
         {
-            Dictionary<int, Record> strassen = await Database.LoadRecords(typ);
+            Dictionary<string, Record> strassen = await Database.LoadRecords(typ);
             foreach (Record strasse in strassen.Values)
             {
-                Dictionary<int, Record> elemente = await Database.LoadRecordsForParent(
+                Dictionary<string, Record> elemente = await Database.LoadRecordsForParent(
                     elementTyp,
                     strasse.Id
                 );

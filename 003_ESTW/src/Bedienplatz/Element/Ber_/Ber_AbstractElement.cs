@@ -12,8 +12,8 @@ namespace ESTW.Bedienplatz.Element.BerÜ;
 public abstract class BerÜAbstractElement : AbstractElement
 {
     public BerÜAbstractElement(Canvas canvas,
-        Record record, AbstractElement.ElementLeftClickCallback lcb,
-        AbstractElement.ElementRightClickCallback rcb = null!)
+        Record record, ElementLeftClickCallback lcb,
+        ElementRightClickCallback rcb = null!)
         : base(canvas, record, lcb, rcb)
     {
         

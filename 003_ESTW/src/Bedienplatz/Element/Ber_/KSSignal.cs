@@ -14,7 +14,7 @@ public class KSSignal : BerÜAbstractElement
     
 
     // Konstruktor
-    public KSSignal(Canvas canvas, Record record, AbstractElement.ElementLeftClickCallback lcb, AbstractElement.ElementRightClickCallback rcb = null!) : base(canvas, record, lcb, rcb)
+    public KSSignal(Canvas canvas, Record record, ElementLeftClickCallback lcb, ElementRightClickCallback rcb = null!) : base(canvas, record, lcb, rcb)
     {
         
     }

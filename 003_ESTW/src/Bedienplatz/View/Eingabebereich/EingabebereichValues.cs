@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Windows.Data;
 using ESTW.Bedienplatz.Element;
-using ESTW.Bedienplatz.Element.Fahrweg;
 using ESTW.Bedienplatz.Element.Status;
 using ESTW.Tool;
 using ESTW.UZ;

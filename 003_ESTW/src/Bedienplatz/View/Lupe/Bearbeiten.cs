@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using ESTW.Bedienplatz.Element;
-using ESTW.Bedienplatz.View.Bedienplatz;
 using ESTW.Bedienplatz.View.Modal;
 using ESTW.Tool;
 using Shared.Database;

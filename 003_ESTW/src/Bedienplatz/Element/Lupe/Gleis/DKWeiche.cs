@@ -229,7 +229,7 @@ public class DKWeiche : AbstractWeiche
         // overlay again first, so clearing Sperrtext removes the doubled lines on the next redraw.
         if (Sperrtext != "")
             RedrawGesperrt();
-        if (hc != AuswahlStatus.Normal)
+        if (hc != AuswahlStatus.Nicht)
             RedrawAusgewaehlt();
         else
             _ausgewaehltOben.Visibility = _ausgewaehltUnten.Visibility = Visibility.Hidden;

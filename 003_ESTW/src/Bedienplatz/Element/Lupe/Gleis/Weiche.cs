@@ -3,12 +3,8 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Shapes;
-using ESTW.Bedienplatz.Element.Database.Weiche;
-using ESTW.Bedienplatz.Element.Menu;
 using ESTW.Bedienplatz.Element.Status;
 using ESTW.Bedienplatz.View.Lupe;
-using ESTW.Hybride.CZuordnung;
-using ESTW.Hybride.Merker;
 using ESTW.Tool;
 using ESTW.UZ;
 using Shared;
@@ -832,14 +828,14 @@ namespace ESTW.Bedienplatz.Element.Lupe.Gleis
             Redraw();
         }
 
-        public override (int? x, int? y) GetKoordinatenEingang()
+        public override (int?, int?) GetKoordinatenEingang()
         {
             int x = GetRecord().GetNumberValue("X", 0);
             var y = GetRecord().GetNumberValue("Y", 0);
             return this.CalcRasterPosition(x, y);
         }
         
-        public override (int? x, int? y) GetKoordinatenAusgang()
+        public override (int?, int?) GetKoordinatenAusgang()
         {
             int x = GetRecord().GetNumberValue("X", 0);
             var y = GetRecord().GetNumberValue("Y", 0);

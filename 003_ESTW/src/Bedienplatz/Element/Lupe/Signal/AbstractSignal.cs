@@ -128,7 +128,7 @@ namespace ESTW.Bedienplatz.Element.Lupe.Signal
             // Green marks a route start, blue any other selection state, transparent no selection.
             switch (this.hc)
             {
-                case AuswahlStatus.None:
+                case AuswahlStatus.Nicht:
                     this._klickBereich.Stroke = Brushes.Transparent;
                     break;
                 case AuswahlStatus.Fahrstrasse:

@@ -37,7 +37,7 @@ namespace ESTW.Bedienplatz.Element.Lupe.Signal
             // Proceed combined with expect-stop or show-stop uses the Ks2 image; proceed with any
             // other distant status falls through to the stop images.
             if (this.HauptsignalStatus == SignalStatus.Fahrt && this.VorsignalStatus == SignalStatus.FahrtErwarten) this.Signal.Source = ImageLoader.LoadImage("ks_ks1.png");
-            else if (this.HauptsignalStatus == SignalStatus.Fahrt && (this.VorsignalStatus == SignalStatus.HaltErwarten || this.VorsignalStatus == SignalStatus.HaltZeigen)) this.Signal.Source = ImageLoader.LoadImage("ks_ks2.png");
+            else if (this.HauptsignalStatus == SignalStatus.Fahrt && (this.VorsignalStatus == SignalStatus.HaltErwarten || this.VorsignalStatus == SignalStatus.Halt)) this.Signal.Source = ImageLoader.LoadImage("ks_ks2.png");
             else if (this.HauptsignalStatus == SignalStatus.Sh1) this.Signal.Source = ImageLoader.LoadImage("ks_hp0_sh1.png");
             else this.Signal.Source = ImageLoader.LoadImage(Record.GetBoolValue("HatSperrsignal", false) ? "ks_hp0_sh0.png" : "ks_hp0.png");
         }

@@ -1,6 +1,5 @@
 using ESTW.Bedienplatz.View.Eingabebereich;
 using ESTW.Tool;
-using ESTW.View;
 using Serilog;
 using Shared;
 using Shared.Settings;

@@ -7,7 +7,6 @@ using System.Windows.Controls;
 using System.Windows.Media;
 using ESTW.Bedienplatz.Element;
 using ESTW.Bedienplatz.Element.Lupe.Gleis;
-using ESTW.Bedienplatz.Element.Lupe.Komplex;
 using ESTW.Bedienplatz.Element.Lupe.Misc;
 using ESTW.Bedienplatz.Element.Lupe.Signal;
 using ESTW.Bedienplatz.Element.Status;
@@ -232,7 +231,7 @@ public abstract class AbstractSelectEingabebereich
         ResetElemente();
         ClearEditCanvas();
         Tool.Debug.WriteLine("LoadRecords for " + SelectedSignal!.GetElementName(false));
-        Hashtable fahrstrassen = await Database.LoadRecordsForParent(GetBaseType(), Lupe.Record.Id);
+        var fahrstrassen = await Database.LoadRecordsForParent(GetBaseType(), Lupe.Record.Id);
         foreach (Record record in fahrstrassen.Values)
             if (await IsBaseRecord(record))
             {
@@ -314,7 +313,7 @@ public abstract class AbstractSelectEingabebereich
     {
         ResetElemente();
         Tool.Debug.WriteLine("Load Elemente for " + selectedBase!.Id);
-        Hashtable fahrstrassenElemente = await Database.LoadRecordsForParent(GetElementType(), selectedBase.Id, "Order", Database.ASC);
+        var fahrstrassenElemente = await Database.LoadRecordsForParent(GetElementType(), selectedBase.Id, "Order", Database.ASC, Database.Numeric);
         foreach (Record record in fahrstrassenElemente.Values)
         {
             AbstractElement? element = await Lupe.GetElementFromName(record.GetTextValue("Element", "")!);

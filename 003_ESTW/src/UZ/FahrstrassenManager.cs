@@ -11,8 +11,8 @@ using Shared.Database;
 namespace ESTW.UZ;
 
 /// <summary>
-/// Loads each route once per overlap of its destination signal. Signal element order follows
-/// database load order, with overlap elements appended at the end.
+/// Loads each route once per overlap of its destination signal. Element order follows their
+/// "Order", with overlap elements appended at the end.
 /// </summary>
 public class FahrstrassenManager : AbstractStrassenManager
 {
@@ -63,7 +63,7 @@ public class FahrstrassenManager : AbstractStrassenManager
                 var tmp = new List<Record>();
 
                 // Elemente der Fahrstrasse laden
-                foreach (var element in (await Database.LoadRecordsForParent(elementTyp, strasse.Id)).Values)
+                foreach (var element in (await Database.LoadRecordsForParent(elementTyp, strasse.Id, "Order", Database.ASC, Database.Numeric)).Values)
                 {
                     // Route elements belong to the start signal; overlap elements are then
                     // assigned to the destination signal.

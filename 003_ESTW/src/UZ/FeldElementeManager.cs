@@ -109,7 +109,7 @@ public class FeldElementeManager
             // their own name. This matches the keys built in FahrstrassenManager.
             _dWegeBySignalName[weg.GetTextValue("SignalController", "") + (_dWege[weg.GetTextValue("SignalController","")].Count > 1 ? weg.GetTextValue("Name", ""): "")] = weg;
             
-            _dWegElemente[weg.Id] = (await Database.LoadRecordsForParent("DWegElement", weg.Id)).Values.ToList();
+            _dWegElemente[weg.Id] = (await Database.LoadRecordsForParent("DWegElement", weg.Id, "Order", Database.ASC, Database.Numeric)).Values.ToList();
         }
     }
 
@@ -254,7 +254,7 @@ public class FeldElementeManager
             zustand.RemoveValue("Flankenschutz");
             zustand.RemoveValue("StartSignal");
             zustand.RemoveValue("ZielSignal");
-            zustand.RemoveValue("BüGesichtert");
+            zustand.RemoveValue("BüGesichert");
             zustand.RemoveValue("BüStatus");
             zustand.SetValue("ElementDavor", "");
             zustand.SetValue("ElementDanach", "");

@@ -172,10 +172,8 @@ namespace ESTW.UZ.Controller
                         FahrstrassenManager
                             .GetInstance()
                             .SetFahrstrasseZustand(bue, GleisStatus.FahrstrasseVerschlossen);
-                        // The key "BüGesichtert" differs from "BüGesichert" set above.
-                        // IstGesichert reads this one.
                         _büs[bue.GetRecord().GetTextValue("Name", "")].SetValue(
-                            "BüGesichtert",
+                            "BüGesichert",
                             true
                         );
                         FahrstrassenController.RecheckFahrstrasse(await bue.GetElementName(false));
@@ -194,7 +192,7 @@ namespace ESTW.UZ.Controller
         public bool IstGesichert(AbstractElement element)
         {
             return _büs[element.GetRecord().GetTextValue("Name", "")].GetBoolValue(
-                    "BüGesichtert",
+                    "BüGesichert",
                     false
                 );
         }

@@ -139,10 +139,10 @@ namespace ESTW.UZ.Stellauftrag
                         ((WeicheStellen)bedienauftrag).Umstellen
                         != FeldElementeManager
                             .GetInstance()
-                            .GetFeldelement(
+                            .GetFeldelementZustand(
                                 await bedienauftrag.GetElement().GetElementName(false)
                             )
-                            .Record.GetBoolValue("Umgetsellt", false)
+                            ?.GetBoolValue("Umgestellt", false)
                     )
                     {
                         // Blocking one-second pause per point movement; it stalls the calling

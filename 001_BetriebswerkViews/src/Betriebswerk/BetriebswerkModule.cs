@@ -1,5 +1,4 @@
 using System.Windows.Controls;
-using Betriebswerk.AutoBackup;
 using Shared;
 using Shared.Settings;
 

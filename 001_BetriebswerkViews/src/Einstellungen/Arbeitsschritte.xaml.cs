@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.Windows;
 using System.Windows.Controls;
-using Betriebswerk.Database.Skripts;
 using Shared.Database;
 using Shared.Views;
 

@@ -1,6 +1,4 @@
-using Betriebswerk.Database.Skripts;
 using Shared.Database;
-using Shared.Logging;
 using Shared.Views;
 using System.Windows;
 using System.Windows.Controls;

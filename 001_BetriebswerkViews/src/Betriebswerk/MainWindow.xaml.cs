@@ -10,7 +10,6 @@ using Betriebswerk.Views.Einstellungen;
 using Betriebswerk.Views.Instandhaltung;
 using Betriebswerk.Views.Lager;
 using Betriebswerk.Views.Loks.Data;
-using Betriebswerk.Views.Loks.Etiketten;
 using Betriebswerk.Views.Loks.Tools;
 using Shared.Settings;
 

@@ -55,7 +55,7 @@ namespace Betriebswerk.Views.Loks
         public string Settings_ProgrammiergleisAktivierenTyp2 = "ProgrammiergleisAktivierenTyp2";
         public string Settings_ProgrammiergleisAktivierenParameter2 = "ProgrammiergleisAktivierenParameter2";
         public string Settings_ProgrammiergleisDeaktivierenParameter2 = "ProgrammiergleisDeaktivierenParameter2";
-        public string Settings_BelegtmeldungenabfragenTyp = "BelegtmeldungenabfragenTy";
+        public string Settings_BelegtmeldungenabfragenTyp = "BelegtmeldungenabfragenTyp";
         public string Settings_BelegtmeldungenabfragenParameter = "BelegtmeldungenabfragenParameter";
 
         /// <summary>
@@ -90,11 +90,11 @@ namespace Betriebswerk.Views.Loks
             // Each dropdown lists every "Zentrale" record sorted by Name and stores the chosen
             // record's Name under the key.
             FormHelper.GetInstance().AddDropdownFieldFromDatabase(stackPanel, "EinmessenProgrammiertool",
-            Settings_EinmessenProgrammiertool, await Database.LoadRecords("Zentrale", null, "Name", Database.ASC, null), "Name");
+            Settings_EinmessenProgrammiertool, await Database.LoadRecords("Zentrale", null, "Name", Database.ASC, Database.Text), "Name");
             FormHelper.GetInstance().AddDropdownFieldFromDatabase(stackPanel, "EinmessenZentrale",
-            Settings_EinmessenZentrale, await Database.LoadRecords("Zentrale", null, "Name", Database.ASC, null), "Name");
+            Settings_EinmessenZentrale, await Database.LoadRecords("Zentrale", null, "Name", Database.ASC, Database.Text), "Name");
             FormHelper.GetInstance().AddDropdownFieldFromDatabase(stackPanel, "EinmessenRueckmeldezentrale",
-            Settings_EinmessenRueckmeldezentrale, await Database.LoadRecords("Zentrale", null, "Name", Database.ASC, null), "Name");
+            Settings_EinmessenRueckmeldezentrale, await Database.LoadRecords("Zentrale", null, "Name", Database.ASC, Database.Text), "Name");
 
             FormHelper.GetInstance().AddTextField(stackPanel, "Startgleis Sensor:",
             Settings_EinmessenStartgleisSensor, false);

@@ -16,7 +16,7 @@ namespace Betriebswerk.Views.Loks.Data
 
         public int Adresse
         {
-            get => GetPropertyNumber("Adresse");
+            get => GetPropertyNumber("Id");
             set => SetProperty(value, "Adresse");
         }
         public string Name
@@ -32,7 +32,8 @@ namespace Betriebswerk.Views.Loks.Data
 
         public string DecoderVersion
         {
-            get => GetPropertyText("DecoderVersion");
+            // The current CV set version of the loco's decoder (the list holds only known decoders).
+            get => Shared.Decoder.Tool.GetDecoderInstance(GetPropertyText(Shared.TrainControl.RollingStock.Locomotive.DecoderValue)).GetCvSetVersion().ToString();
             set => SetProperty(value, "DecoderVersion");
         }
     }

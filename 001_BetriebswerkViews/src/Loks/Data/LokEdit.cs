@@ -64,7 +64,7 @@ public partial class LokEdit : EditWindow
 
         // The decoder dictionary must be loaded before InitBaseTab, because the decoder dropdown
         // and DecoderChanged both read it.
-        _decoderListeNeu = Tool.GetDecoderDictionary();
+        _decoderListeNeu = Shared.Decoder.Tool.GetDecoderDictionary();
         await InitBaseTab();
         InitFunctionMappingTab();
         InitEinlagerungTab();
@@ -84,31 +84,31 @@ public partial class LokEdit : EditWindow
     private async Task InitBaseTab()
     {
         // Name
-        Helper.GetInstance().AddTextField(generalPanel, "Name", "Name");
+        Shared.Form.Helper.GetInstance().AddTextField(generalPanel, "Name", "Name");
         // Baureihe
         Dictionary<string, Shared.Database.Record> hersteller = await Database.LoadRecords("HerstellerModell");
-        Helper.GetInstance().AddDropdownFieldFromDatabase(generalPanel, "Baureihe", "Baureihe",
-            await Database.LoadRecords("Baureihe", null, null, "Name", Database.ASC), (Shared.Database.Record baureihe) =>
+        Shared.Form.Helper.GetInstance().AddDropdownFieldFromDatabase(generalPanel, "Baureihe", "Baureihe",
+            await Database.LoadRecords("Baureihe", null, "Name", Database.ASC, Database.Text), (Shared.Database.Record baureihe) =>
             {
                 // Shows "Name (Manufacturer)". When the manufacturer key is unknown, the brackets
                 // stay empty.
                 return baureihe.GetTextValue("Name", "") + " (" + (hersteller.ContainsKey(baureihe.GetTextValue("HerstellerModell", "")) ? hersteller[baureihe.GetTextValue("HerstellerModell", "")].GetTextValue("Name", "") : "") + ")";
             });
         // Articlenumber
-        Helper.GetInstance().AddTextField(generalPanel, "Artikelnummer", "Artikelnummer");
+        Shared.Form.Helper.GetInstance().AddTextField(generalPanel, "Artikelnummer", "Artikelnummer");
         // Fahrzeughalter
-        Helper.GetInstance().AddDropdownFieldFromDatabase(generalPanel, "Fahrzeughalter", "Fahrzeughalter",
-            await Database.LoadRecords("Fahrzeughalter", null, null, "Name", Database.ASC), "Name");
+        Shared.Form.Helper.GetInstance().AddDropdownFieldFromDatabase(generalPanel, "Fahrzeughalter", "Fahrzeughalter",
+            await Database.LoadRecords("Fahrzeughalter", null, "Name", Database.ASC, Database.Text), "Name");
         // Decoderliste
 
-        Helper.GetInstance().AddDropdownField(generalPanel, "Decoder", Locomotive.DecoderValue,
+        Shared.Form.Helper.GetInstance().AddDropdownField(generalPanel, "Decoder", Locomotive.DecoderValue,
             _decoderListeNeu.Keys.ToList()).SelectionChanged += DecoderChanged;
         // Figuren
-        Helper.GetInstance().AddCheckBoxField(generalPanel, "Figuren eingesetzt", "FigurenEingesetzt");
+        Shared.Form.Helper.GetInstance().AddCheckBoxField(generalPanel, "Figuren eingesetzt", "FigurenEingesetzt");
         // Puffer
-        Helper.GetInstance().AddCheckBoxField(generalPanel, "Pufferkondensator eingebaut", "PufferkondensatorEingebaut");
+        Shared.Form.Helper.GetInstance().AddCheckBoxField(generalPanel, "Pufferkondensator eingebaut", "PufferkondensatorEingebaut");
         // Kommentar
-        Helper.GetInstance().AddTextField(generalPanel, "Anmerkung", "Anmerkung", true, 100);
+        Shared.Form.Helper.GetInstance().AddTextField(generalPanel, "Anmerkung", "Anmerkung", true, 100);
         // Basiszahl festhalten
         _baseChildCount = generalPanel.Children.Count;
     }
@@ -235,7 +235,7 @@ public partial class LokEdit : EditWindow
 
     private async void AddFunctionsMappingRow(int entryNo)
     {
-        ComboBox funcMapFunction = Helper.GetInstance().GetComboBox(GetRecordKey(entryNo), await BasicFunctionTypes.GetAsDictionary());
+        ComboBox funcMapFunction = Shared.Form.Helper.GetInstance().GetComboBox(GetRecordKey(entryNo), await BasicFunctionTypes.GetAsDictionary());
         //First
         AddConditionsRow(funcMapFunction, entryNo, 0);
         int i = 1;
@@ -268,9 +268,9 @@ public partial class LokEdit : EditWindow
         entryGrid.ColumnDefinitions.Add(new ColumnDefinition() { Width = new GridLength(20) });  // Minus Button
 
         //FunctionKey
-        ComboBox functionKeyComboBox = Helper.GetInstance().GetComboBox(GetKeyKey(mappingNo, condition), GetFunctionKeys());
+        ComboBox functionKeyComboBox = Shared.Form.Helper.GetInstance().GetComboBox(GetKeyKey(mappingNo, condition), GetFunctionKeys());
         //Checkbox 'active'
-        CheckBox checkBox = Helper.GetInstance().GetCheckBox(GetActiveKey(mappingNo, condition));
+        CheckBox checkBox = Shared.Form.Helper.GetInstance().GetCheckBox(GetActiveKey(mappingNo, condition));
         checkBox.HorizontalAlignment = HorizontalAlignment.Center;
         //Plus Button
         Button plusButton = new()
@@ -446,7 +446,7 @@ public partial class LokEdit : EditWindow
         // Creates eight storage-part relations, Einlagerung-A through Einlagerung-H.
         for (char c = 'A'; c <= 'H'; c++)
         {
-            Helper.GetInstance().RelationField(lagerortePanel, "Teil " + c, "Einlagerung-" + c, "Einlagerung",
+            Shared.Form.Helper.GetInstance().RelationField(lagerortePanel, "Teil " + c, "Einlagerung-" + c, "Einlagerung",
                 (Shared.Database.Record record) =>
                 {
                     return "Lagerort : " + record.GetTextValue("Lagerort", "");
@@ -541,7 +541,7 @@ public partial class LokEdit : EditWindow
             generalPanel.Children.RemoveAt(i);
         }
 
-        DecoderInterface? decoder = Tool.GetDecoderInstance(record.GetTextValue(Locomotive.DecoderValue, ""));
+        DecoderInterface? decoder = Shared.Decoder.Tool.GetDecoderInstance(record.GetTextValue(Locomotive.DecoderValue, ""));
         if (decoder == null)
         {
             Logger.LogInfo(this, "Class Decoder " + record.GetTextValue(Locomotive.DecoderValue, "") + " not found", "LoadFields");
@@ -554,13 +554,13 @@ public partial class LokEdit : EditWindow
             if (field is ConfigurationVariable)
             {
                 ConfigurationVariable element = (ConfigurationVariable)field;
-                Helper.GetInstance().AddTextField(generalPanel, element.Field.Label, element.Field.Name);
+                Shared.Form.Helper.GetInstance().AddTextField(generalPanel, element.Field.Label, element.Field.Name);
             }
             //Register Values (Schalter)
             else if (field is RegisterValue)
             {
                 RegisterValue element = (RegisterValue)field;
-                Helper.GetInstance().AddCheckBoxField(generalPanel, element.Field.Label, element.Field.Name);
+                Shared.Form.Helper.GetInstance().AddCheckBoxField(generalPanel, element.Field.Label, element.Field.Name);
             }
             else
             {

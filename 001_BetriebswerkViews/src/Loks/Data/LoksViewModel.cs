@@ -18,7 +18,8 @@ public class LoksViewModel(Shared.Database.Record record) : AbstractViewModel(re
 
     public int Adresse
     {
-        get => GetPropertyNumber();
+        // The address is the record Id.
+        get => GetPropertyNumber("Id");
         set => SetProperty(value);
     }
 

@@ -39,7 +39,8 @@ public partial class NeueLok : FormWindow
     private async Task Init(string? gruppe = null)
     {
         _preselectedGruppe = gruppe;
-        var gruppeRecords = await Shared.Database.Database.LoadRecords("Gruppe", null, null, "Start");
+        var gruppeRecords = await Shared.Database.Database.LoadRecords("Gruppe", null, "Start", Shared.Database.Database.ASC,
+            Shared.Database.Database.Numeric);
         foreach (var gruppeRecord in gruppeRecords.Values)
         {
             Gruppe.Items.Add(new ComboBoxItem

@@ -55,8 +55,8 @@ public partial class Verbaende : DataGridWindowBase<VerbaendeViewModel, Verbaend
         // every record.
         var suche = InputSuche.Text.ToLower();
         return await Shared.Database.Database.LoadRecords("Zugverband",
-            record => suche == "" || record.GetTextValue("Name").ToLower().Contains(suche), null,
-            "Name");
+            record => suche == "" || record.GetTextValue("Name").ToLower().Contains(suche), "Name",
+            Shared.Database.Database.ASC, Shared.Database.Database.Text);
     }
 
     protected override void SaveAll()

@@ -89,10 +89,10 @@ namespace Shared.Zentralen.Uhlenbrock
             
             // An address with no known direction defaults to forward, matching GetTrainDirection.
             bool forward = _trainDirections.TryGetValue(Adresse, out var dir) ? dir : true;
-            // Keeps bits 0..4 (F0-F4) from the stored slot and rebuilds bit 5 (direction). For
-            // example, stored 0x3F & 0x1F = 0x1F, and forward gives 0x3F.
+            // Keeps bits 0..4 (F0-F4) from the stored slot and rebuilds bit 5 (direction, set for
+            // reverse). For example, stored 0x3F & 0x1F = 0x1F, and reverse gives 0x3F.
             byte dirf = (byte)(currentData[6] & 0x1F);
-            if (forward)
+            if (!forward)
                 dirf |= 0x20;
 
             // Starts from the last slot frame received or sent, so fields that are not touched
@@ -139,7 +139,7 @@ namespace Shared.Zentralen.Uhlenbrock
             }
 
             byte dirf = (byte)(currentData[6] & 0x1F);
-            if (forward)
+            if (!forward)
                 dirf |= 0x20;
 
             byte[] frame = (byte[])currentData.Clone();
@@ -237,14 +237,14 @@ namespace Shared.Zentralen.Uhlenbrock
             }
             else if (functionNumber >= 5 && functionNumber <= 8)
             {
-                // F5-F8: SND Bits 0-3 (Byte 8)
+                // F5-F8: SND Bits 0-3 (Byte 10)
                 int bitPosition = functionNumber - 5;  // F5→0, F6→1, F7→2, F8→3
                 byte mask = (byte)(1 << bitPosition);
         
                 if (state)
-                    frame[8] |= mask;
+                    frame[10] |= mask;
                 else
-                    frame[8] &= (byte)~mask;
+                    frame[10] &= (byte)~mask;
             }
             else
             {
@@ -646,7 +646,7 @@ namespace Shared.Zentralen.Uhlenbrock
             // Same 7-bit split as the request, so the reply matches the pending request keyed by
             // this address.
             int dccAddress = (addrHigh << 7) | addrLow;
-            bool isForward = (dirf & 0x20) != 0;
+            bool isForward = (dirf & 0x20) == 0;
             
             lock (_sync)
             {
@@ -744,11 +744,10 @@ namespace Shared.Zentralen.Uhlenbrock
             byte addrLow  = (byte)(addrNum & 0x7F);
             byte addrHigh = (byte)((addrNum >> 7) & 0x0F);
 
-            // DXC-Hardware: closed=true -> Bit gesetzt -> zeigt Weiche als "geschlossen/geradeaus" an
             bool on = closed;
-            // 0x08 turns the output on and 0x10 selects the closed direction. The second frame
-            // repeats the direction without 0x08 to turn the output off.
-            byte sw2On = (byte)(addrHigh | (on ? 0x10 : 0x00) | 0x08);
+            // 0x10 turns the output on and 0x20 selects the closed direction. The second frame
+            // repeats the direction without 0x10 to turn the output off.
+            byte sw2On = (byte)(addrHigh | (on ? 0x20 : 0x00) | 0x10);
 
             var frameOn = new List<byte>
             {
@@ -762,7 +761,7 @@ namespace Shared.Zentralen.Uhlenbrock
             SendFrame(frameOn);
             TurnoutChanged?.Invoke(this, new TurnoutChangedArgs(turnoutNumber, closed));
 
-            byte sw2Off = (byte)(addrHigh | (on ? 0x10 : 0x00));
+            byte sw2Off = (byte)(addrHigh | (on ? 0x20 : 0x00));
 
             var frameOff = new List<byte>
             {

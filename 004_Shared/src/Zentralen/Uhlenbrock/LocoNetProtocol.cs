@@ -27,6 +27,7 @@ namespace Shared.Zentralen.Uhlenbrock
         public event EventHandler<TrainSpeedChangeArgs>? TrainSpeedChange;
         public event EventHandler<TrainFunctionChangeArgs>? TrainFunctionChange;
         public event EventHandler<TurnoutChangedArgs>? TurnoutChanged;
+        // The events above are raised on the UI thread (EventHelper); the cab window listens.
 
         protected abstract void SendRawData(byte[] data);
 
@@ -113,7 +114,7 @@ namespace Shared.Zentralen.Uhlenbrock
             // Stores the written frame as the new slot state so that later speed, direction and
             // function writes build on it without waiting for a read-back.
             _slotData[slot] = frame;
-            TrainSpeedChange?.Invoke(this, new TrainSpeedChangeArgs(Adresse, Speed, forward));
+            EventHelper.InvokeOnUIThread(() => TrainSpeedChange?.Invoke(this, new TrainSpeedChangeArgs(Adresse, Speed, forward)));
     
             await Task.Delay(100);
         }
@@ -154,7 +155,7 @@ namespace Shared.Zentralen.Uhlenbrock
             Console.WriteLine($"[LocoNet] Richtung für Lok {Adresse} (Slot {slot}) = {(forward ? "Vorwärts" : "Rückwärts")}");
     
             _slotData[slot] = frame;
-            TrainDirectionChange?.Invoke(this, new TrainDirectionChangeArgs(Adresse, forward));
+            EventHelper.InvokeOnUIThread(() => TrainDirectionChange?.Invoke(this, new TrainDirectionChangeArgs(Adresse, forward)));
     
             await Task.Delay(50);
         }
@@ -261,7 +262,7 @@ namespace Shared.Zentralen.Uhlenbrock
             Console.WriteLine($"[LocoNet] Funktion F{functionNumber} für Lok {Adresse} (Slot {slot}) = {(state ? "EIN" : "AUS")}");
     
             _slotData[slot] = frame;
-            TrainFunctionChange?.Invoke(this, new TrainFunctionChangeArgs(Adresse, functionNumber, state));
+            EventHelper.InvokeOnUIThread(() => TrainFunctionChange?.Invoke(this, new TrainFunctionChangeArgs(Adresse, functionNumber, state)));
     
             await Task.Delay(50);
         }
@@ -708,7 +709,7 @@ namespace Shared.Zentralen.Uhlenbrock
             frame.Add(chk);
             SendFrame(frame);
             Console.WriteLine("[LocoNet] Power ON gesendet");
-            PowerStateChange?.Invoke(this, new PowerStateChangeArgs(true));
+            EventHelper.InvokeOnUIThread(() => PowerStateChange?.Invoke(this, new PowerStateChangeArgs(true)));
         }
 
         public void PowerOff()
@@ -721,7 +722,7 @@ namespace Shared.Zentralen.Uhlenbrock
             frame.Add(chk);
             SendFrame(frame);
             Console.WriteLine("[LocoNet] Power OFF gesendet");
-            PowerStateChange?.Invoke(this, new PowerStateChangeArgs(false));
+            EventHelper.InvokeOnUIThread(() => PowerStateChange?.Invoke(this, new PowerStateChangeArgs(false)));
         }
 
         /// <summary>
@@ -759,7 +760,7 @@ namespace Shared.Zentralen.Uhlenbrock
 
             Console.WriteLine($"[LocoNet] Weichenbefehl ON: Addr={turnoutNumber}, Zustand={(closed ? "CLOSED/GERADE" : "THROWN/ABZWEIG")}");
             SendFrame(frameOn);
-            TurnoutChanged?.Invoke(this, new TurnoutChangedArgs(turnoutNumber, closed));
+            EventHelper.InvokeOnUIThread(() => TurnoutChanged?.Invoke(this, new TurnoutChangedArgs(turnoutNumber, closed)));
 
             byte sw2Off = (byte)(addrHigh | (on ? 0x20 : 0x00));
 

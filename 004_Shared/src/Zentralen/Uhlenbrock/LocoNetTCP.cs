@@ -147,6 +147,7 @@ namespace Shared.Zentralen.Uhlenbrock
                     _networkStream = newClient.GetStream();
                     _isConnected = true;
                 }
+                EventHelper.InvokeOnUIThread(() => ConnectionStateChange?.Invoke(this, new ConnectionStateChangeArgs(true)));
                 
                 Logger.LogDebug(this, $"TCP-Verbindung hergestellt!", "ConnectAsync");
                 Logger.LogDebug(this, $"Socket verbunden: {_tcpClient.Client.Connected}", "ConnectAsync");
@@ -302,6 +303,7 @@ namespace Shared.Zentralen.Uhlenbrock
                 catch { }
                 _tcpClient = null;
             }
+            EventHelper.InvokeOnUIThread(() => ConnectionStateChange?.Invoke(this, new ConnectionStateChangeArgs(false)));
         }
 
         /// <summary>

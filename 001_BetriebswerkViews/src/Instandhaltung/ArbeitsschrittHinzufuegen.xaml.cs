@@ -28,7 +28,7 @@ public partial class ArbeitsschrittHinzufuegen : FormWindow
     {
         record = auftrag;
 
-        var rows = await Database.LoadRecords("InstandhaltungArbeitsschritt", null, "Name", Database.ASC, null);
+        var rows = await Database.LoadRecords("InstandhaltungArbeitsschritt", null, "Name", Database.ASC, Database.Text);
         foreach (var row in rows.Values)
         {
             Value.Items.Add(new ComboBoxItem

@@ -27,7 +27,7 @@ public partial class Edit : EditWindow
         // Refreshes the main list once the window is closed, whether or not it was saved.
         Closed += async (s, e) =>
         {
-            await Main.Instance?.LoadData()!;
+            if (Main.Instance != null) await Main.Instance.LoadData();
         };
     }
 
@@ -391,7 +391,7 @@ public partial class Edit : EditWindow
         record.SetValue("LastUpdate", DateTime.Now);
         
         await Database.SaveRecord(record);
-        await Main.Instance?.LoadData()!;
+        if (Main.Instance != null) await Main.Instance.LoadData();
     }
 
     private void Speichern_Click(object sender, RoutedEventArgs e)

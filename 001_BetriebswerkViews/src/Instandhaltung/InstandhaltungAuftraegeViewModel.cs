@@ -10,6 +10,11 @@ using Shared.Database;
 /// </summary>
 public class InstandhaltungAuftraegeViewModel : AbstractViewModel
 {
+    public InstandhaltungAuftraegeViewModel(Record record) : base(record)
+    {
+        auftrag = record;
+    }
+
     public string Lok
     {
         // Reads the order record directly instead of the stored property, so a value set through

@@ -2,11 +2,8 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Betriebswerk.Views.Eigentum;
 using Shared.Database;
-using Shared.Exports;
 using Shared.Views;
-using Betriebswerk.Database.Skripts;
 
 namespace Betriebswerk.Views.Instandhaltung
 

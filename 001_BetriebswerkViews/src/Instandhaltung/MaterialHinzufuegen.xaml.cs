@@ -7,7 +7,6 @@ using System.Windows.Input;
 using Shared.Database;
 using Shared.Form.Prompts;
 using Shared.Views;
-using Betriebswerk.Database.Skripts;
 
 namespace Betriebswerk.Views.Instandhaltung
 
@@ -78,7 +77,7 @@ namespace Betriebswerk.Views.Instandhaltung
                 }
             }
             
-            ret = Database.ReturnSorted(ret, "Beschreibung");
+            ret = Database.ReturnSorted(ret, "Beschreibung", Database.ASC, Database.Text);
 
             foreach (var item in ret.Keys)
             {

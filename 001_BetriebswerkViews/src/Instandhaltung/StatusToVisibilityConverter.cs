@@ -1,4 +1,3 @@
-using Betriebswerk.Database;
 using System;
 using System.Globalization;
 using System.Windows;

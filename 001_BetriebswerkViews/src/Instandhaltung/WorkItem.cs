@@ -1,6 +1,5 @@
 using Shared.Database;
 using Shared.Views;
-using Shared.Form.ComboBox;
 
 namespace Betriebswerk.Views.Instandhaltung;
 

@@ -164,7 +164,7 @@ namespace Betriebswerk.Views.Lager
                 {
                     einlagerung = new("Einlagerung");
                     einlagerung.SetValue("Gegenstand", new LazyRecord("Gegenstand", materialid));
-                    einlagerung.SetValue("Lagerort", new LazyRecord("Regal", "Einlagerung-Werkstatt"));
+                    einlagerung.SetValue("Lagerort", new LazyRecord("Regal", "Werkstatt"));
                     await Shared.Database.Database.SaveRecord(einlagerung);
                     material[materialid].SetValue("Einlagerung-Werkstatt", einlagerung);
                     await Shared.Database.Database.SaveRecord(material[materialid]);

@@ -8,6 +8,11 @@ namespace Betriebswerk.Views.Lager
     {
         private Record record;
 
+        public BestellenViewModel(Record record) : base(record)
+        {
+            this.record = record;
+        }
+
         public string Beschreibung
         {
             get

@@ -1,6 +1,5 @@
 using Shared.Database;
 using Shared.Form;
-using Shared.Print;
 using Shared.Settings;
 using Shared.Views;
 using System;
@@ -41,7 +40,7 @@ namespace Betriebswerk.Views.Lager
             await Database.SaveRecord(tmp.Record);
             // int.Parse needs a numeric record Id; the barcode is then stored and saved a second
             // time.
-            tmp.EAN = GenerateEan13(int.Parse(tmp.Record.Id));
+            tmp.EAN = Helper.GenerateEan13(int.Parse(tmp.Record.Id));
             tmp.Record.SetValue("EAN", tmp.EAN);
             await Database.SaveRecord(tmp.Record);
         }
@@ -120,45 +119,13 @@ namespace Betriebswerk.Views.Lager
                 EigeneEANViewModel eigeneEANViewModel = (EigeneEANViewModel)dataGrid.SelectedItem;
                 // The prompt result goes through ToString and int.Parse, so it must format as a
                 // plain integer.
-                int count = int.Parse(Prompts.Number.ShowDialog(this, "Anzahl", "Wieviele Etiketten?", 1).ToString());
+                int count = int.Parse(Shared.Form.Prompts.Number.ShowDialog(this, "Anzahl", "Wieviele Etiketten?", 1).ToString());
                 PrintService.Print(eigeneEANViewModel.Record.GetTextValue("EAN", ""), "EANEtikett.lbx", new Dictionary<string, string>
                 {
                     ["Barcode"] = eigeneEANViewModel.Record.GetTextValue("EAN", "")
                 }, count);
             }
         }
-        /// <summary>
-        /// Builds a 13-digit code: "2", the value padded to 11 digits, then the check digit.
-        /// Example: 688 → "200000006880" + "9". Values with more than 11 digits would give a
-        /// longer, invalid code.
-        /// </summary>
-        private string GenerateEan13(int value)
-        {
-            string sixtyBit = value.ToString();
-            // 1. Base 12 digits → 2 + 11 digits (filled up with zeros+) = 12 digits (last digit is checksum)
-            string ean12 = "2" + sixtyBit.PadLeft(11, '0');
-
-            // 2. Checksum
-            int checksum = CalculateEan13Checksum(ean12);
-
-            return ean12 + checksum.ToString();
-        }
-        /// <summary>
-        /// Weights digits 1,3,1,3… from the left and returns the digit that lifts the sum to a
-        /// multiple of 10. For "200000006880": 2+0+0+0+0+0+0+18+8+24+8+0 = 60? No: sum 41, result
-        /// 9.
-        /// </summary>
-        private int CalculateEan13Checksum(string ean12)
-        {
-            int sum = 0;
-            for (int i = 0; i < 12; i++)
-            {
-                int digit = int.Parse(ean12[i].ToString());
-                sum += (i % 2 == 0) ? digit : digit * 3; // even → ×1, odd → ×3
-            }
-            return (10 - (sum % 10)) % 10; // modulo 10
-        }
-
         private void dataGrid_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             if (dataGrid.SelectedItem is not null && dataGrid.Columns.Count > 1)

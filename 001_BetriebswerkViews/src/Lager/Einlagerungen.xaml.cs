@@ -6,7 +6,6 @@ using System.Windows.Input;
 using Betriebswerk.Views.Loks.Data;
 using Shared;
 using Shared.Database;
-using Shared.Print;
 using Shared.Views;
 
 namespace Betriebswerk.Views.Lager
@@ -189,7 +188,7 @@ namespace Betriebswerk.Views.Lager
           
           // Plain items open the storage entry editor; locomotives open the locomotive editor on
           // the related record.
-          switch (einlagerung.GetRecord().GetTextValue("Typ", ""))
+          switch (einlagerung.Gegenstand?.Typ)
           {
             case "Gegenstand":       
               EinlagerungBearbeiten.ShowDialog(this, einlagerung.Record);

@@ -79,14 +79,14 @@ namespace Betriebswerk.Views.Lager
 			if (selectedCamera == "")
 			{
 				MessageBox.Show(this, "Keine Kamera gewählt!");
-				Main.GetInstance(Owner, (typeof(LagerModule).FullName ?? "")).ShowDialog();
+				Main.GetInstance(Owner, typeof(LagerModule).Name).ShowDialog();
 				Close();
 				return;
 			}
 
 			Nummer.Focus();
 
-			foreach (Record inhaltstyp in (await Database.LoadRecords("Inhaltstyp", null, "Name", Database.ASC)).Values)
+			foreach (Record inhaltstyp in (await Database.LoadRecords("Inhaltstyp", null, "Name", Database.ASC, Database.Text)).Values)
 				InhaltstypComboBox.Items.Add(inhaltstyp.GetTextValue("Name", ""));
 
 			// In dev mode an empty field is prefilled so a test box loads at once; the "Box#"

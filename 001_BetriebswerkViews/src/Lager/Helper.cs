@@ -16,6 +16,9 @@ namespace Betriebswerk.Views.Lager
 			Record? einlagerung = gegenstand.GetRelationValue("Einlagerung-" + lagerort);
 			if (einlagerung == null)
 			{
+				// A new item is saved first, so the booking refers to its Id.
+				if (gegenstand.Id == "")
+					await Database.SaveRecord(gegenstand);
 				einlagerung = new Record("Einlagerung");
 				einlagerung.SetValue("Gegenstand", new LazyRecord("Gegenstand", gegenstand.Id, ""));
 				string[] teile = lagerort.Split("#");
@@ -58,6 +61,50 @@ namespace Betriebswerk.Views.Lager
 				return true;
 			}
 			return false;
+		}
+
+		/// <summary>
+		/// Moves a quantity of an item from one place to another (Umlagern); returns false and moves
+		/// nothing when the first place holds less.
+		/// </summary>
+		public static async Task<bool> GegenstandUmlagern(Record gegenstand, string von, string nach, int menge)
+		{
+			if (!await GegenstandAuslagern(gegenstand, von, menge))
+				return false;
+			await GegenstandEinlagern(gegenstand, nach, menge);
+			return true;
+		}
+
+		/// <summary>
+		/// Builds a 13-digit code: "2", the value padded to 11 digits, then the check digit.
+		/// Example: 688 → "200000000688" + "8". Values with more than 11 digits would give a
+		/// longer, invalid code.
+		/// </summary>
+		public static string GenerateEan13(int value)
+		{
+			string sixtyBit = value.ToString();
+			// 1. Base 12 digits → 2 + 11 digits (filled up with zeros+) = 12 digits (last digit is checksum)
+			string ean12 = "2" + sixtyBit.PadLeft(11, '0');
+
+			// 2. Checksum
+			int checksum = CalculateEan13Checksum(ean12);
+
+			return ean12 + checksum.ToString();
+		}
+		/// <summary>
+		/// Weights digits 1,3,1,3… from the left and returns the digit that lifts the sum to a
+		/// multiple of 10. For "200000000688": 2 + 6×3 + 8 + 8×3 = 52, result
+		/// 8.
+		/// </summary>
+		private static int CalculateEan13Checksum(string ean12)
+		{
+			int sum = 0;
+			for (int i = 0; i < 12; i++)
+			{
+				int digit = int.Parse(ean12[i].ToString());
+				sum += (i % 2 == 0) ? digit : digit * 3; // even → ×1, odd → ×3
+			}
+			return (10 - (sum % 10)) % 10; // modulo 10
 		}
 
 		public static void FocusField(TextBox field)

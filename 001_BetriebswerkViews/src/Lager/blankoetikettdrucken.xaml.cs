@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
 using Shared;
-using Shared.Form.Fields;
 using Shared.Views;
 using Shared.Views;
 

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
-using Betriebswerk.Printing;
 using Shared;
 using Shared.Database;
 using Shared.Views;

@@ -19,18 +19,19 @@ namespace Betriebswerk.Views.Lager
         public string Settings_Camera = "Camera";
 
         /// <summary>
-        /// The label generator program the print queue starts, and the printer name it is given.
+        /// The label generator program the print queue starts, and the printer name it is given. These
+        /// keys are constants, so PrintService and the EAN providers read them without the settings tab.
         /// </summary>
-        public string Settings_Etikettengenerator = "Etikettengenerator";
-        public string Settings_Etikettendrucker = "Etikettendrucker";
+        public const string Settings_Etikettengenerator = "Etikettengenerator";
+        public const string Settings_Etikettendrucker = "Etikettendrucker";
 
         /// <summary>
         /// Address of each EAN lookup service; "{ean}" in it is replaced by the EAN, else the EAN is
         /// appended.
         /// </summary>
-        public string Settings_EANSeyfried = "EANSeyfried";
-        public string Settings_EANElriwa = "EANElriwa";
-        public string Settings_EANSearch = "EANSearch";
+        public const string Settings_EANSeyfried = "EANSeyfried";
+        public const string Settings_EANElriwa = "EANElriwa";
+        public const string Settings_EANSearch = "EANSearch";
 
         private static LagerModule _lager;
 

@@ -24,9 +24,8 @@ namespace Betriebswerk.Views.Lager
 
         public static PrintJob CreateJob(string jobName, string template, Dictionary<string, string> values, int copies = 1)
         {
-            var lager = LagerModule.GetInstance();
-            return new PrintJob(SettingsStore.GetStringValue(lager.Settings_Etikettengenerator),
-                SettingsStore.GetStringValue(lager.Settings_Etikettendrucker), template, jobName, values, copies);
+            return new PrintJob(SettingsStore.GetStringValue(LagerModule.Settings_Etikettengenerator),
+                SettingsStore.GetStringValue(LagerModule.Settings_Etikettendrucker), template, jobName, values, copies);
         }
 
         /// <summary>

@@ -50,7 +50,7 @@ namespace Betriebswerk.Views.Lager.EANProvider
     /// </summary>
     public class Seyfried : HttpEANProvider
     {
-        protected override string GetSettingsKey() => LagerModule.GetInstance().Settings_EANSeyfried;
+        protected override string GetSettingsKey() => LagerModule.Settings_EANSeyfried;
     }
 
     /// <summary>
@@ -58,7 +58,7 @@ namespace Betriebswerk.Views.Lager.EANProvider
     /// </summary>
     public class ElriwaEANProvider : HttpEANProvider
     {
-        protected override string GetSettingsKey() => LagerModule.GetInstance().Settings_EANElriwa;
+        protected override string GetSettingsKey() => LagerModule.Settings_EANElriwa;
     }
 
     /// <summary>
@@ -66,6 +66,6 @@ namespace Betriebswerk.Views.Lager.EANProvider
     /// </summary>
     public class EANSearchProvider : HttpEANProvider
     {
-        protected override string GetSettingsKey() => LagerModule.GetInstance().Settings_EANSearch;
+        protected override string GetSettingsKey() => LagerModule.Settings_EANSearch;
     }
 }

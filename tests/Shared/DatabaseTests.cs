@@ -68,6 +68,7 @@ namespace Tests.Shared
         public async Task VersionInstancesBackupAndRestore()
         {
             using var db = new TestDatabase();
+            Assert.Null(await Db.GetVersion());
             await Db.SetVersion(new Version(1, 2, 3));
             Assert.Equal(new Version(1, 2, 3), await Db.GetVersion());
             Assert.Equal(new Version(1, 2), Db.ParseSimple("v1.2+abc"));

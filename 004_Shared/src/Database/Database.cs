@@ -253,9 +253,13 @@ public class Database : IOnStartupInitializationComponent
         return Version.Parse(input.TrimStart('v').Split('+')[0]);
     }
 
+    /// <summary>
+    /// Null for an instance that holds no version yet (a new one holds its name until the Updater
+    /// sets a version).
+    /// </summary>
     public static async Task<Version> GetVersion()
     {
-        return ParseSimple(await _driver.GetVersion());
+        return Version.TryParse((await _driver.GetVersion()).TrimStart('v').Split('+')[0], out Version version) ? version : null;
     }
 
     public static async Task SetVersion(Version version)

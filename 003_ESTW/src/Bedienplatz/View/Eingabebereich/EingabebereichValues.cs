@@ -125,11 +125,11 @@ public class EingabebereichValues : INotifyPropertyChanged {
         // The line is always rebuilt from scratch: the start name plus "." for train routes or "-"
         // otherwise, then the target name and an optional D-Weg suffix.
         AppendEingabeZeile(
-            startSignal.GetElementName(false) + (FahrstrassenTyp == AuswahlStatus.Fahrstrasse ? "." : "-"), true);
+            await startSignal.GetElementName(false) + (FahrstrassenTyp == AuswahlStatus.Fahrstrasse ? "." : "-"), true);
 
         if (zielSignal != null) {
             if (dweg != null) {
-                AppendEingabeZeile(zielSignal.GetElementName(false) + dweg, false);
+                AppendEingabeZeile(await zielSignal.GetElementName(false) + dweg, false);
             } else {
                 AppendEingabeZeile(await zielSignal.GetElementName(false), false);
             }

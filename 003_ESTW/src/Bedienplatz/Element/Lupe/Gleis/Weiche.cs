@@ -1059,11 +1059,11 @@ namespace ESTW.Bedienplatz.Element.Lupe.Gleis
         public override async void SendZustand(ReceiverCollection receiver, Record aktuellerZustand)
         {
             var elementName = await GetElementName(false);
-            // Three messages are sent in this order. Flankenschutz and FahrtrasseZustandOption are
-            // sent as 1 or 0, and option 1 reports a pending switch move.
+            // Three messages are sent in this order. Flankenschutz and Umgestellt (the position the
+            // UZ set) are sent as 1 or 0.
             receiver.Send("STATUS " + elementName + " " + aktuellerZustand.GetTextValue("FahrtrasseZustand"));
             receiver.Send("WFS " + elementName + " " + (aktuellerZustand.GetBoolValue("Flankenschutz") ? "1" : "0"));
-            receiver.Send("WU " + elementName + " " + (aktuellerZustand.GetNumberValue("FahrtrasseZustandOption", 0) == 1 ? "1" : "0"));
+            receiver.Send("WU " + elementName + " " + (aktuellerZustand.GetBoolValue("Umgestellt", false) ? "1" : "0"));
         }
     }
 }

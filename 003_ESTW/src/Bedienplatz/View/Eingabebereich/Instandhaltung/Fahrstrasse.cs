@@ -25,8 +25,9 @@ namespace ESTW.Bedienplatz.View.Eingabebereich.Instandhaltung {
         }
 
         protected override string GetBaseRecordName(Record record) {
-            // The label is start signal name and target element joined by a dot, e.g. "10F2.10F4".
-            return SelectedSignal?.GetElementName() + "." + record.GetTextValue("ZielElement", "");
+            // The label is start and target element joined by a dot, e.g. "10F2.10F4"; the start
+            // is the selected signal's name (IsBaseRecord).
+            return record.GetTextValue("StartElement", "") + "." + record.GetTextValue("ZielElement", "");
         }
 
         public override void SelectSignal(SignalInterface selectedSignal) {

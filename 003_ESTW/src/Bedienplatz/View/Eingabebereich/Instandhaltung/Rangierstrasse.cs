@@ -26,7 +26,7 @@ namespace ESTW.Bedienplatz.View.Eingabebereich.Instandhaltung {
 
         protected override string GetBaseRecordName(Record record) {
             // The label joins start and target with a dash, unlike the dot used for train routes.
-            return SelectedSignal.GetElementName() + "-" + record.GetTextValue("ZielElement", "");
+            return record.GetTextValue("StartElement", "") + "-" + record.GetTextValue("ZielElement", "");
         }
 
         public override void SelectSignal(SignalInterface selectedSignal) {

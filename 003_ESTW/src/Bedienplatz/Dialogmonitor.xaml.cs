@@ -61,17 +61,26 @@ namespace ESTW.Bedienplatz
                 // before InitMonitorMenüs has assigned them passes null lists to
                 // UpdateMonitorMenuSelection.
                 MonitorManager.GetInstance().ErstelleBildschirme(UpdateMonitorSelection);
-                await Aufruesten();
+                // Without Monitor records there is nothing to show the Lupen on: the station stays
+                // abgerüstet, so the Monitorübersicht can create them (read at the next start).
+                if (MonitorManager.GetInstance().GetMonitore().Count > 0)
+                {
+                    await Aufruesten();
+                }
             }, System.Windows.Threading.DispatcherPriority.Render);
         }
 
         private async void OnClosing(object? sender, System.ComponentModel.CancelEventArgs e)
         {
-            // Once Aufruesten has set _aufgeruestet, every close request is cancelled; the flag is
-            // never set in this class, so closing currently always proceeds.
+            // Once Aufruesten has set _aufgeruestet, every close request is cancelled. A closed
+            // window cannot be shown again, so the next GetInstance makes a new one.
             if (_aufgeruestet)
             {
                 e.Cancel = true;
+            }
+            else
+            {
+                _instance = null;
             }
         }
 
@@ -262,14 +271,14 @@ namespace ESTW.Bedienplatz
             await InitClient();
            
             // Shows Lupe1 on the first monitor in the list. If that record is the First monitor,
-            // ShowOnBildSchirm finds no Bildschirm and only logs. An empty monitor list throws
-            // here.
+            // ShowOnBildSchirm finds no Bildschirm and only logs.
             MonitorManager.GetInstance().ShowOnBildSchirm(MonitorManager.GetInstance().GetMonitore()[0], (await Database.LoadRecord("Lupe", "Lupe1")));
             
             // Queues an initial LOADSTATE#0 input and processes it at once, after the client was
             // started.
             EingabebereichValues.GetInstance().AppendEingabeZeile("LOADSTATE#0", true);
             EingabebereichValues.GetInstance().Verarbeiten();
+            _aufgeruestet = true;
         }
 
 

@@ -8,8 +8,8 @@ using System.Windows.Threading;
 namespace ESTW.Tool
 {
     /// <summary>
-    /// One connection per process. Messages are parsed on the UI thread of the first screen passed
-    /// in.
+    /// One connection per process. Messages are parsed on the UI thread and shown on the screen
+    /// passed in last (the Debug window makes a new one each time the test panel is opened).
     /// </summary>
     public class BelegtMeldenClient
     {
@@ -33,6 +33,7 @@ namespace ESTW.Tool
             {
                 _instance = new BelegtMeldenClient(bildschirm);
             }
+            _instance._bildschirm = bildschirm;
             return _instance;
         }
 

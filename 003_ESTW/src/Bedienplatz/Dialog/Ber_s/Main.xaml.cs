@@ -67,7 +67,7 @@ namespace ESTW.Bedienplatz.Dialog.BerÜs
         public event EventHandler? EditClosed;
 
         /// <summary>
-        /// One dialog per process. The owner from the first call stays for later calls.
+        /// One dialog at a time. The owner from its first call stays for later calls.
         /// </summary>
         private static Main? _instance;
 
@@ -99,13 +99,14 @@ namespace ESTW.Bedienplatz.Dialog.BerÜs
         private void Lupen_Closing(object? sender, System.ComponentModel.CancelEventArgs e)
         {
             Tool.Debug.WriteLine("Lupen_Closing");
+            // A closed window cannot be shown again: the next GetInstance makes a new one.
+            _instance = null;
             Save();
             EditClosed?.Invoke(this, EventArgs.Empty);
         }
 
         public static Main GetInstance(Window owner)
         {
-            // Returns the same instance even after the window has closed.
             _instance ??= new Main(owner);
             return _instance;
         }

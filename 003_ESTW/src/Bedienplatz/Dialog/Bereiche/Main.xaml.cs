@@ -78,7 +78,7 @@ namespace ESTW.Bedienplatz.Dialog.Bereiche
         public ObservableCollection<BereichViewModel> DataRows { get; set; }
 
         /// <summary>
-        /// One dialog per process. The owner from the first call is kept.
+        /// One dialog at a time. The owner from its first call is kept.
         /// </summary>
         private static Main? _instance;
 
@@ -111,11 +111,12 @@ namespace ESTW.Bedienplatz.Dialog.Bereiche
         private void Lupen_Closing(object? sender, System.ComponentModel.CancelEventArgs e)
         {
             Tool.Debug.WriteLine("Lupen_Closing");
+            // A closed window cannot be shown again: the next GetInstance makes a new one.
+            _instance = null;
         }
 
         public static Main GetInstance(Window owner)
         {
-            // Returns the same instance even after the window has closed.
             _instance ??= new Main(owner);
             return _instance;
         }

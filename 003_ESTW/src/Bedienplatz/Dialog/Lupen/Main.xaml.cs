@@ -71,8 +71,8 @@ namespace ESTW.Bedienplatz.Dialog.Lupen
         public event EventHandler? EditClosed;
 
         /// <summary>
-        /// Only one dialog per process. The owner passed on the first call stays the owner for
-        /// every later call.
+        /// Only one dialog at a time. The owner passed on its first call stays the owner for every
+        /// later call while it is open.
         /// </summary>
         private static Main? _instance;
 
@@ -106,13 +106,14 @@ namespace ESTW.Bedienplatz.Dialog.Lupen
         private void Lupen_Closing(object? sender, System.ComponentModel.CancelEventArgs e)
         {
             Tool.Debug.WriteLine("Lupen_Closing");
+            // A closed window cannot be shown again: the next GetInstance makes a new one.
+            _instance = null;
             Save();
             EditClosed?.Invoke(this, EventArgs.Empty);
         }
 
         public static Main GetInstance(Window owner)
         {
-            // After the window has been closed, the same instance is still returned.
             _instance ??= new Main(owner);
             return _instance;
         }

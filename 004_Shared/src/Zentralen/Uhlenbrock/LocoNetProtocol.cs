@@ -27,6 +27,7 @@ namespace Shared.Zentralen.Uhlenbrock
         public event EventHandler<TrainSpeedChangeArgs>? TrainSpeedChange;
         public event EventHandler<TrainFunctionChangeArgs>? TrainFunctionChange;
         public event EventHandler<TurnoutChangedArgs>? TurnoutChanged;
+        // The events above are raised on the UI thread (EventHelper); the cab window listens.
 
         protected abstract void SendRawData(byte[] data);
 
@@ -89,10 +90,10 @@ namespace Shared.Zentralen.Uhlenbrock
             
             // An address with no known direction defaults to forward, matching GetTrainDirection.
             bool forward = _trainDirections.TryGetValue(Adresse, out var dir) ? dir : true;
-            // Keeps bits 0..4 (F0-F4) from the stored slot and rebuilds bit 5 (direction). For
-            // example, stored 0x3F & 0x1F = 0x1F, and forward gives 0x3F.
+            // Keeps bits 0..4 (F0-F4) from the stored slot and rebuilds bit 5 (direction, set for
+            // reverse). For example, stored 0x3F & 0x1F = 0x1F, and reverse gives 0x3F.
             byte dirf = (byte)(currentData[6] & 0x1F);
-            if (forward)
+            if (!forward)
                 dirf |= 0x20;
 
             // Starts from the last slot frame received or sent, so fields that are not touched
@@ -113,7 +114,7 @@ namespace Shared.Zentralen.Uhlenbrock
             // Stores the written frame as the new slot state so that later speed, direction and
             // function writes build on it without waiting for a read-back.
             _slotData[slot] = frame;
-            TrainSpeedChange?.Invoke(this, new TrainSpeedChangeArgs(Adresse, Speed, forward));
+            EventHelper.InvokeOnUIThread(() => TrainSpeedChange?.Invoke(this, new TrainSpeedChangeArgs(Adresse, Speed, forward)));
     
             await Task.Delay(100);
         }
@@ -139,7 +140,7 @@ namespace Shared.Zentralen.Uhlenbrock
             }
 
             byte dirf = (byte)(currentData[6] & 0x1F);
-            if (forward)
+            if (!forward)
                 dirf |= 0x20;
 
             byte[] frame = (byte[])currentData.Clone();
@@ -154,7 +155,7 @@ namespace Shared.Zentralen.Uhlenbrock
             Console.WriteLine($"[LocoNet] Richtung für Lok {Adresse} (Slot {slot}) = {(forward ? "Vorwärts" : "Rückwärts")}");
     
             _slotData[slot] = frame;
-            TrainDirectionChange?.Invoke(this, new TrainDirectionChangeArgs(Adresse, forward));
+            EventHelper.InvokeOnUIThread(() => TrainDirectionChange?.Invoke(this, new TrainDirectionChangeArgs(Adresse, forward)));
     
             await Task.Delay(50);
         }
@@ -237,14 +238,14 @@ namespace Shared.Zentralen.Uhlenbrock
             }
             else if (functionNumber >= 5 && functionNumber <= 8)
             {
-                // F5-F8: SND Bits 0-3 (Byte 8)
+                // F5-F8: SND Bits 0-3 (Byte 10)
                 int bitPosition = functionNumber - 5;  // F5→0, F6→1, F7→2, F8→3
                 byte mask = (byte)(1 << bitPosition);
         
                 if (state)
-                    frame[8] |= mask;
+                    frame[10] |= mask;
                 else
-                    frame[8] &= (byte)~mask;
+                    frame[10] &= (byte)~mask;
             }
             else
             {
@@ -261,7 +262,7 @@ namespace Shared.Zentralen.Uhlenbrock
             Console.WriteLine($"[LocoNet] Funktion F{functionNumber} für Lok {Adresse} (Slot {slot}) = {(state ? "EIN" : "AUS")}");
     
             _slotData[slot] = frame;
-            TrainFunctionChange?.Invoke(this, new TrainFunctionChangeArgs(Adresse, functionNumber, state));
+            EventHelper.InvokeOnUIThread(() => TrainFunctionChange?.Invoke(this, new TrainFunctionChangeArgs(Adresse, functionNumber, state)));
     
             await Task.Delay(50);
         }
@@ -646,7 +647,7 @@ namespace Shared.Zentralen.Uhlenbrock
             // Same 7-bit split as the request, so the reply matches the pending request keyed by
             // this address.
             int dccAddress = (addrHigh << 7) | addrLow;
-            bool isForward = (dirf & 0x20) != 0;
+            bool isForward = (dirf & 0x20) == 0;
             
             lock (_sync)
             {
@@ -708,7 +709,7 @@ namespace Shared.Zentralen.Uhlenbrock
             frame.Add(chk);
             SendFrame(frame);
             Console.WriteLine("[LocoNet] Power ON gesendet");
-            PowerStateChange?.Invoke(this, new PowerStateChangeArgs(true));
+            EventHelper.InvokeOnUIThread(() => PowerStateChange?.Invoke(this, new PowerStateChangeArgs(true)));
         }
 
         public void PowerOff()
@@ -721,7 +722,7 @@ namespace Shared.Zentralen.Uhlenbrock
             frame.Add(chk);
             SendFrame(frame);
             Console.WriteLine("[LocoNet] Power OFF gesendet");
-            PowerStateChange?.Invoke(this, new PowerStateChangeArgs(false));
+            EventHelper.InvokeOnUIThread(() => PowerStateChange?.Invoke(this, new PowerStateChangeArgs(false)));
         }
 
         /// <summary>
@@ -744,11 +745,10 @@ namespace Shared.Zentralen.Uhlenbrock
             byte addrLow  = (byte)(addrNum & 0x7F);
             byte addrHigh = (byte)((addrNum >> 7) & 0x0F);
 
-            // DXC-Hardware: closed=true -> Bit gesetzt -> zeigt Weiche als "geschlossen/geradeaus" an
             bool on = closed;
-            // 0x08 turns the output on and 0x10 selects the closed direction. The second frame
-            // repeats the direction without 0x08 to turn the output off.
-            byte sw2On = (byte)(addrHigh | (on ? 0x10 : 0x00) | 0x08);
+            // 0x10 turns the output on and 0x20 selects the closed direction. The second frame
+            // repeats the direction without 0x10 to turn the output off.
+            byte sw2On = (byte)(addrHigh | (on ? 0x20 : 0x00) | 0x10);
 
             var frameOn = new List<byte>
             {
@@ -760,9 +760,9 @@ namespace Shared.Zentralen.Uhlenbrock
 
             Console.WriteLine($"[LocoNet] Weichenbefehl ON: Addr={turnoutNumber}, Zustand={(closed ? "CLOSED/GERADE" : "THROWN/ABZWEIG")}");
             SendFrame(frameOn);
-            TurnoutChanged?.Invoke(this, new TurnoutChangedArgs(turnoutNumber, closed));
+            EventHelper.InvokeOnUIThread(() => TurnoutChanged?.Invoke(this, new TurnoutChangedArgs(turnoutNumber, closed)));
 
-            byte sw2Off = (byte)(addrHigh | (on ? 0x10 : 0x00));
+            byte sw2Off = (byte)(addrHigh | (on ? 0x20 : 0x00));
 
             var frameOff = new List<byte>
             {

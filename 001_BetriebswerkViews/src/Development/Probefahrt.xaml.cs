@@ -9,7 +9,6 @@ using Betriebswerk.Views.Loks.Tools;
 using Shared;
 using Shared.TrainControl;
 using Shared.Zentralen.Events;
-using Shared.Zentralen.Utils;
 using Window = System.Windows.Window;
 
 namespace Betriebswerk.Views.Development
@@ -29,11 +28,11 @@ namespace Betriebswerk.Views.Development
             Loaded += OnLoadedLocal;
         }
 
-        public static void ShowDialog(Window owner, string? lok = null)
+        public static async void ShowDialog(Window owner, string? lok = null)
         {
 
             var window = new Probefahrt(owner);
-            window.InitLok(lok);
+            await window.InitLok(lok);
 
             window.Title = "Probefahrt Lok " + window.vehicle.GetRecord()?.Id;
             window.ShowDialog();
@@ -271,6 +270,8 @@ namespace Betriebswerk.Views.Development
             Logger.LogInfo(this, $"Endposition (berechnet): {controller.GetCurrentPositionMm():F1} mm",
                 "ProbefahrtDurchfuehren");
             Logger.LogInfo(this, $"Zielposition war: {distanz_mm} mm", "ProbefahrtDurchfuehren");
+            vehicle.GetRecord().SetValue(Shared.TrainControl.RollingStock.Locomotive.LastProbefahrt, DateTime.Now.ToString());
+            await Shared.Database.Database.SaveRecord(vehicle.GetRecord());
 
             MessageBox.Show(this,
                 $"Fahrt beendet!\n\nBerechnete Position: {controller.GetCurrentPositionMm():F1} mm\nZiel: {distanz_mm} mm",

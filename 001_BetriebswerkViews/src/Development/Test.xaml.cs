@@ -22,14 +22,24 @@ public partial class Test : LokMessen
         Loaded += OnLoadedLocal;
     }
 
-    public static void ShowDialog(Window owner, string lok=null)
+    public static async void ShowDialog(Window owner, string lok=null)
     {
 
         var window = new Test(owner);
-        window.InitLok(lok);
+        await window.InitLok(lok);
 
         window.Title = "Probefahrt Lok " + window.vehicle.GetRecord()?.Id;
         window.ShowDialog();
+    }
+
+    /// <summary>
+    /// A measuring system without a callback: it only tracks the sensors and drives the vehicle to
+    /// the start or stop track.
+    /// </summary>
+    protected override async Task InitMesssystem()
+    {
+        Messsystem = new Loks.Tools.Messsysteme.Callback(this, _zentraleFahren, _zentraleRueckmelden, null, vehicle);
+        await Messsystem.InitMesssystem();
     }
 
     private async void OnLoadedLocal(object sender, EventArgs e)

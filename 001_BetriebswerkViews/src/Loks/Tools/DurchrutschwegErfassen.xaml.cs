@@ -17,11 +17,6 @@ public partial class DurchrutschwegErfassen : MessenBase
     {
         InitializeComponent();
 
-        // Index 1 of the measuring steps becomes the slow speed, so the list needs at least two
-        // entries.
-        SlowDownSpeed = vehicle.GetFahrstufenMessen()[1];
-        Title = $"Durchrutschweg erfassen Lok {vehicle.GetAdresse()}";
-
         Loaded += OnLoadedLocal;
     }
 
@@ -30,8 +25,10 @@ public partial class DurchrutschwegErfassen : MessenBase
     {
         var instance = new DurchrutschwegErfassen(owner);
         await instance.InitLok(lok);
-        // Overwrites the title set in the constructor now that the record is loaded.
-        instance.Title = "Probefahrt Lok " + instance.vehicle.GetRecord()?.Id;
+        // Index 1 of the measuring steps becomes the slow speed, so the list needs at least two
+        // entries.
+        instance.SlowDownSpeed = instance.vehicle.GetFahrstufenMessen()[1];
+        instance.Title = $"Durchrutschweg erfassen Lok {instance.vehicle.GetAdresse()}";
         instance.ShowDialog();
     }
 

@@ -29,7 +29,7 @@ namespace Betriebswerk.Views.Loks.Tools
         public void SetMesswert(int index, int value)
         {
             // Pads with zeros up to index so a repetition can be written out of order; e.g. index
-            // 2 on an empty list adds three entries, and the padding zeros count in the average.
+            // 2 on an empty list adds three entries. Repetitions count from 1, Werte[0] is unused.
             while (Werte.Count <= index)
                 Werte.Add(0);
 
@@ -55,12 +55,11 @@ namespace Betriebswerk.Views.Loks.Tools
             _differenz = _hoechster - _niedrigster;
             OnPropertyChanged(nameof(Differenz));
 
-            // Integer average over all stored values, truncated; e.g. values 7 and 8 give 7.
-            // Werte.Count is at least index + 1 here, so the division never divides by zero.
+            // Integer average over the repetitions 1..index, truncated; e.g. values 7 and 8 give 7.
             _durchschnitt = 0;
-            foreach (var t in Werte)
+            foreach (var t in Werte.Skip(1))
                 _durchschnitt += t;
-            _durchschnitt /= Werte.Count;
+            _durchschnitt /= Werte.Count - 1;
             OnPropertyChanged(nameof(Durchschnitt));
         }
 

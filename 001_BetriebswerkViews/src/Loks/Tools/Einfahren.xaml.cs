@@ -3,7 +3,6 @@ using Shared.TrainControl;
 using Shared.TrainControl.RollingStock;
 using System.Windows;
 using System.Windows.Controls;
-using static Shared.SmartCards.SmartCard;
 
 namespace Betriebswerk.Views.Loks.Tools
 {
@@ -110,11 +109,10 @@ namespace Betriebswerk.Views.Loks.Tools
             int gesamtZeit = richtungTimeSecs * 2;
 
             int fahrstufen = vehicle.GetDecoder().GetFahrstufen();
-            // Time per step is divided by all decoder steps, while the loop only visits every
-            // fourth step; e.g. 28 steps give 64 s per step and 7 visited steps, so one direction
-            // lasts 448 s rather than 1800 s and the countdown never reaches zero.
-            int timePerFahrstufe = richtungTimeSecs / fahrstufen;
+            // The time of a direction is shared by the visited steps (every fourth); e.g. 28
+            // steps visit 7, 257 s each.
             int anzahlFahrstufen = ((vehicle.GetDecoder().GetFahrstufen() - 4) / 4) + 1;
+            int timePerFahrstufe = richtungTimeSecs / anzahlFahrstufen;
             int vergangenGesamt = 0;
 
             Console.WriteLine($"[StarteEinfahren] timePerFahrstufe={timePerFahrstufe}, anzahlFahrstufen={anzahlFahrstufen}, gesamtZeit={gesamtZeit}");

@@ -1,14 +1,9 @@
 using Betriebswerk.Views.Loks.Tools.Messsysteme;
 using Shared;
 using Shared.Database;
-using Shared.Database.Records;
 using Shared.Form;
-using Shared.Model;
-using Shared.Protocols;
 using Shared.Settings;
-using Shared.SmartCards;
 using Shared.TrainControl;
-using Shared.TrainControl.Protocol;
 using Shared.TrainControl.RollingStock;
 using System.Diagnostics.CodeAnalysis;
 using System.Text;
@@ -28,7 +23,6 @@ namespace Betriebswerk.Views.Loks.Tools
             // Assigned after InitializeComponent; what MessenBase does with it is set in the base
             // class.
             SlowDownSpeed = 10;
-            Title = $"Einmessen Lok {vehicle.GetAdresse()}";
 
             Loaded += OnLoadedLocal;
         }
@@ -37,7 +31,7 @@ namespace Betriebswerk.Views.Loks.Tools
         {
             var instance = new Einmessen(owner);
             await instance.InitLok(lok);
-            instance.Title = "Probefahrt Lok " + instance.vehicle.GetRecord()?.Id;
+            instance.Title = $"Einmessen Lok {instance.vehicle.GetAdresse()}";
             instance.ShowDialog();
         }
 

@@ -16,7 +16,7 @@ namespace Betriebswerk.Views.Loks.Tools
         /// Created in InitMesssystem after the command stations are initialised; stays null if
         /// loading fails, so every use depends on OnLoadedLocal having succeeded.
         /// </summary>
-        private Einmessen _messsystem;
+        private Messsysteme.Einmessen _messsystem;
         /// <summary>
         /// Speed step under test while searching the minimum; kept between 1 and the decoder's step
         /// count by the Stufe buttons and returned through GetFahrstufe.
@@ -81,7 +81,7 @@ namespace Betriebswerk.Views.Loks.Tools
         }
         protected override async Task InitMesssystem()
         {
-            _messsystem = new Einmessen(this, _zentraleFahren, _zentraleRueckmelden, SensorControl, vehicle);
+            _messsystem = new Messsysteme.Einmessen(this, _zentraleFahren, _zentraleRueckmelden, SensorControl, vehicle);
             await _messsystem.InitMesssystem();
         }
         public override int GetFahrstufe()

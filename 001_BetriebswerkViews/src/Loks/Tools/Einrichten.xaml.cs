@@ -1,5 +1,6 @@
 using System.Windows;
 using System.Windows.Input;
+using Betriebswerk.Views.Development;
 using Betriebswerk.Views.Loks.Data;
 using Shared;
 using Shared.TrainControl.RollingStock;

@@ -70,10 +70,10 @@ public abstract class Base
     /// </summary>
     public async Task<bool> InitMesssystem()
     {
-        await InitRueckmelder();
+        // Without a configured occupancy query there is nothing to wait for: the sensors report
+        // as they change.
+        if (!await InitRueckmelder()) return true;
         Logger.LogInfo(this, "Warte auf Belegtmelderabfrage");
-        // If the occupancy query type is not configured this source is never created, and awaiting
-        // it throws a NullReferenceException.
         await _initBelegtmelderTaskCompletionSource.Task;
         return true;
     }

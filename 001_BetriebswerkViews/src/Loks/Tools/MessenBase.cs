@@ -23,6 +23,7 @@ namespace Betriebswerk.Views.Loks.Tools
         protected TaskCompletionSource<bool>? MessungPausieren;
         private TaskCompletionSource<bool>? _abbruch;
         private readonly Dictionary<InterfaceMessungViewsModel, bool> _richtung = [];
+        private int _fahrstufe;
 
         protected MessenBase(Window owner) : base(owner)
         {
@@ -43,6 +44,14 @@ namespace Betriebswerk.Views.Loks.Tools
         protected abstract string GetFieldKey(int fahrstufe, bool vorwaerts, string name);
         protected abstract string GetFieldKeyWiederholung(int fahrstufe, bool vorwaerts, int wiederholung);
         protected abstract string GetCompletedKey();
+
+        /// <summary>
+        /// The step of the run in progress, which the measuring system reads.
+        /// </summary>
+        public override int GetFahrstufe()
+        {
+            return _fahrstufe;
+        }
 
         protected virtual List<int> GetMessStufen()
         {
@@ -242,6 +251,7 @@ namespace Betriebswerk.Views.Loks.Tools
         {
             await start;
             _vorwaerts = vorwaerts;
+            _fahrstufe = fahrstufe;
             bool ok = await Messung(fahrstufe, vorwaerts, messung, wiederholung);
             // No run is pending between two runs, so the measuring system only stops the vehicle.
             Messsystem.MessfahrtResult = null;

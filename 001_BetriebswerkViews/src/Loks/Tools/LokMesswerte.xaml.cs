@@ -16,13 +16,12 @@ namespace Betriebswerk.Views.Loks.Tools {
 		protected IPoweredRailVehicle vehicle;
 
 		/// <summary>
-		/// The getter reads from section "General", but the setter passes an empty section name.
-		/// Every tab change also writes the ini file to disk.
+		/// Kept in section "General". Every tab change also writes the ini file to disk.
 		/// </summary>
 		public int Tab {
 			get { return IniParser.GetInt("LoksMesswerte_Tab", 0, "General"); }
 			set {
-				IniParser.SetValue("LoksMesswerte_Tab", value, "");
+				IniParser.SetValue("LoksMesswerte_Tab", value, "General");
 				IniParser.SaveIniFile();
 			}
 		}

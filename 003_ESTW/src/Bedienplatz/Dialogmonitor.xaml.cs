@@ -322,8 +322,8 @@ namespace ESTW.Bedienplatz
             try
             {
                 Debug.WriteLine("Starte verbindung zum Server: ", "Dialogmonitor");
-                // Neither call is awaited, so the catch only sees synchronous exceptions, and HELO
-                // may be sent before the connection is up.
+                // Neither call is awaited, so the catch only sees synchronous exceptions; the HELO
+                // waits in SendAsync until the connection is up.
                 Client.ConnectAsync("127.0.0.1", 5000);
                 Client.SendAsync("BPHELO#001");
             }

@@ -147,7 +147,8 @@ namespace Shared.Zentralen.Uhlenbrock
 
         protected override void OnTrackFeedback(int contactAddress, bool isOccupied)
         {
-            Control.GetInstance(this).SetSensorStatus(contactAddress, isOccupied);
+            // Feedback arrives on the serial port's thread: the cab window is made and updated on the UI thread.
+            EventHelper.InvokeOnUIThread(() => Control.GetInstance(this).SetSensorStatus(contactAddress, isOccupied));
             base.OnTrackFeedback(contactAddress, isOccupied);
         }
 

@@ -37,11 +37,12 @@ namespace Shared.Views.Setup
             driver.SelectionChanged += (_, _) => ShowDriverForm();
             ShowDriverForm();
 
-            // ChooseInstance writes "Instance" and calls manager.InitModules, which rebuilds this form.
+            // ChooseInstance writes "Instance" and calls manager.InitModules, which rebuilds this form. It
+            // lists the instances of the chosen driver, so it opens only once a driver is chosen.
             var instance = new TextBox { IsReadOnly = true };
             instance.SetBinding(TextBox.TextProperty, FormHelper.GetInstance().GetBindingProperty("Instance"));
             FormHelper.GetInstance().AddUIElementWithCallbackButton(stackPanel, "Instanz:", instance, "Auswählen ...",
-                _ => ChooseInstance.Show(manager));
+                _ => { if (Helper.GetDriverInstance() != null) ChooseInstance.Show(manager); });
         }
     }
 }

@@ -1,4 +1,5 @@
 using Shared.Database;
+using Shared.Settings;
 using Xunit;
 using Db = Shared.Database.Database;
 using Record = Shared.Database.Record;
@@ -83,6 +84,11 @@ namespace Tests.Shared
             await Db.SaveRecord(lok.SetValue("Name", "neu"));
             await Db.RestoreBackup(new Version(1, 3), new Version(1, 2, 3));
             Assert.Equal("alt", (await Db.LoadRecord("Lok", "1")).GetTextValue("Name"));
+
+            // A database folder without an instance file (e.g. no instance chosen in the setup) holds no version yet.
+            IniParser.SetValue("Instance", "");
+            await db.Database.Initialize(db);
+            Assert.Null(await Db.GetVersion());
         }
     }
 }

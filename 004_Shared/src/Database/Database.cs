@@ -255,11 +255,11 @@ public class Database : IOnStartupInitializationComponent
 
     /// <summary>
     /// Null for an instance that holds no version yet (a new one holds its name until the Updater
-    /// sets a version).
+    /// sets a version; a folder without instance file holds none).
     /// </summary>
     public static async Task<Version> GetVersion()
     {
-        return Version.TryParse((await _driver.GetVersion()).TrimStart('v').Split('+')[0], out Version version) ? version : null;
+        return Version.TryParse((await _driver.GetVersion())?.TrimStart('v').Split('+')[0], out Version version) ? version : null;
     }
 
     public static async Task SetVersion(Version version)

@@ -204,8 +204,8 @@ namespace Shared.Database.Driver.Filesystem
 
         public async Task<string> GetVersion()
         {
-            // Throws if the instance file does not exist.
-            return File.ReadAllText(GetInstanceFile(), Encoding.UTF8);
+            // Null while the folder has no instance file (no instance chosen, no version set yet).
+            return File.Exists(GetInstanceFile()) ? File.ReadAllText(GetInstanceFile(), Encoding.UTF8) : null;
         }
 
 

@@ -24,7 +24,10 @@ namespace Shared.TrainControl
 
         public event PropertyChangedEventHandler PropertyChanged;
 
-        public int Adresse { get; }
+        /// <summary>
+        /// Settable because TrainControl binds it (and TrainNummer) two-way.
+        /// </summary>
+        public int Adresse { get; set; }
         public bool Vorwaerts { get; }
 
         public TrainUnit(int adresse, bool vorwaerts = true)
@@ -45,7 +48,7 @@ namespace Shared.TrainControl
             set { Set(ref _train, value); PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(nameof(TrainNummer))); UpdateLichter(); }
         }
 
-        public int? TrainNummer => _train?.Nummer;
+        public int? TrainNummer { get => _train?.Nummer; set { if (_train != null) _train.Nummer = value; } }
         public int UnitNummer { get => _unitNummer; set => Set(ref _unitNummer, value); }
         public bool FirstUnit { get => _firstUnit; set { Set(ref _firstUnit, value); UpdateLichter(); } }
         public bool LastUnit { get => _lastUnit; set { Set(ref _lastUnit, value); UpdateLichter(); } }

@@ -17,8 +17,6 @@ public class InstandhaltungAuftraegeViewModel : AbstractViewModel
 
     public string Lok
     {
-        // Reads the order record directly instead of the stored property, so a value set through
-        // the setter is not shown here.
         get => auftrag.GetTextValue("Lok");
         set => SetProperty(value);
     }

@@ -1,5 +1,5 @@
 // Stand-in for Xceed.Wpf.Toolkit.RangeSlider (the Extended WPF Toolkit is not served here): a small
-// working range slider of two thumbs on one track, with the members Probefahrt uses.
+// working range slider of two thumbs, one slider each, with the members Probefahrt uses.
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
@@ -37,14 +37,15 @@ namespace Xceed.Wpf.Toolkit
 
         public RangeSlider()
         {
-            var grid = new Grid();
-            grid.Children.Add(CreateThumb(LowerValueProperty, TickPlacementProperty));
-            grid.Children.Add(CreateThumb(HigherValueProperty, null));
-            Content = grid;
+            var panel = new StackPanel();
+            panel.Children.Add(CreateThumb(LowerValueProperty, TickPlacementProperty));
+            panel.Children.Add(CreateThumb(HigherValueProperty, null));
+            Content = panel;
         }
 
         /// <summary>
-        /// One slider per value, laid over each other; only the lower one draws the ticks.
+        /// One slider per value, one above the other so each can be dragged; only the lower one draws the
+        /// ticks.
         /// </summary>
         private Slider CreateThumb(DependencyProperty value, DependencyProperty ticks)
         {

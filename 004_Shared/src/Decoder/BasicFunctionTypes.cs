@@ -48,7 +48,7 @@ namespace Shared.Decoder
         {
             List<FunctionMapping> ret = new List<FunctionMapping>();
 
-            var functions = await Database.Database.LoadRecords("Funktion", null, null, "Name", Database.Database.ASC);
+            var functions = await Database.Database.LoadRecords("Funktion", null, "Name", Database.Database.ASC, Database.Database.Text);
 
             foreach(Record function in functions.Values)
             {

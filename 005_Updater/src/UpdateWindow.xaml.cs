@@ -282,7 +282,7 @@ private async void DownloadUpdate(ManifestEntry manifestEntry)
         
 
         if (IniParser.GetBool("Dev", false, "General")) {
-            IniParser.SetValue("Version",manifestEntry.Version, "");
+            IniParser.SetValue("Version",manifestEntry.Version, "General_Updater");
             IniParser.SaveIniFile();
         }
 
@@ -469,8 +469,11 @@ private async void DownloadUpdate(ManifestEntry manifestEntry)
 
                 if (result == MessageBoxResult.No) return;
 
-                LogMessage("Created Backup for " + databaseVersion?.ToString());
-                await Database.CreateBackup(databaseVersion);
+                if (databaseVersion != null)
+                {
+                    LogMessage("Created Backup for " + databaseVersion?.ToString());
+                    await Database.CreateBackup(databaseVersion);
+                }
 
                 LogMessage("Execute upgrade from " + databaseVersion?.ToString() + " to " + _localVersion?.ToString());
 
@@ -560,7 +563,7 @@ private async void DownloadUpdate(ManifestEntry manifestEntry)
         {
             Version v = Database.ParseSimple(t.Name.Replace("_", "."));
 
-            if (v >= from && v <= to) list.Add(v);
+            if ((includeFrom ? v >= from : v > from) && (includeTo ? v <= to : v < to)) list.Add(v);
         }
 
         list.Sort();

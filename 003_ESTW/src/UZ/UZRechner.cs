@@ -339,7 +339,7 @@ namespace ESTW.UZ
                         if (await FahrstrassenManager.GetInstance().IsLastGleis(feldElementZustand?.GetTextValue("StartSignal", ""), feldElementZustand?.GetTextValue("ZielSignal", ""), nachricht[1]))
                         {
                             Record? zielSignal = FeldElementeManager.GetInstance().GetFeldelementZustand(feldElementZustand?.GetTextValue("ZielSignal", ""));
-                            if (zielSignal?.GetNumberValue("HauptSignalbild", 2) == 2)
+                            if (zielSignal?.GetNumberValue("HauptSignalbild", 2) == 2 && FeldElementeManager.GetInstance().GetDWeg(zielSignal.GetTextValue("DwegZielSignal", "")) != null)
                             {
                                 void auflösen(object? state)
                                 {

@@ -193,6 +193,16 @@ namespace ESTW.Bedienplatz.Dialog.Lupen
 
         private void ShowLupe(Record lupe, string? type = null)
         {
+            // Like the Debug window's preview: a Bildschirm on the first monitor shows the Lupe.
+            Record? monitor = MonitorManager.GetInstance().GetMonitore().FirstOrDefault();
+            if (monitor == null) return;
+
+            Bildschirm bildschirm = new Bildschirm(monitor);
+            bildschirm.CreateViews(type);
+            bildschirm.Top = 0;
+            bildschirm.Left = 0;
+            bildschirm.Show();
+            bildschirm.ShowOnBildSchirm(lupe);
         }
 
         private void BtnEdit_Click(object sender, RoutedEventArgs e)

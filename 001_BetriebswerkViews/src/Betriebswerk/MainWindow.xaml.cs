@@ -99,6 +99,10 @@ namespace Betriebswerk
             {
                 Einrichten.ShowDialog(this , null);
             });
+            AddItem(FlotteMi , "Zugbildung" , null! , (sender , args) =>
+            {
+                Shared.TrainControl.TrainComposition.GetInstance(this).Show();
+            });
             AddItem(FlotteMi , "Decoder Updaten" , null! , (sender , args) =>
             {
                 DecoderUpdaten.GetInstance(this).Show();

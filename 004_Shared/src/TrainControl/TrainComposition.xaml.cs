@@ -48,7 +48,7 @@ namespace Shared.TrainControl
             AktualisiereDarstellung();
             // Awaiting here lets the first display show only trains already registered; later
             // additions redraw through ZuegeChanged.
-            _zentrale = await ZentralenManager.GetZentrale("4");
+            _zentrale = await ZentralenManager.GetZentrale("EinmessenZentrale");
             Train train = new Train(_zentrale, 1);
             train.AddUnitAtEnd(new TrainUnit(3, true));
             train.AddUnitAtEnd(new TrainUnit(4));
@@ -100,8 +100,33 @@ namespace Shared.TrainControl
             }
         }
 
+        /// <summary>
+        /// "Zug erstellen" registers a new train with one unit; "Einheit vorne"/"Einheit hinten" add
+        /// a unit to the first train, the one the slider drives. A cancelled prompt adds nothing.
+        /// </summary>
         private void ErstelleZug(object sender, RoutedEventArgs e)
         {
+            string knopf = (string)((Button)sender).Content;
+            double? adresse = Shared.Form.Prompts.Number.ShowDialog(this, knopf, "Adresse des Fahrzeugs?", "");
+            if (adresse == null)
+            {
+                return;
+            }
+            TrainUnit unit = new TrainUnit((int)adresse.Value);
+            if (knopf == "Zug erstellen")
+            {
+                // Numbered after the highest train number registered or given out before.
+                _no = Math.Max(_no, TrainManager.GetInstance().GetZuege().Max(z => z.Nummer) ?? 0) + 1;
+                Train zug = new Train(_zentrale, _no);
+                zug.AddUnitAtEnd(unit);
+                TrainManager.GetInstance().AddZug(zug);
+            }
+            else
+            {
+                // Adding a unit does not fire ZuegeChanged, so the view is redrawn here.
+                TrainManager.GetInstance().GetZuege().FirstOrDefault()?.Add(unit, knopf == "Einheit vorne");
+                AktualisiereDarstellung();
+            }
         }
 
         private void ZuegeZusammenfuehren(object sender, RoutedEventArgs e)

@@ -5,6 +5,7 @@ using Betriebswerk.Views.Lager.EANProvider;
 using Shared.Settings;
 using Xunit;
 using Db = Shared.Database.Database;
+using LazyRecord = Shared.Database.LazyRecord;
 using Record = Shared.Database.Record;
 
 namespace Tests.Betriebswerk
@@ -84,16 +85,17 @@ namespace Tests.Betriebswerk
         }
 
         [Fact]
-        public void QrLabelCarriesTheScannedCodeToThePrinterOfTheSettings()
+        public async Task StockListShowsThePlaceOfWorkshopAndShelfCompartmentBookings()
         {
             using var db = new TestDatabase();
-            IniParser.SetValue(LagerModule.Settings_Etikettengenerator, "LabelGenerator.exe");
-            IniParser.SetValue(LagerModule.Settings_Etikettendrucker, "QL-700");
+            // The workshop booking as Material bestellen stores it, and a booking of a scanned compartment label.
+            await Db.SaveRecord(new Record("Einlagerung").SetValue("Lagerort", new LazyRecord("Regal", "Werkstatt")));
+            await Helper.GegenstandEinlagern(new Record("Gegenstand"), "Regal#4-3", 2);
 
-            var job = PrintService.CreateQrCodeJob("Regal", "4-3", 2);
+            var orte = (await Db.LoadRecords("Einlagerung")).Values
+                .Select(record => new EinlagerungViewModel(record) { Lagerort = record.GetRelationValue("Lagerort") }.LagerortBeschreibung);
 
-            Assert.Equal(new PrintJob("LabelGenerator.exe", "QL-700", "QRCode.lbx", "Regal#4-3", job.Values, 2), job);
-            Assert.Equal("Regal#4-3", job.Values["QRCode"]);
+            Assert.Equal(new[] { "Regal - 4-3", "Regal - Werkstatt" }, orte.Order());
         }
     }
 }

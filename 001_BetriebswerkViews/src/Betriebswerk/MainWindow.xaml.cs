@@ -290,6 +290,11 @@ namespace Betriebswerk
             Arbeitsschritte.Show(this);
         }
 
+        private void Workflows_Click(object sender , RoutedEventArgs e)
+        {
+            Views.Workflows.Main.GetInstance(this).Show();
+        }
+
 
         #endregion
     }

@@ -78,7 +78,7 @@ namespace Betriebswerk.Views.Lager
                 number = ((BoxenViewModel)dataGrid.Items[dataGrid.Items.Count - 1]).Nummer;
             }
 
-            var tmp = new Record("Box");
+            var tmp = new Record("Box", (number + 1).ToString());
             tmp.SetValue("Nummer", number + 1);
             await Shared.Database.Database.SaveRecord(tmp);
             await LoadData();

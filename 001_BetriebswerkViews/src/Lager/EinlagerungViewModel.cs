@@ -11,8 +11,14 @@ namespace Betriebswerk.Views.Lager
         {
           get
           {
-            // Builds the storage place label from type and id, e.g. "Regal - 4"; requires Lagerort
-            // to be set.
+            // Builds the storage place label from type and id, e.g. "Regal - 4"; a place without a
+            // record of its own (the workshop, a compartment such as Regal#4-3) takes them from the
+            // booking's Lagerort cell.
+            if (Lagerort == null)
+            {
+              var zelle = Record.Values.Find(cell => cell.Key == "Lagerort");
+              return zelle.Target + " - " + zelle.Value;
+            }
             return Lagerort.Typ + " - " + Lagerort.Id;
           }
         }

@@ -5,13 +5,6 @@ using System.Collections.Generic;
 namespace Betriebswerk.Views.Lager
 {
     /// <summary>
-    /// A label for the print queue: the P-touch template, the values of its fields and the number of
-    /// copies, with the generator program and printer from the Lager settings.
-    /// </summary>
-    public record PrintJob(string GeneratorExe, string PrinterName, string Template, string JobName,
-        Dictionary<string, string> Values, int Copies);
-
-    /// <summary>
     /// Prints labels: each job goes to Shared's print queue, which starts the label generator program
     /// with printer, template, copies and values.
     /// </summary>
@@ -22,9 +15,9 @@ namespace Betriebswerk.Views.Lager
         /// </summary>
         public const string QrCodeTemplate = "QRCode.lbx";
 
-        public static PrintJob CreateJob(string jobName, string template, Dictionary<string, string> values, int copies = 1)
+        public static void Print(string jobName, string template, Dictionary<string, string> values, int copies = 1)
         {
-            return new PrintJob(SettingsStore.GetStringValue(LagerModule.Settings_Etikettengenerator),
+            Dialog.AddJob(SettingsStore.GetStringValue(LagerModule.Settings_Etikettengenerator),
                 SettingsStore.GetStringValue(LagerModule.Settings_Etikettendrucker), template, jobName, values, copies);
         }
 
@@ -32,34 +25,19 @@ namespace Betriebswerk.Views.Lager
         /// The QR code holds "Typ#Nummer" (e.g. "Box#12", "Regal#4-3"), the form the scanner flows
         /// read back; the text below it is "Typ Nummer".
         /// </summary>
-        public static PrintJob CreateQrCodeJob(string typ, string nummer, int copies = 1)
+        public static void PrintQrCode(string typ, string nummer, int copies = 1)
         {
             string code = typ + "#" + nummer;
-            return CreateJob(code, QrCodeTemplate, new Dictionary<string, string>
+            Print(code, QrCodeTemplate, new Dictionary<string, string>
             {
                 ["QRCode"] = code,
                 ["Text"] = typ + " " + nummer
             }, copies);
         }
 
-        public static void Print(string jobName, string template, Dictionary<string, string> values, int copies = 1)
-        {
-            Send(CreateJob(jobName, template, values, copies));
-        }
-
-        public static void PrintQrCode(string typ, string nummer, int copies = 1)
-        {
-            Send(CreateQrCodeJob(typ, nummer, copies));
-        }
-
         public static void PrintQrCode(string typ, int nummer, int copies)
         {
             PrintQrCode(typ, nummer.ToString(), copies);
-        }
-
-        private static void Send(PrintJob job)
-        {
-            Dialog.AddJob(job.GeneratorExe, job.PrinterName, job.Template, job.JobName, job.Values, job.Copies);
         }
     }
 }

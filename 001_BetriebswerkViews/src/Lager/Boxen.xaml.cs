@@ -68,7 +68,8 @@ namespace Betriebswerk.Views.Lager
         /// The new number is one more than the Nummer of the last grid row, which is the highest
         /// number only while the grid is sorted ascending by Nummer and shows every box. With a
         /// status filter active, the last visible row may not be the highest, so a number can
-        /// repeat. With an empty grid the first box gets number 1.
+        /// repeat and the new box, saved under its number as id, replaces the box of that number.
+        /// With an empty grid the first box gets number 1.
         /// </summary>
         private async void BtnNeueBox_Click(object sender, RoutedEventArgs e)
         {

@@ -1,5 +1,6 @@
 using System.Net;
 using System.Net.Sockets;
+using System.Text.Json;
 using Shared.Database.Driver.InMemoryFilesystem;
 using Shared.Settings;
 using Xunit;
@@ -19,14 +20,7 @@ namespace Tests.Shared
             await Db.SaveRecord(new Record("Historie") { ParentId = "7" }.SetValue("Text", "a\r\nb"));
             await Db.SaveRecord(new Record("Historie") { ParentId = "17" }.SetValue("Text", "c"));
 
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
-            listener.Stop();
-            IniParser.SetValue("DatabaseDriver", "InMemoryFilesystem.Client");
-            IniParser.SetValue(Client.SettingsIP, IPAddress.Loopback);
-            IniParser.SetValue(Client.SettingsPort, port);
-            await db.Database.Initialize(db);
+            int port = await StartServer(db);
             string lockFile = Path.Combine(db.Folder, "Test", "lockfile");
             Assert.EndsWith("\n" + port, File.ReadAllText(lockFile));
 
@@ -49,6 +43,56 @@ namespace Tests.Shared
 
             await db.Database.Shutdown(db);
             Assert.False(File.Exists(lockFile));
+        }
+
+        [Fact]
+        public async Task WritesFromSeveralConnectionsAreAllListedWhileAnotherLists()
+        {
+            using var db = new TestDatabase();
+            int port = await StartServer(db);
+
+            var connections = Enumerable.Range(1, 3)
+                .Select(w => Send(port, Enumerable.Range(1, 100).Select(i => $"WriteRecord###Lok###{w}_{i}###{{}}")))
+                .Append(Send(port, Enumerable.Repeat("LoadRecords###Lok", 300)));
+            Assert.All((await Task.WhenAll(connections)).SelectMany(a => a), a => Assert.False(a.StartsWith("ERROR"), a));
+
+            string listing = Assert.Single(await Send(port, new[] { "LoadRecords###Lok" }));
+            Assert.Equal(300, JsonSerializer.Deserialize<Dictionary<string, string>>(listing).Count);
+        }
+
+        /// <summary>
+        /// Initialises the database on the server driver, which starts the server on a free port of 127.0.0.1.
+        /// </summary>
+        private static async Task<int> StartServer(TestDatabase db)
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            listener.Stop();
+            IniParser.SetValue("DatabaseDriver", "InMemoryFilesystem.Client");
+            IniParser.SetValue(Client.SettingsIP, IPAddress.Loopback);
+            IniParser.SetValue(Client.SettingsPort, port);
+            await db.Database.Initialize(db);
+            return port;
+        }
+
+        /// <summary>
+        /// Sends the commands one after another over one connection, as a program does, and gives the answers.
+        /// </summary>
+        private static async Task<List<string>> Send(int port, IEnumerable<string> commands)
+        {
+            using var connection = new TcpClient();
+            await connection.ConnectAsync(IPAddress.Loopback, port);
+            var reader = new StreamReader(connection.GetStream());
+            var writer = new StreamWriter(connection.GetStream()) { AutoFlush = true, NewLine = "\r\n" };
+            var answers = new List<string>();
+            foreach (string command in commands)
+            {
+                await writer.WriteLineAsync(command);
+                answers.Add(await reader.ReadLineAsync());
+            }
+
+            return answers;
         }
     }
 }

@@ -50,5 +50,22 @@ namespace Tests.Shared
             Assert.Equal("True", new SettingsStore()["Dev"]);
             Assert.False(SettingsStore.GetBoolValue("Debug"));
         }
+
+        [Fact]
+        public void SaveKeepsWhatAnotherProgramSavedMeanwhile()
+        {
+            using var db = new TestDatabase("Betriebswerk", init: false);
+            IniParser.SaveIniFile();
+            // DBAdmin, started from Betriebswerk, saves its first-run setup into the same file.
+            File.AppendAllText(IniParser.FilePath, "[General_DBAdmin]\r\nSetupCompleted=True\r\n");
+
+            IniParser.SetValue("LoksMesswerte_Tab", 2, "General");
+            IniParser.SaveIniFile();
+
+            IniParser.Init("DBAdmin");
+            Assert.True(IniParser.GetBool("SetupCompleted"));
+            Assert.Equal(2, IniParser.GetInt("LoksMesswerte_Tab", 0, "General"));
+            Assert.Equal("Test", IniParser.GetString("Instance", "", "General_Betriebswerk"));
+        }
     }
 }

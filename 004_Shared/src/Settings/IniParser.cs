@@ -12,6 +12,7 @@ namespace Shared.Settings
         public const string General = "General";
         private static readonly object _lock = new();
         private static Dictionary<string, Dictionary<string, string>> _sections;
+        private static readonly List<(string Section, string Key, string Value)> _changes = new();
         private static string _currentSection = General;
 
         public static string FilePath { get; set; } = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "settings.ini");
@@ -21,6 +22,7 @@ namespace Shared.Settings
             lock (_lock)
             {
                 _currentSection = "General_" + ns;
+                _changes.Clear();
                 Load();
             }
         }
@@ -83,6 +85,7 @@ namespace Shared.Settings
             lock (_lock)
             {
                 GetSection(SectionName(section))[key] = value?.ToString() ?? "";
+                _changes.Add((SectionName(section), key, value?.ToString() ?? ""));
             }
         }
 
@@ -99,6 +102,11 @@ namespace Shared.Settings
         {
             lock (_lock)
             {
+                // Other programs save into the same file: it is read again and only this program's changes are applied.
+                Load();
+                foreach (var change in _changes)
+                    GetSection(change.Section)[change.Key] = change.Value;
+                _changes.Clear();
                 var text = new StringBuilder();
                 foreach (var section in _sections ?? new())
                 {

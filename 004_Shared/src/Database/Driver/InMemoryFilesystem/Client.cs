@@ -31,6 +31,13 @@ public class Client : IDatabaseDriver
     public async Task Init(IApplicationLogger logger)
     {
         _server = await Server.CreateInstance(logger, IniParser.GetString(SettingsIP), IniParser.GetInt(SettingsPort, DefaultPort));
+        // While no instance is chosen there is no lock file to look for: instances are listed and added in
+        // the database folder, as the Filesystem driver does.
+        if (IniParser.GetString("Instance") == "")
+        {
+            return;
+        }
+
         if (_server.TryAcquireLock())
         {
             await _server.Start(logger);
@@ -58,11 +65,12 @@ public class Client : IDatabaseDriver
     /// </summary>
     private async Task<string> Send(params string[] parts)
     {
-        await _sendLock.WaitAsync();
+        // Not resumed on the caller's context (the UI thread): a call that blocks that thread must not wait for this one.
+        await _sendLock.WaitAsync().ConfigureAwait(false);
         try
         {
-            await _writer.WriteLineAsync(string.Join("###", parts));
-            string response = await _reader.ReadLineAsync();
+            await _writer.WriteLineAsync(string.Join("###", parts)).ConfigureAwait(false);
+            string response = await _reader.ReadLineAsync().ConfigureAwait(false);
             if (response.StartsWith(Error))
             {
                 throw new Exception(response.Substring(Error.Length));
@@ -144,11 +152,16 @@ public class Client : IDatabaseDriver
 
     public async Task<List<string>> GetInstances()
     {
-        return JsonSerializer.Deserialize<List<string>>(await Send(nameof(GetInstances)));
+        return _connection == null ? await _server.GetInstances() : JsonSerializer.Deserialize<List<string>>(await Send(nameof(GetInstances)));
     }
 
     public async Task<bool> AddInstances(string name)
     {
+        if (_connection == null)
+        {
+            return await _server.AddInstances(name);
+        }
+
         await Send(nameof(AddInstances), name);
         return true;
     }

@@ -22,6 +22,8 @@ public class Server : Filesystem.Filesystem
     private CancellationTokenSource? cancellationTokenSource;
     private readonly ConcurrentDictionary<string, string> _connectedClients = new();
     private bool isRunning = false;
+    // One command at a time: every client's task works on the same records.
+    private readonly SemaphoreSlim _commandLock = new SemaphoreSlim(1, 1);
     private ConnectionStatus? statusWindow;
 
     private const string MESSAGE_DELIMITER = "\r\n";
@@ -258,6 +260,7 @@ public class Server : Filesystem.Filesystem
 
                     string response;
                     string[] parts = data.Split("###");
+                    await _commandLock.WaitAsync(token);
                     try
                     {
                         response = "OK";
@@ -343,6 +346,10 @@ public class Server : Filesystem.Filesystem
                     {
                         Console.WriteLine($"[Server] Fehler bei Verarbeitung von '{parts[0]}': {ex.Message}");
                         response = $"ERROR###{ex.Message.Replace("\r", " ").Replace("\n", " ")}";
+                    }
+                    finally
+                    {
+                        _commandLock.Release();
                     }
 
                     // SEHR WICHTIG: Immer mit Delimiter senden

@@ -324,6 +324,7 @@ namespace Betriebswerk.Views.Development
         private async Task Testfahrt(double streckeInMillimeter, int fahrstufe)
         {
             Logger.LogInfo(this, $"=== btnFahreStrecke5_Click ===", "Testfahrt");
+            if (_mmProSekunde == null) InitValues();
             // 1. Berechne Dauer
             var sekunden = streckeInMillimeter / _mmProSekunde[_vorwaerts][fahrstufe];
             int milliSekunden = (int)(sekunden * 1000);

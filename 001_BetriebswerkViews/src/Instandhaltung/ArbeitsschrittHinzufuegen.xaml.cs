@@ -41,9 +41,10 @@ public partial class ArbeitsschrittHinzufuegen : FormWindow
 
     private async Task Speichern()
     {
+        if (Value.SelectedItem is not ComboBoxItem) return;
         var auftragSchritt = new Record("InstandhaltungAuftragSchritt");
         auftragSchritt.ParentId = record.Id;
-        // Assumes an entry is selected; with none chosen SelectedItem is null and this throws. The
+        // An entry is selected here; with none chosen nothing is saved and the dialog stays open. The
         // Tag holds the catalogue record's Id.
         auftragSchritt.SetValue("Arbeitsschritt", new LazyRecord("InstandhaltungArbeitsschritt", ((ComboBoxItem)Value.SelectedItem).Tag.ToString()!));
         auftragSchritt.SetValue("Status", Edit.Unbearbeitet);

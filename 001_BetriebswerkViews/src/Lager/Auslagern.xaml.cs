@@ -103,9 +103,14 @@ namespace Betriebswerk.Views.Lager
 
             if (gegenstand != null)
             {
-                // int.Parse throws on a non-numeric Menge, and since this method is async void the
-                // exception is not caught here.
-                if (await Helper.GegenstandAuslagern(gegenstand, Lagerort.Text, int.Parse(Menge.Text)))
+                // A non-numeric Menge is reported as an error and focus returns to the Menge field.
+                if (!int.TryParse(Menge.Text, out int menge))
+                {
+                    FeeedbackError("Ungültige Menge!");
+                    Helper.FocusField(Menge);
+                    return;
+                }
+                if (await Helper.GegenstandAuslagern(gegenstand, Lagerort.Text, menge))
                 {
                     ResetFields();
                     ShowFeedback(Icon.OK);

@@ -136,9 +136,16 @@ namespace Betriebswerk.Views.Lager
                 material[tmp.Id] = tmp;
             }
 
-            // Only parts with a positive quantity on at least one order get an entry, so
-            // Vorgemerkt is never reset for parts that no longer appear on any order.
+            // Parts with a workshop Einlagerung start at 0, so Vorgemerkt is reset for parts that
+            // no longer appear on any order. Other parts get an entry only with a positive quantity.
             Dictionary<string, int> mengen = [];
+            foreach (var materialid in material.Keys)
+            {
+                if (material[materialid].GetTextValue("Einlagerung-Werkstatt", "") != "")
+                {
+                    mengen[materialid] = 0;
+                }
+            }
             foreach (var auftrag in (await Shared.Database.Database.LoadRecords("InstandhaltungAuftrag")).Values)
             {
                 foreach (var materialid in material.Keys)

@@ -81,6 +81,12 @@ namespace Betriebswerk.Views.Lager
             // "Type#Id" codes are in-house labels; any other text is a barcode or free text.
             if (InputGegenstand.Text.Contains("#"))
             {
+                // Locomotives and boxes split the place label into type and number at the '#'.
+                if (!InputLagerort.Text.Contains("#"))
+                {
+                    FeeedbackError("Lagerort ungültig: " + InputLagerort.Text);
+                    return;
+                }
                 switch (InputGegenstand.Text.Split("#")[0])
                 {
 
@@ -127,10 +133,10 @@ namespace Betriebswerk.Views.Lager
 
         private async Task LagereBoxEin()
         {
-            // Here the scanned place is the box and the scanned item names the compartment; '-' in
+            // Here the scanned item is the box and the scanned place names the compartment; '-' in
             // the compartment id becomes '_'. Both need a '#' part or Split(...)[1] throws.
-            var record = await Database.LoadRecord("Box", InputLagerort.Text.Split("#")[1], false);
-            record.SetValue("Lagerort", new LazyRecord("Fach", InputGegenstand.Text.Split("#")[1].Replace("-", "_"), ""));
+            var record = await Database.LoadRecord("Box", InputGegenstand.Text.Split("#")[1], false);
+            record.SetValue("Lagerort", new LazyRecord("Fach", InputLagerort.Text.Split("#")[1].Replace("-", "_"), ""));
             await Database.SaveRecord(record);
             ShowFeedback(1);
         }
@@ -183,8 +189,13 @@ namespace Betriebswerk.Views.Lager
                 result.SetValue("Beschreibung", "EAN:" + InputGegenstand.Text);
             }
 
-            // Only digits have been checked, so a very long quantity makes int.Parse overflow.
-            await SaveGegenstand(result, int.Parse(InputMenge.Text));
+            // Only digits have been checked, so a very long quantity is rejected here.
+            if (!int.TryParse(InputMenge.Text, out int menge))
+            {
+                FeeedbackError("Menge zu groß!");
+                return;
+            }
+            await SaveGegenstand(result, menge);
         }
 
         private async Task LagereGegenstandEin()
@@ -199,6 +210,12 @@ namespace Betriebswerk.Views.Lager
         /// </summary>
         private async Task SaveGegenstand(Record gegenstand, int menge = 0)
         {
+            // A new booking splits the place label at the '#'; an existing one is found by the label.
+            if (!InputLagerort.Text.Contains("#") && gegenstand.GetRelationValue("Einlagerung-" + InputLagerort.Text) == null)
+            {
+                FeeedbackError("Lagerort ungültig: " + InputLagerort.Text);
+                return;
+            }
             await Helper.GegenstandEinlagern(gegenstand, InputLagerort.Text, menge);
             ShowFeedback(1);
         }

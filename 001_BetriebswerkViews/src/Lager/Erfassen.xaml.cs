@@ -207,19 +207,23 @@ namespace Betriebswerk.Views.Lager
 			try
 			{
 				// Neues Bild aktualisieren
-				aktuellesBild = (Bitmap)eventArgs.Frame.Clone();
+				Bitmap neuesBild = (Bitmap)eventArgs.Frame.Clone();
+				Bitmap? altesBild = aktuellesBild;
+				aktuellesBild = neuesBild;
+				altesBild?.Dispose();
+				BitmapImage? bildQuelle = BitmapToImageSource(neuesBild);
 
-				Dispatcher.Invoke(() =>
+				Dispatcher.InvokeAsync(() =>
 				{
 					Logger.LogInfo(this, "Aktualisiere Image...");
 					txtStatus.Text = $"Frame empfangen: {selectedCamera}";
-					imgAnzeige.Source = BitmapToImageSource(aktuellesBild);
+					imgAnzeige.Source = bildQuelle;
 				});
 			}
 			catch (Exception ex)
 			{
 				Logger.LogException(this, ex);
-				Dispatcher.Invoke(() =>
+				Dispatcher.InvokeAsync(() =>
 				{
 					txtStatus.Text = "Fehler beim Frame-Update: " + ex.Message;
 				});
@@ -305,6 +309,9 @@ namespace Betriebswerk.Views.Lager
 		/// </summary>
 		private async void LadeBox()
 		{
+			gespeichertesBild?.Dispose();
+			gespeichertesBild = null;
+
 			if (Nummer.Text.Contains("#"))
 				Nummer.Text = Nummer.Text.Substring(Nummer.Text.IndexOf("#") + 1);
 

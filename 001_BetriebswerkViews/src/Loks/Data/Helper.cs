@@ -23,7 +23,7 @@ namespace Betriebswerk.Views.Loks.Data
             {
                 // Wenn der Abstand zwischen den Adressen größer als 1 ist, wird die Schleife beendet
 
-                if (lok.GetNumberValue("Id", 0) - lastAdresse > 1 && lastAdresse != gruppe.GetNumberValue("Start", 0))
+                if (lok.GetNumberValue("Id", 0) - lastAdresse > 1)
                 {
                     break;
                 }

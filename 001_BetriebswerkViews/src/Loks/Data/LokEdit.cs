@@ -156,8 +156,8 @@ public partial class LokEdit : EditWindow
                 {
                     DeleteFunctionMapping(del);
                 }
-                // Rebuilding the tab here re-scans the record and resets _lastMappingNo before
-                // AddNewFunctionMapping increments it.
+                // Rebuilding the tab here re-scans the record, so _lastMappingNo is at least the
+                // highest mapping number before AddNewFunctionMapping increments it.
                 InitFunctionMappingTab();
                 int mappingNo = await AddNewFunctionMapping();
                 record.SetValue(GetRecordKey(mappingNo), type);
@@ -197,11 +197,11 @@ public partial class LokEdit : EditWindow
         {
             if (values.Key.StartsWith("FunctionMapping-") && values.Key.EndsWith("-Option"))
             {
-                // _lastMappingNo ends as the number of the last Option key in enumeration order,
-                // not necessarily the highest. AddNewFunctionMapping adds 1 to it, so a new number
-                // can match an existing mapping if the keys are not in ascending order.
-                _lastMappingNo = int.Parse(values.Key.Replace("FunctionMapping-", "").Replace("-Option", ""));
-                AddFunctionsMappingRow(_lastMappingNo);
+                // _lastMappingNo keeps the highest Option number seen, whatever the enumeration
+                // order. AddNewFunctionMapping adds 1 to it, so a new number is always unused.
+                int mappingNo = int.Parse(values.Key.Replace("FunctionMapping-", "").Replace("-Option", ""));
+                _lastMappingNo = Math.Max(_lastMappingNo, mappingNo);
+                AddFunctionsMappingRow(mappingNo);
             }
         }
     }
@@ -405,9 +405,9 @@ public partial class LokEdit : EditWindow
                 // AddFunctionsMappingRow and DeleteFunctionMapping rely on to find the end.
                 // Example: with keys 0..3, deleting 1 copies 2→1 and 3→2, then removes 3.
                 bool repeat = false;
-                // This loop stops at an empty value, not at "-1". A condition added by
-                // AddFunctionCondition with no key yet chosen can end the shift early.
-                while (record.GetTextValue(GetKeyKey(mappingNo, conditionNo), "") != "")
+                // This loop stops at the first missing Key ("-1"), so a condition added by
+                // AddFunctionCondition with no key yet chosen is shifted as well.
+                while (record.GetTextValue(GetKeyKey(mappingNo, conditionNo), "-1") != "-1")
                 {
                     record.SetValue(GetKeyKey(mappingNo, conditionNo),
                         record.GetTextValue(GetKeyKey(mappingNo, conditionNo + 1), ""));

@@ -66,9 +66,9 @@ public abstract class LokBase : FormWindow
     }
     protected async Task<IZentrale?> InitZentrale(string key, string name)
     {
-        // An empty key means no station is configured; the window closes instead of going on, and
-        // null tells the caller to stop.
-        if (key == "")
+        // A key without a value means no station is configured; the window closes instead of
+        // going on, and null tells the caller to stop.
+        if (SettingsStore.GetStringValue(key, "") == "")
         {
             CloseOpenEinstellungen($"Keine Zentrale {name} registriert!");
             return null;

@@ -270,6 +270,7 @@ namespace Betriebswerk.Views.Loks.Tools
             catch (Exception e)
             {
                 MessageBox.Show(this, e.Message);
+                return new List<ConfigurationVariable>();
             }
 
             return ret;
@@ -279,7 +280,11 @@ namespace Betriebswerk.Views.Loks.Tools
             SetButtonsState(false);
             // The preparation curve starts at 1 so the minimum search begins from the lowest
             // possible start value.
-            await ProgrammiereKennlinie(1, vehicle.GetDecoder().GetGeschwindkeitMax());
+            if ((await ProgrammiereKennlinie(1, vehicle.GetDecoder().GetGeschwindkeitMax())).Count == 0)
+            {
+                SetButtonsState(true);
+                return;
+            }
             vehicle.SetInitialeKurveGeschrieben(DateTime.Now.ToString());
             // A new preparation makes any curve written earlier invalid, so its timestamp is
             // cleared.
@@ -293,7 +298,11 @@ namespace Betriebswerk.Views.Loks.Tools
             SetButtonsState(false);
             // The final curve starts at the minimum found, so the lowest usable step must be
             // accepted before this point.
-            await ProgrammiereKennlinie(vehicle.GetMinimalerMotorwert(), vehicle.GetDecoder().GetGeschwindkeitMax());
+            if ((await ProgrammiereKennlinie(vehicle.GetMinimalerMotorwert(), vehicle.GetDecoder().GetGeschwindkeitMax())).Count == 0)
+            {
+                SetButtonsState(true);
+                return;
+            }
             vehicle.SetKurveGeschrieben(DateTime.Now.ToString());
             SaveVehicle();
             SetButtonsState(true);

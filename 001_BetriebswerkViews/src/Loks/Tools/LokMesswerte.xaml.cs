@@ -35,16 +35,21 @@ namespace Betriebswerk.Views.Loks.Tools {
 		}
 
 		/// <summary>
-		/// async void means the caller does not wait for this to finish. The exception for a
-		/// non-powered vehicle is thrown on the dispatcher and cannot be caught by the constructor.
-		/// OnLoadedLocal reads vehicle, so it relies on the lookup finishing before Loaded fires.
+		/// async void means the caller does not wait for this to finish. For a non-powered
+		/// vehicle this is logged and the window closed.
+		/// OnLoadedLocal reads vehicle, so it is run again once the lookup finishes after Loaded.
 		/// </summary>
 		private async void Init(string lok) {
 			IRollingStockBase? _lokbase = await RollingstockHelper.GetVehicle(lok);
 			if (_lokbase is not IPoweredRailVehicle) {
-				throw new Exception("Vehicle " + lok + " is not a PoweredRailVehicle");
+				Logger.LogInfo(this, "Vehicle " + lok + " is not a PoweredRailVehicle", "Init");
+				Dispatcher.BeginInvoke(new Action(Close));
+				return;
 			}
 			vehicle = (IPoweredRailVehicle)_lokbase;
+			if (IsLoaded) {
+				OnLoadedLocal(this, EventArgs.Empty);
+			}
 		}
 
 		/// <summary>
@@ -65,6 +70,9 @@ namespace Betriebswerk.Views.Loks.Tools {
 		}
 
 		private void OnLoadedLocal(object sender, EventArgs e) {
+			if (vehicle == null) {
+				return;
+			}
 			this.Title = $"Messwerte Lok '{vehicle.GetAdresse()}'";
 
 			InitScaleTab();

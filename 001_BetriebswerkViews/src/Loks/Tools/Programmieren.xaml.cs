@@ -336,6 +336,12 @@ namespace Betriebswerk.Views.Loks.Tools
                     // Both halves of the long address are written, CV17 before CV18.
                     await zentrale.WriteCV(cvLow);
                     await zentrale.WriteCV(cvHigh);
+                    var cv29Long = await zentrale.ReadCV(29);
+                    if (cv29Long.GetBitValue(5) == false)
+                    {
+                        cv29Long.SetBitValue(5, true);
+                        await zentrale.WriteCV(cv29Long);
+                    }
                 }
                 else
                 {
@@ -376,8 +382,15 @@ namespace Betriebswerk.Views.Loks.Tools
             vehicle.SetLastCVRead(null);
             vehicle.SetCvSetReadVersion(-1);
             vehicle.SetCvSetWriteVersion(-1);
-            await Database.SaveRecord(vehicle.GetRecord());
-            UpdateLokInfo();
+            try
+            {
+                await Database.SaveRecord(vehicle.GetRecord());
+                UpdateLokInfo();
+            }
+            catch (Exception ex)
+            {
+                HandleException(ex);
+            }
         }
 
         private async Task DecoderRecover()

@@ -18,6 +18,8 @@ namespace ESTW.Bedienplatz.Element.Lupe
         /// </summary>
         protected AbstractLupe Lupe;
 
+        private EventHandler<AbstractElement>? _pendingSelect;
+
         public AbstractLupeElement(Record record) : base(record) { }
 
         public AbstractLupeElement(AbstractLupe lupe, Canvas canvas, Record record, ElementLeftClickCallback? lcb = null, ElementRightClickCallback? rcb = null) : base(canvas, record, lcb, rcb)
@@ -82,8 +84,10 @@ namespace ESTW.Bedienplatz.Element.Lupe
             };
             button.Click += (sender, e) =>
             {
-                // Each click adds the handler again without removing earlier ones, so one
-                // selection can run it several times.
+                // Each click replaces the handler of an earlier click that picked nothing, so one
+                // selection runs only the last clicked field's handler.
+                Lupe.OnElementSelected -= _pendingSelect;
+                _pendingSelect = callback;
                 Lupe.OnElementSelected += callback;
 
                 // Hides the edit window so an element can be picked; the Lupe then raises

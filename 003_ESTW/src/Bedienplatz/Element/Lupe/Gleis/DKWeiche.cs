@@ -162,13 +162,13 @@ public class DKWeiche : AbstractWeiche
             _labelB.MouseLeftButtonUp = (s, e) => { LeftClickCallback(_child, s, e); };
         }
 
-        // The right-click wiring for the two click areas is the reverse of the left-click wiring:
-        // the lower area reports this and the upper area reports _child. The labels report the
+        // The right-click wiring for the two click areas matches the left-click wiring:
+        // the upper area reports this and the lower area reports _child. The labels report the
         // same element for both buttons.
         if (RightClickCallback != null)
         {
-            _klickBereichUnten.MouseRightButtonUp += (s, e) => { RightClickCallback(this, s, e); };
-            _klickBereichOben.MouseRightButtonUp += (s, e) => { RightClickCallback(_child, s, e); };
+            _klickBereichOben.MouseRightButtonUp += (s, e) => { RightClickCallback(this, s, e); };
+            _klickBereichUnten.MouseRightButtonUp += (s, e) => { RightClickCallback(_child, s, e); };
             _labelA.MouseRightButtonUp = (s, e) => { RightClickCallback(this, s, e); };
             _labelB.MouseRightButtonUp = (s, e) => { RightClickCallback(_child, s, e); };
         }
@@ -735,22 +735,23 @@ public class DKWeiche : AbstractWeiche
         }
 
         // The timer is stopped on every redraw and restarted only in the Rangierstrasse and
-        // FahrstrasseUnverschlossen branches below. Every other status therefore leaves the lock
-        // indicators at whatever visibility the last tick set.
+        // FahrstrasseUnverschlossen branches below. Both lock indicators are made visible again
+        // here, so every other status shows them steadily.
         BlinkTimer.Stop();
+        _verschlussmelderA.Visibility = _verschlussmelderC.Visibility = Visibility.Visible;
         switch (Status)
         {
             case GleisStatus.Frei:
                 // When the track is free, the leg in use is yellow and the unused leg is white.
-                // For A, a reversed switch turns track A white and branch D yellow; for C, it
-                // turns track C white and branch B yellow.
+                // For A, a reversed switch turns track A white and branch B yellow; for C, it
+                // turns track C white and branch D yellow.
                 _gleisA.Stroke = _umgestelltA ? Brushes.White : Brushes.Yellow;
                 _verschlussmelderA.Stroke = Brushes.White;
                 _verschlussmelderC.Stroke = Brushes.White;
                 _weichenzungeA.Stroke = Brushes.Yellow;
                 _weichenzungeC.Stroke = Brushes.Yellow;
-                _gleisAbzweigD.Stroke = _umgestelltA ? Brushes.Yellow : Brushes.White;
-                _gleisAbzweigB.Stroke = _umgestelltC ? Brushes.Yellow : Brushes.White;
+                _gleisAbzweigD.Stroke = _umgestelltC ? Brushes.Yellow : Brushes.White;
+                _gleisAbzweigB.Stroke = _umgestelltA ? Brushes.Yellow : Brushes.White;
                 _gleisC.Stroke = _umgestelltC ? Brushes.White : Brushes.Yellow;
                 break;
             case GleisStatus.Belegt:
@@ -900,8 +901,8 @@ public class DKWeiche : AbstractWeiche
     }
 
     /// <summary>
-    /// This removes the base shapes, the click areas, the protection frames and both labels from
-    /// the canvas.
+    /// This removes the base shapes, the click areas, the protection frames, the selection
+    /// outlines, the blocked overlay and both labels from the canvas.
     /// </summary>
     public override void Remove()
     {
@@ -917,6 +918,18 @@ public class DKWeiche : AbstractWeiche
         Canvas.Children.Remove(_klickBereichUnten);
         Canvas.Children.Remove(_schutzA);
         Canvas.Children.Remove(_schutzC);
+        Canvas.Children.Remove(_ausgewaehltOben);
+        Canvas.Children.Remove(_ausgewaehltUnten);
+        Canvas.Children.Remove(_gleisWeichenzungeOben);
+        Canvas.Children.Remove(_gleisWeichenzungeUnten);
+        Canvas.Children.Remove(_gleisAOben);
+        Canvas.Children.Remove(_gleisAUnten);
+        Canvas.Children.Remove(_gleisAbzweigBOben);
+        Canvas.Children.Remove(_gleisAbzweigBUnten);
+        Canvas.Children.Remove(_gleisAbzweigDOben);
+        Canvas.Children.Remove(_gleisAbzweigDUnten);
+        Canvas.Children.Remove(_gleisCOben);
+        Canvas.Children.Remove(_gleisCUnten);
         _labelA.Remove();
         _labelB.Remove();
     }
@@ -935,12 +948,15 @@ public class DKWeiche : AbstractWeiche
 
     /// <summary>
     /// The Name values compared here are the record keys passed to AddCheckBox. The handler is also
-    /// registered for the text box and the combo box, and the cast to CheckBox assumes only
-    /// checkboxes raise it.
+    /// registered for the text box and the combo box; for those senders it only redraws.
     /// </summary>
     protected void SettingsCheckbox_Click(object sender, Record record)
     {
-        var chkbox = (CheckBox)sender;
+        if (sender is not CheckBox chkbox)
+        {
+            Redraw();
+            return;
+        }
         if (chkbox.Name == "UmgestelltA")
         {
             // IsChecked is assumed to be non-null, so the checkbox must be two-state.
@@ -987,7 +1003,7 @@ public class DKWeiche : AbstractWeiche
             case 0:
                 return CalcRasterPosition(x + 1, y - 1);
             case 180:
-                return CalcRasterPosition(x, y + 2);
+                return CalcRasterPosition(x + 1, y + 1);
         }
 
         return (0, 0);

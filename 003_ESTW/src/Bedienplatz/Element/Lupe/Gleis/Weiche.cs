@@ -961,10 +961,15 @@ namespace ESTW.Bedienplatz.Element.Lupe.Gleis
 
                 // With fuerAusgeawehlt the selected leg decides whether the straight exit is
                 // followed. Without it the drawn position decides. The entry side is always added,
-                // and the branch neighbour is never added here.
+                // and the branch neighbour is added when the straight exit is not followed.
                 if (!this._ausgewaehlt_umgestellt && fuerAusgeawehlt || !UmgestelltDarstellen() && !fuerAusgeawehlt)
                 {
                     this.AddAusgang(tmp, fuerAusgeawehlt);
+                }
+                else if (_nachbarAbzweig != null && !InList(tmp, _nachbarAbzweig))
+                {
+                    tmp.Add(_nachbarAbzweig);
+                    _nachbarAbzweig.GetNachbarn(tmp, fuerAusgeawehlt);
                 }
             }
             else
@@ -976,6 +981,11 @@ namespace ESTW.Bedienplatz.Element.Lupe.Gleis
                 if (!this._ausgewaehlt_umgestellt && fuerAusgeawehlt || !UmgestelltDarstellen() && !fuerAusgeawehlt)
                 {
                     this.AddEingang(tmp, fuerAusgeawehlt);
+                }
+                else if (_nachbarAbzweig != null && !InList(tmp, _nachbarAbzweig))
+                {
+                    tmp.Add(_nachbarAbzweig);
+                    _nachbarAbzweig.GetNachbarn(tmp, fuerAusgeawehlt);
                 }
             }
             

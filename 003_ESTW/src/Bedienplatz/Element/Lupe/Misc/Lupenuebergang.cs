@@ -182,6 +182,7 @@ public class Lupenübergang : AbstractLupeElement
 
     public override void Remove()
     {
+        Lupe.Bildschirm.PreviewKeyDown -= CheckLupeSwitch;
         Canvas.Children.Remove(_textBlock);
         Canvas.Children.Remove(_pfeilMitLinie);
     }

@@ -18,7 +18,7 @@ namespace ESTW.Bedienplatz.Element.Lupe.Signal
         {
             var p = base.GetFahrwegForm(record, callback);
 
-            FormFieldBuilder.AddCheckBox(p, record, "VorsignalFuerStartsignal", "Vorsignal für Startsignal", this.EditFormChanged);
+            FormFieldBuilder.AddCheckBox(p, record, "VorsignalFuerStartsignal", "Vorsignal für Startsignal", callback ?? this.EditFormChanged);
 
             return p;
         }

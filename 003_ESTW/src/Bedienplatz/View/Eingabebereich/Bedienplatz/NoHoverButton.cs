@@ -18,7 +18,7 @@ namespace ESTW.Bedienplatz.View.Eingabebereich.Bedienplatz
         {
             get
             {
-                return this.IsEnabled;
+                return !this.IsEnabled;
             }
             // Disabled is the inverse of IsEnabled; the colours are chosen from the resulting
             // IsEnabled, so true gives dark grey on light grey.
@@ -53,6 +53,7 @@ namespace ESTW.Bedienplatz.View.Eingabebereich.Bedienplatz
             this.Width = 130;
             this.Height = 30;
             this.Margin = new Thickness(10);
+            this.Template = BuildTemplate();
 
         }
 

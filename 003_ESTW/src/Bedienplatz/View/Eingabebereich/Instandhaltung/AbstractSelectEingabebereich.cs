@@ -373,6 +373,8 @@ public abstract class AbstractSelectEingabebereich
 
     protected void DeleteBase(object sender, RoutedEventArgs e)
     {
+        if (selectedBase == null)
+            return;
         if (MessageBox.Show("\"" + GetBaseRecordName(selectedBase!) + "\" Löschen?", "Bestätigen", MessageBoxButton.YesNo,
                 MessageBoxImage.Question) == MessageBoxResult.Yes)
         {
@@ -442,6 +444,8 @@ public abstract class AbstractSelectEingabebereich
 
     private async void DeleteElement(object sender, RoutedEventArgs e)
     {
+        if (_elementeListBox.SelectedItem == null)
+            return;
         // Fixed entries belong to the route by definition and cannot be removed by the user.
         if (selectedElement!.GetBoolValue("Fixed", false))
         {

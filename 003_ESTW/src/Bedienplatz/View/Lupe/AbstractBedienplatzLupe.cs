@@ -51,9 +51,8 @@ public abstract class AbstractBedienplatzLupe : AbstractLupe, ILocalMessageHandl
     {
         foreach (AbstractElement element in Elemente)
         {
-            // Add throws on a duplicate name; inside async void that exception is not caught by
-            // the caller.
-            _elementeByName.Add(await element.GetElementName(true), element);
+            // A duplicate name replaces the earlier entry instead of throwing inside async void.
+            _elementeByName[await element.GetElementName(true)] = element;
         }
     }
 

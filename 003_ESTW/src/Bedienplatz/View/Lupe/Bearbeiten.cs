@@ -118,7 +118,10 @@ public class Bearbeiten : AbstractLupe{
         // Elemente so RefreshElements and the delete handler can reach them.
         var result = await Database.LoadRecordsForParent("Lupenelement", Record.Id);
         foreach (Record tmp in result.Values) {
-            Elemente.Add(DrawRecord(tmp));
+            var element = DrawRecord(tmp);
+            if (element != null) {
+                Elemente.Add(element);
+            }
         }
         RefreshElements();
         
@@ -157,7 +160,7 @@ public class Bearbeiten : AbstractLupe{
     }
     
     private void ClearSelect_Click(object sender, EventArgs e) {
-        _selectedElement = null;
+        ClearSelected();
     }
     
     private void CloseLupe_Click(object sender, EventArgs e) {

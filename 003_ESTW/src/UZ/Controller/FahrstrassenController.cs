@@ -37,14 +37,14 @@ namespace ESTW.UZ.Controller
 
         /// <summary>
         /// Retries every pending route that contains the changed element. After removing one it
-        /// restarts from the top, because removing an entry while the foreach is still running
-        /// would make the enumerator throw.
+        /// restarts from the top. It walks a copy of the list, because other calls may change the
+        /// shared list while this one is waiting.
         /// </summary>
         public static async void RecheckFahrstrasse(string element)
         {
             Debug.WriteLine("RecheckFahrstrasse: " + element, "FahrstrassenController.RecheckFahrstrasse");
 
-            foreach (StellauftragFahrstrasse auftrag in stellauftraege)
+            foreach (StellauftragFahrstrasse auftrag in new List<StellauftragFahrstrasse>(stellauftraege))
             {
                 Debug.WriteLine("Prüfe Auftrag " + auftrag.StartSignal + " " + auftrag.ZielSignal, "FahrstrassenController.RecheckFahrstrasse");
                 if (await auftrag.ContainsElement(element))

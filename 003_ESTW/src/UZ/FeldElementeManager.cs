@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
+using System.Threading.Tasks;
 using ESTW.Bedienplatz.Element;
 using ESTW.Bedienplatz.Element.Lupe;
 using ESTW.Bedienplatz.Element.Lupe.Gleis;
@@ -20,6 +21,7 @@ public class FeldElementeManager
 
     private Dictionary<string, AbstractElement> _feldElemente = new();
     private Dictionary<string, Record> _feldElementeZustand = new();
+    private readonly TaskCompletionSource<bool> _zustaendeGeladen = new();
     
     private Dictionary<string, List<Record>> _dWege = new();
     private Dictionary<string, Record> _dWegeBySignalName = new();
@@ -46,6 +48,7 @@ public class FeldElementeManager
         {
             _feldElementeZustand[zustand.GetTextValue("Name", "")] = zustand;
         }
+        _zustaendeGeladen.TrySetResult(true);
     }
     
     /// <summary>
@@ -53,6 +56,7 @@ public class FeldElementeManager
     /// </summary>
     private async void InitFeldElemente()
     {
+        await _zustaendeGeladen.Task;
         var lupeElements = await Database.LoadRecords("Lupenelement");
         foreach (var lupeElementRecord in lupeElements.Values)
         {

@@ -49,7 +49,7 @@ public class ReceiverCollection
         {
             try
             {
-                s.Write(bytes, 0, bytes.Length);
+                lock (s) s.Write(bytes, 0, bytes.Length);
             }
             catch
             {

@@ -34,7 +34,7 @@ namespace ESTW.UZ
 
         /// <summary>
         /// Refuses tracks unknown to the field element manager and tracks that already carry a
-        /// number. A number already standing elsewhere is not removed from its old track first.
+        /// number. A number already standing elsewhere is removed from its old track first.
         /// </summary>
         public bool ZugnummerSetzen(ReceiverCollection collection, string zugnummer, string gleis)
         {
@@ -44,6 +44,8 @@ namespace ESTW.UZ
             )
                 return false;
 
+            if (_zugnummern.ContainsKey(zugnummer))
+                collection.Send("ZN " + _remove(zugnummer));
             _zugnummern[zugnummer] = gleis;
             _gleise[gleis] = zugnummer;
             // Announces the new occupancy to all receivers as "ZN <track> <number>".

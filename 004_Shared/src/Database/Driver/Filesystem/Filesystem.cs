@@ -88,7 +88,7 @@ namespace Shared.Database.Driver.Filesystem
             foreach (string file in Directory.EnumerateFiles(GetFolder(typ), (parent != "") ? (parent + "_*") : "*", SearchOption.AllDirectories))
             {
                 string id = Path.GetFileName(file);
-                records[id] = File.ReadAllText(GetFilename(typ, id), Encoding.UTF8);
+                records[id] = File.ReadAllText(file, Encoding.UTF8);
             }
 
             return records;
@@ -308,10 +308,12 @@ namespace Shared.Database.Driver.Filesystem
         {
             // The current state is saved first, so a restore can itself be restored later under
             // currentVersion.
-            CreateBackup( currentVersion);
+            await CreateBackup( currentVersion);
 
             // Deletes the whole instance folder, records and index files included, before the old
             // backup takes its place.
+            if (!Directory.Exists(GetInstanceDir() + "_backup_" + oldVersion))
+                throw new DirectoryNotFoundException("Backupverzeichnis nicht gefunden: " + GetInstanceDir() + "_backup_" + oldVersion);
             Directory.Delete(GetFolder(""),true);
 
             // Moving consumes the old backup folder; it no longer exists under its backup name

@@ -63,7 +63,7 @@ public class LokSound5 : DecoderBase, DecoderInterface
         index++;
         span[index] = new ConfigurationVariable(133, 0, DecoderFieldTypes.SoundVolume);
         index++;
-        span[index] = new RegisterValue(20, 0, true, DecoderFieldTypes.ReverseDirection);
+        span[index] = new RegisterValue(29, 0, true, DecoderFieldTypes.ReverseDirection);
         return list;
     }
 

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
@@ -73,7 +74,7 @@ namespace Shared.Forms
         public double? GetDoubleValue()
         {
             if (string.IsNullOrWhiteSpace(Text)) return null;
-            if (double.TryParse(Text.Replace('.', ','), out double result))
+            if (double.TryParse(Text.Replace(',', '.'), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out double result))
                 return result;
             return null;
         }

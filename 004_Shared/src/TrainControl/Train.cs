@@ -213,7 +213,8 @@ namespace Shared.TrainControl
 
         /// <summary>
         /// Splits at the unit with that UnitNummer; it and all units after it by index move to a
-        /// new train that is registered with TrainManager. Returns null if no unit matches.
+        /// new train that is registered with TrainManager. Returns null if no unit matches or the
+        /// split would move every unit.
         /// </summary>
         public Train TrenneNachPosition(int unitNummer, int? neueZugNummer = null)
         {
@@ -229,7 +230,7 @@ namespace Shared.TrainControl
                 }
             }
 
-            if (trennIndex == -1)
+            if (trennIndex <= 0)
             {
                 return null;
             }

@@ -16,6 +16,7 @@ namespace Shared.TrainControl
     {
         IZentrale _zentrale;
         static TrainComposition? _instance = null;
+        static bool _zuegeAngelegt = false;
         int _no = 0;
         private TrainComposition(Window owner) : base(owner)
         {
@@ -49,6 +50,12 @@ namespace Shared.TrainControl
             // Awaiting here lets the first display show only trains already registered; later
             // additions redraw through ZuegeChanged.
             _zentrale = await ZentralenManager.GetZentrale("EinmessenZentrale");
+            // The sample trains are registered once; TrainManager keeps them for the next window.
+            if (_zuegeAngelegt)
+            {
+                return;
+            }
+            _zuegeAngelegt = true;
             Train train = new Train(_zentrale, 1);
             train.AddUnitAtEnd(new TrainUnit(3, true));
             train.AddUnitAtEnd(new TrainUnit(4));

@@ -237,7 +237,7 @@ namespace Shared.TrainControl
 
                     double zeitProMM = (double)medianZeitMs / streckeMm;
                     // Example: 1000 mm in a median of 2000 ms is 2 ms/mm, i.e. 500 mm/s.
-                    double mmProSekunde = 1000.0 / zeitProMM;
+                    double mmProSekunde = medianZeitMs > 0 ? 1000.0 / zeitProMM : 0;
 
                     if (direction) // Nur für vorwärts debuggen
                     {
@@ -349,8 +349,8 @@ namespace Shared.TrainControl
             // Interpolation für alle Fahrstufen
             var durchrutschWege2 = new Dictionary<bool, Dictionary<int, int>>
             {
-                [true] = InterpoliereFahrstufenWerte(gemesseneFahrstufen, rohdurchrutschWege[true], maxFahrstufe),
-                [false] = InterpoliereFahrstufenWerte(gemesseneFahrstufen, rohdurchrutschWege[false], maxFahrstufe)
+                [true] = InterpoliereFahrstufenWerte(rohdurchrutschWege[true].Keys.OrderBy(k => k).ToList(), rohdurchrutschWege[true], maxFahrstufe),
+                [false] = InterpoliereFahrstufenWerte(rohdurchrutschWege[false].Keys.OrderBy(k => k).ToList(), rohdurchrutschWege[false], maxFahrstufe)
             };
 
             // Übernehme alle Fahrstufen in das result

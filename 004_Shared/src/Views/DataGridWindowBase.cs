@@ -102,13 +102,21 @@ namespace Shared.Views
                     // At CellEditEnding the new value has not yet been written to the bound item,
                     // so saving is deferred at Background priority until the binding has pushed
                     // it.
-                    this.Dispatcher.BeginInvoke(new Action(() =>
+                    this.Dispatcher.BeginInvoke(new Action(async () =>
                     {
-                        // The returned value of SaveRecord is not awaited, so OnRowSaved may run
-                        // before the write finishes.
-                        Database.Database.SaveRecord(GetRecord(viewModel));
+                        // SaveRecord is awaited, so OnRowSaved runs only after the write has
+                        // finished.
+                        try
+                        {
+                            await Database.Database.SaveRecord(GetRecord(viewModel));
 
-                        OnRowSaved(viewModel);
+                            OnRowSaved(viewModel);
+                        }
+                        catch (Exception ex)
+                        {
+                            if (StatusText != null)
+                                StatusText.Text = $"Fehler beim Speichern: {ex.Message}";
+                        }
                     }), System.Windows.Threading.DispatcherPriority.Background);
                 }
             }
@@ -189,9 +197,9 @@ namespace Shared.Views
             // Alle Daten speichern
             foreach (var row in DataRows)
             {
-                // Every row is saved, changed or not, and SaveRecord is not awaited before the
+                // Every row is saved, changed or not, and each SaveRecord is awaited before the
                 // reload starts.
-                Database.Database.SaveRecord(GetRecord(row));
+                await Database.Database.SaveRecord(GetRecord(row));
             }
 
             await LoadData();
@@ -259,6 +267,7 @@ namespace Shared.Views
             }
             catch (Exception ex)
             {
+                MessageBox.Show(ex.Message, "Fehler beim Löschen", MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 

@@ -23,6 +23,8 @@ namespace Shared.Views.Printservice
         /// </summary>
         private static Dialog? _instance = null;
 
+        private static Task? _loadTask = null;
+
         public ObservableCollection<PrintjobViewModel> PrintJobs { get; set; } = [];
 
         private Dialog() : base(null)
@@ -46,16 +48,23 @@ namespace Shared.Views.Printservice
             if (_instance == null)
             {
                 _instance = new Dialog();
-                Console.WriteLine("Lade records!");
-                foreach (Record record in (await Database.Database.LoadRecords("PrintJob")).Values)
-                {
-                    _instance.PrintJobs.Add(new PrintjobViewModel(record));
-                }
+                _loadTask = LoadPendingJobs(_instance);
             }
+            Dialog instance = _instance;
+            await _loadTask!;
             // The queue window pops up without taking focus from the window the user is working
             // in.
-            _instance.ShowActivated = false;
-            return _instance;
+            instance.ShowActivated = false;
+            return instance;
+        }
+
+        private static async Task LoadPendingJobs(Dialog dialog)
+        {
+            Console.WriteLine("Lade records!");
+            foreach (Record record in (await Database.Database.LoadRecords("PrintJob")).Values)
+            {
+                dialog.PrintJobs.Add(new PrintjobViewModel(record));
+            }
         }
 
         protected void OnLoadedLocal(object sender, System.EventArgs e)

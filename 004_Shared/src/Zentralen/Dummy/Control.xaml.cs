@@ -76,6 +76,10 @@ namespace Shared.Zentralen.Dummy
     {
       // die daten werden beim schlißen gesichert
       Database.Database.SaveRecord(this.record);
+      foreach (Record cvRecord in _cvs.Values)
+      {
+        Database.Database.SaveRecord(cvRecord);
+      }
     }
 
     /// <summary>
@@ -210,11 +214,11 @@ namespace Shared.Zentralen.Dummy
 
     private void BtnWriteCVClick(object sender, RoutedEventArgs e)
     {
-        // An empty value skips saving but still releases a waiting read. int.Parse throws on text
-        // that is not a number.
-        if (InputValue.Text != "")
+        // An empty value skips saving but still releases a waiting read. Text that is not a number
+        // is not saved either.
+        if (InputValue.Text != "" && int.TryParse(InputCV.Text, out int cvNummer) && int.TryParse(InputValue.Text, out int cvWert))
         {
-          SaveCV(int.Parse(InputCV.Text), int.Parse(InputValue.Text));
+          SaveCV(cvNummer, cvWert);
         }
 
         // The source is never reset, so later clicks call TrySetResult on a source that is already
@@ -319,17 +323,19 @@ namespace Shared.Zentralen.Dummy
       try
       {
         // Replacing the source means a later stop cancels only this run.
-        _fahrt = new TaskCompletionSource<bool>();
+        _fahrt?.TrySetCanceled();
+        TaskCompletionSource<bool> fahrt = new TaskCompletionSource<bool>();
+        _fahrt = fahrt;
         Logger.LogInfo(this, $"_activeSensor IS currentliy : {_activeSensor} : {Vorwaerts}");
         if (Vorwaerts)
         {
-          while (_activeSensor <= 5 && !_fahrt.Task.IsCanceled)
+          while (_activeSensor <= 5 && !fahrt.Task.IsCanceled)
           {
             Logger.LogInfo(this, $"_activeSensor(1): {_activeSensor} : {Vorwaerts}");
             SensorenManager.SensorMeldung(_zentrale, _activeSensor.ToString(), true);
             SensorenManager.SensorMeldung(_zentrale, (_activeSensor - 1).ToString(), false);
             await Task.Delay(2020);
-            if (!_fahrt.Task.IsCanceled)
+            if (!fahrt.Task.IsCanceled)
             {
               _activeSensor = _activeSensor + 1;
             }
@@ -338,13 +344,13 @@ namespace Shared.Zentralen.Dummy
         }
         else
         {
-          while (_activeSensor > 0 && !_fahrt.Task.IsCanceled)
+          while (_activeSensor > 0 && !fahrt.Task.IsCanceled)
           {
             Logger.LogInfo(this, $"_activeSensor(2): {_activeSensor} : {Vorwaerts}");
             SensorenManager.SensorMeldung(_zentrale, _activeSensor.ToString(), true);
             SensorenManager.SensorMeldung(_zentrale, (_activeSensor + 1).ToString(), false);
             await Task.Delay(2020);
-            if (!_fahrt.Task.IsCanceled)
+            if (!fahrt.Task.IsCanceled)
             {
               _activeSensor = _activeSensor - 1;
             }

@@ -40,6 +40,7 @@ namespace Shared.Zentralen.Uhlenbrock
             Top = workArea.Top + 40;
 
             Loaded += OnLoadedLocal;
+            Closed += OnClosedLocal;
 
             // Sensor keys are the strings "1" to "8"; SetSensorStatus parses them back to numbers
             // and ignores anything outside that range.
@@ -77,6 +78,16 @@ namespace Shared.Zentralen.Uhlenbrock
             // Address 3 is preset once the window has loaded; typing in the Lok box replaces it.
             _lokAdresse = 3;
             Lok.Text = _lokAdresse.ToString();
+        }
+
+        private void OnClosedLocal(object? sender, EventArgs e)
+        {
+            _zentrale.PowerStateChange -= UpdatePowerStatus;
+            _zentrale.ConnectionStateChange -= UpdateConnectionStatus;
+            _zentrale.TrainDirectionChange -= UpdateTrainDirection;
+            _zentrale.TrainSpeedChange -= UpdateTrainSpeed;
+            _zentrale.TrainFunctionChange -= UpdateTrainFunction;
+            if (_instance == this) _instance = null;
         }
 
         private void TestLokF0_Click(object sender, RoutedEventArgs e)

@@ -144,15 +144,25 @@ namespace Shared.Zentralen.Uhlenbrock
         /// </summary>
         private void SerialPortOnDataReceived(object sender, SerialDataReceivedEventArgs e)
         {
-            if (_serialPort == null || !_serialPort.IsOpen)
+            var port = _serialPort;
+            if (port == null || !port.IsOpen)
                 return;
 
-            int bytesToRead = _serialPort.BytesToRead;
-            if (bytesToRead == 0)
-                return;
+            byte[] buffer;
+            try
+            {
+                int bytesToRead = port.BytesToRead;
+                if (bytesToRead == 0)
+                    return;
 
-            byte[] buffer = new byte[bytesToRead];
-            _serialPort.Read(buffer, 0, bytesToRead);
+                buffer = new byte[bytesToRead];
+                port.Read(buffer, 0, bytesToRead);
+            }
+            catch (InvalidOperationException)
+            {
+                // Port was closed or disposed by Stop while this callback was running.
+                return;
+            }
             ProcessReceivedData(buffer);
         }
 

@@ -333,8 +333,20 @@ namespace Shared.Zentralen.Uhlenbrock
                           _tcpClient != null &&
                           _tcpClient.Connected;
             }
+
+            bool queueEmpty;
+            lock (_queueLock)
+            {
+                // Commands queued during an outage go out first and in order, so they cannot
+                // override this newer one later.
+                while (canSend && _commandQueue.Count > 0 && TrySendData(_commandQueue.Peek().Data))
+                {
+                    _commandQueue.Dequeue();
+                }
+                queueEmpty = _commandQueue.Count == 0;
+            }
             
-            if (canSend)
+            if (canSend && queueEmpty)
             {
                 if (TrySendData(data))
                 {

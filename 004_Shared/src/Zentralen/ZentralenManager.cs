@@ -2,6 +2,7 @@ using Shared.Database;
 using System;
 using System.Collections.Generic;
 using System.Reflection;
+using System.Threading;
 using System.Threading.Tasks;
 
 namespace Shared.Zentralen
@@ -12,9 +13,13 @@ namespace Shared.Zentralen
 		/// Keyed by record Id; one started instance per unit is reused.
 		/// </summary>
 		static Dictionary<string, IZentrale> _zentralen = new Dictionary<string, IZentrale>();
+		static readonly SemaphoreSlim _zentralenLock = new SemaphoreSlim(1, 1);
 
 		public static async Task<IZentrale> GetZentrale(Record zentrale)
 		{
+			await _zentralenLock.WaitAsync();
+			try
+			{
 			if (!_zentralen.ContainsKey(zentrale.Id))
 			{
 				var className = "Shared.Zentralen." + zentrale.GetTextValue("Zentrale", "");
@@ -39,6 +44,11 @@ namespace Shared.Zentralen
 			// Null when Start returned false; nothing is cached then, so the next request creates
 			// and starts a new instance.
 			return _zentralen.ContainsKey(zentrale.Id) ? _zentralen[zentrale.Id] : null;
+			}
+			finally
+			{
+				_zentralenLock.Release();
+			}
 		}
 
 		public static async Task<IZentrale> GetZentrale(string key)

@@ -818,10 +818,10 @@ namespace ESTW.Bedienplatz.Element.Lupe.Gleis
 
         protected void SettingsCheckbox_Click(object sender, Record? record)
         {
-            var cb = (CheckBox)sender;
             // Only the preferred-position box on magnifier records changes the drawn position
-            // directly. Every other edit just triggers a redraw.
-            if (cb.Name == "VorzugslageUmgestellt" && record?.Typ == "Lupenelement")
+            // directly. Every other edit, also of the name box and the area list, just triggers a
+            // redraw.
+            if (sender is CheckBox cb && cb.Name == "VorzugslageUmgestellt" && record?.Typ == "Lupenelement")
             {
                 this._umgestellt = cb.IsChecked!.Value;
             }

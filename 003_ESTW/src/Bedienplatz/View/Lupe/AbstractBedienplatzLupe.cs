@@ -33,7 +33,9 @@ public abstract class AbstractBedienplatzLupe : AbstractLupe, ILocalMessageHandl
 
             foreach (Record childRecord in elements.Values)
             {
-                Elemente.Add(DrawRecord(childRecord));
+                var element = DrawRecord(childRecord);
+                if (element != null)
+                    Elemente.Add(element);
             }
 
             // Started without awaiting, so name lookups may fail until all names have been

@@ -34,7 +34,9 @@ public abstract class AbstractFahrwegLupe : AbstractLupe
         var records = await Shared.Database.Database.LoadRecordsForParent("Lupenelement", Record.Id);
         foreach (Record childRecord in records.Values)
         {
-            Elemente.Add(DrawRecord(childRecord));
+            var element = DrawRecord(childRecord);
+            if (element != null)
+                Elemente.Add(element);
         }
 
         UpdateNachbarn();

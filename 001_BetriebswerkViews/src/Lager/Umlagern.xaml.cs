@@ -63,6 +63,11 @@ namespace Betriebswerk.Views.Lager
             {
                 FeedbackError("Gegenstand nicht gefunden!");
             }
+            else if (!Nach.Text.Contains("#") && gegenstand.GetRelationValue("Einlagerung-" + Nach.Text) == null)
+            {
+                // A new booking splits the place label at the '#'.
+                FeedbackError("Lagerort ungültig: " + Nach.Text);
+            }
             else if (await Helper.GegenstandUmlagern(gegenstand, Von.Text, Nach.Text, menge))
             {
                 ResetFields();

@@ -28,6 +28,11 @@ namespace Tests.Betriebswerk
             Assert.Equal(12, await Helper.GetFreieAdresse(gruppe));
             Assert.Equal(new[] { "9", "10", "11", "100" }, (await Helper.GetLoks(gruppe)).Values.Select(l => l.Id));
             Assert.Equal(new[] { "100" }, (await Helper.GetLoks(null, "100")).Values.Select(l => l.Id));
+
+            // The group's first vehicle lies well above its start: the addresses before it are free.
+            var ellok = new Record("Gruppe").SetValue("Name", "Elektro").SetValue("Start", 150).SetValue("Ende", 160);
+            await SaveLok("160", "E 10");
+            Assert.Equal(151, await Helper.GetFreieAdresse(ellok));
         }
 
         [Fact]

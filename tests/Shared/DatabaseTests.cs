@@ -84,6 +84,9 @@ namespace Tests.Shared
             await Db.SaveRecord(lok.SetValue("Name", "neu"));
             await Db.RestoreBackup(new Version(1, 3), new Version(1, 2, 3));
             Assert.Equal("alt", (await Db.LoadRecord("Lok", "1")).GetTextValue("Name"));
+            // A version that has no backup is refused before the data is touched.
+            await Assert.ThrowsAsync<DirectoryNotFoundException>(() => Db.RestoreBackup(new Version(1, 3), new Version(1, 1)));
+            Assert.Equal("alt", (await Db.LoadRecord("Lok", "1")).GetTextValue("Name"));
 
             // A database folder without an instance file (e.g. no instance chosen in the setup) holds no version yet.
             IniParser.SetValue("Instance", "");

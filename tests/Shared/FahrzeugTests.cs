@@ -71,6 +71,16 @@ namespace Tests.Shared
             Assert.Equal((5, 6, 30, 31), (weg[true][1], weg[false][1], weg[true][11], weg[false][11]));
             Assert.Equal(465, weg[true][20]);
             Assert.Equal(520, weg[false][20]);
+
+            // Step 30 with no timed runs and unfinished coasting runs: no speed, and its coasting
+            // distance comes from the steps beside it.
+            for (int i = 1; i <= 5; i++)
+                lok.RemoveValue(messung.GetEinmessenKeyWiederholung(30, true, i));
+            lok.RemoveValue(messung.GetDurchrutschenKeyWiederholung(30, false, 5));
+            await Db.SaveRecord(lok);
+            vehicle = Assert.IsAssignableFrom<IPoweredRailVehicle>(await RollingstockHelper.GetVehicle("218"));
+            Assert.Equal(0, TrainHelper.GetFahrstufeToMmProSekunde(vehicle)[true][30]);
+            Assert.Equal(465, TrainHelper.GetFahrstufeDurchrutschWeg(vehicle)[true][30]);
         }
     }
 }

@@ -27,7 +27,7 @@ public partial class UpdateWindow : Window, IApplicationLogger
     {
         InitializeComponent();
 
-        Loaded += async (e, o) => await OnLoad();
+        Loaded += async (sender, e) => await OnLoad();
     }
 
     public void LogMessage(string message)
@@ -116,12 +116,12 @@ public partial class UpdateWindow : Window, IApplicationLogger
         // DEV MODE
         if (IniParser.GetBool("Dev", false, "General"))
         {
-            Version updatetov = Database.ParseSimple(IniParser.GetString("UpdateToVersion", "", ""));
+            Version updateToVersion = Database.ParseSimple(IniParser.GetString("UpdateToVersion", "", ""));
 
-            if (MessageBox.Show(this, "Update nach " + updatetov.ToString() + " ausführen?", "Dev-Mode", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
+            if (MessageBox.Show(this, "Update nach " + updateToVersion.ToString() + " ausführen?", "Dev-Mode", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
             {
                 await InitNamespace("Betriebswerk");
-                await TryRunUpgrade(updatetov);
+                await TryRunUpgrade(updateToVersion);
             }
 
             if (MessageBox.Show(this, "Datsets importieren", "Dev-Mode", MessageBoxButton.YesNo) == MessageBoxResult.Yes)
@@ -522,8 +522,8 @@ private async void DownloadUpdate(ManifestEntry manifestEntry)
         var method = type.GetMethod("GetDataset");
         List<Record> defaultDatasets = (List<Record>)method.Invoke(instance, null);
 
-        var recordTypeMethok = type.GetMethod("GetRecordType");
-        string recordType = (string)recordTypeMethok.Invoke(instance, null);
+        var recordTypeMethod = type.GetMethod("GetRecordType");
+        string recordType = (string)recordTypeMethod.Invoke(instance, null);
         int insert = 0;
         int update = 0;
 

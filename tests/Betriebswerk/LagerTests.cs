@@ -73,10 +73,10 @@ namespace Tests.Betriebswerk
         public async Task EanProviderAsksTheServiceAtItsSettingsAddress()
         {
             using var db = new TestDatabase();
-            var port = new TcpListener(IPAddress.Loopback, 0);
-            port.Start();
-            string prefix = $"http://127.0.0.1:{((IPEndPoint)port.LocalEndpoint).Port}/";
-            port.Stop();
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            string prefix = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}/";
+            listener.Stop();
             using var service = EANService.Server.Start(prefix, new Dictionary<string, string> { ["4000000000013"] = "Weichenantrieb" });
             IniParser.SetValue(LagerModule.Settings_EANSeyfried, prefix + "seyfried?ean={ean}");
 

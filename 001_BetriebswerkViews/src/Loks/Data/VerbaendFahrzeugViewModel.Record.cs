@@ -11,6 +11,6 @@ public partial class VerbaendFahrzeugViewModel
     /// </summary>
     public VerbaendFahrzeugViewModel(Record lok) : base(lok)
     {
-        js = lok;
+        _lok = lok;
     }
 }

@@ -10,12 +10,12 @@ public partial class VerbaendFahrzeugViewModel : AbstractViewModel
     /// <summary>
     /// The Lok record shown in one row of a formation's vehicle list.
     /// </summary>
-    private Record js;
+    private Record _lok;
 
     /// <summary>
     /// The Lok's record id serves as its address.
     /// </summary>
-    public string Adresse => js.Id;
+    public string Adresse => _lok.Id;
 
-    public string Name => js.GetTextValue("Name");
+    public string Name => _lok.GetTextValue("Name");
 }

@@ -71,14 +71,14 @@ public partial class Edit : EditWindow
         Helper.GetInstance().AddTextField(generalPanel, "Kurz-Beschreibung", "KurzBeschreibung");
         Helper.GetInstance().AddTextField(generalPanel, "Beschreibung", "Beschreibung", true, 100);
 
-        var deleteButton = new Button
+        var addArbeitsschrittButton = new Button
         {
             Content = "Arbeitsschritt hinzufügen",
             Padding = new Thickness(10, 4, 10, 4),
             Margin = new Thickness(0, 0, 8, 0)
         };
-        deleteButton.Click += AddArbeitsschritt;
-        generalPanel.Children.Add(deleteButton);
+        addArbeitsschrittButton.Click += AddArbeitsschritt;
+        generalPanel.Children.Add(addArbeitsschrittButton);
 
         await InitializeDataGrid();
     }

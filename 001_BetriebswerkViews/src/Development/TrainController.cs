@@ -324,8 +324,7 @@ namespace Betriebswerk.Views.Development
             }
             else if (distanceToTarget <= ApproachDistanceThresholdMm + brakeFromApproach)
             {
-                int capped = Math.Min(_approachSpeedStep, FindSpeedStepForKmh(_targetSpeedKmh));
-                _targetSpeedStep = capped;
+                _targetSpeedStep = Math.Min(_approachSpeedStep, FindSpeedStepForKmh(_targetSpeedKmh));
                 _state = TrainControlState.Approaching;
             }
             else

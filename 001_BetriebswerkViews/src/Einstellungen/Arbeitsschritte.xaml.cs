@@ -19,8 +19,7 @@ namespace Betriebswerk.Views.Einstellungen
         
         public static void Show(Window owner)
         {
-            var tmp = new Arbeitsschritte(owner);
-            tmp.Show();
+            new Arbeitsschritte(owner).Show();
         }
         
         protected override void InitializeColumns()

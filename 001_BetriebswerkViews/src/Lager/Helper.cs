@@ -82,9 +82,8 @@ namespace Betriebswerk.Views.Lager
 		/// </summary>
 		public static string GenerateEan13(int value)
 		{
-			string sixtyBit = value.ToString();
 			// 1. Base 12 digits → 2 + 11 digits (filled up with zeros+) = 12 digits (last digit is checksum)
-			string ean12 = "2" + sixtyBit.PadLeft(11, '0');
+			string ean12 = "2" + value.ToString().PadLeft(11, '0');
 
 			// 2. Checksum
 			int checksum = CalculateEan13Checksum(ean12);

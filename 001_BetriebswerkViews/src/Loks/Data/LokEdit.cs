@@ -146,8 +146,7 @@ public partial class LokEdit : EditWindow
                     {
                         // The mapping number is recovered from the key text, e.g.
                         // "FunctionMapping-7-Option" gives 7.
-                        int no = int.Parse(keys.Key.Replace("FunctionMapping-", "").Replace("-Option", ""));
-                        deleteKeys.Add(no);
+                        deleteKeys.Add(int.Parse(keys.Key.Replace("FunctionMapping-", "").Replace("-Option", "")));
                     }
                 }
                 // Numbers are collected first and deleted afterwards, because removing values

@@ -25,8 +25,7 @@ namespace Betriebswerk.Views.Loks.Tools
         }
         public static void ShowDialog(Window owner, string? lok = null)
         {
-            Einrichten instance = new Einrichten(owner, lok);
-            instance.ShowDialog();
+            new Einrichten(owner, lok).ShowDialog();
         }
         /// <summary>
         /// When the loco cannot be loaded, the edit dialog opens with the same input and this

@@ -225,7 +225,7 @@ namespace Betriebswerk.Views.Loks.Tools
                 if (ist < 1) ist = 1;
                 if (ist > 255) ist = 255;
 
-                ret.Add(new ConfigurationVariable((int)(67 + i), ist));
+                ret.Add(new ConfigurationVariable(67 + i, ist));
             }
             return ret;
         }

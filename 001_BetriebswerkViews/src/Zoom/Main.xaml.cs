@@ -89,7 +89,7 @@ namespace Betriebswerk.Views.Zoom
 
             // Each wheel notch changes zoom by 10 % of the current value, so steps compound: 1.0 →
             // 1.1 → 1.21.
-            double newZoom = _zoom + _zoom * 0.1 * Math.Sign(e.Delta);
+            double newZoom = _zoom + _zoom * ZoomStep * Math.Sign(e.Delta);
             // Past a limit, the event stays unhandled, so the wheel scrolls the view instead of
             // zooming.
             if (newZoom < MinZoom || newZoom > MaxZoom)

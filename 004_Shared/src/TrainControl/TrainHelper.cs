@@ -330,10 +330,10 @@ namespace Shared.TrainControl
 
                     // Distance run at the slow reference speed during the median time; ms × mm/s /
                     // 1000 gives mm, e.g. 2000 ms at 50 mm/s is 100 mm.
-                    int slowZeit = (GetMedian(zeiten) * geschwindigkeitAlsSlow2) / 1000;
+                    int slowStrecke = (GetMedian(zeiten) * geschwindigkeitAlsSlow2) / 1000;
 
                     // The remainder of the measured length is credited to the coasting itself.
-                    rohdurchrutschWege[direction][keyWert] = strecke - slowZeit;
+                    rohdurchrutschWege[direction][keyWert] = strecke - slowStrecke;
                 }
             }
 

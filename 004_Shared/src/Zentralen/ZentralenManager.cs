@@ -34,8 +34,8 @@ namespace Shared.Zentralen
 				{
 					throw new Exception("Zentrale '" + zentrale.Id + "' nicht gefunden!");
 				}
-				var par = cls.GetMethod("Create", BindingFlags.Static | BindingFlags.Public);
-				var zent = par.Invoke(null, new object[] { zentrale }) as IZentrale;
+				var createMethod = cls.GetMethod("Create", BindingFlags.Static | BindingFlags.Public);
+				var zent = createMethod.Invoke(null, new object[] { zentrale }) as IZentrale;
 				if (await zent.Start())
 				{
 					_zentralen[zentrale.Id] = zent;

@@ -347,7 +347,7 @@ namespace Shared.TrainControl
             }
 
             // Interpolation für alle Fahrstufen
-            var durchrutschWege2 = new Dictionary<bool, Dictionary<int, int>>
+            var interpolierteDurchrutschWege = new Dictionary<bool, Dictionary<int, int>>
             {
                 [true] = InterpoliereFahrstufenWerte(rohdurchrutschWege[true].Keys.OrderBy(k => k).ToList(), rohdurchrutschWege[true], maxFahrstufe),
                 [false] = InterpoliereFahrstufenWerte(rohdurchrutschWege[false].Keys.OrderBy(k => k).ToList(), rohdurchrutschWege[false], maxFahrstufe)
@@ -356,8 +356,8 @@ namespace Shared.TrainControl
             // Übernehme alle Fahrstufen in das result
             for (int fahrstufe = 1; fahrstufe <= maxFahrstufe; fahrstufe++)
             {
-                result[true][fahrstufe] = durchrutschWege2[true][fahrstufe];
-                result[false][fahrstufe] = durchrutschWege2[false][fahrstufe];
+                result[true][fahrstufe] = interpolierteDurchrutschWege[true][fahrstufe];
+                result[false][fahrstufe] = interpolierteDurchrutschWege[false][fahrstufe];
             }
 
             return result;

@@ -10,19 +10,19 @@ public class Twindex : DecoderBase, DecoderInterface
     public List<DecoderValueInterface> WriteValues()
     {
         Span<DecoderValueInterface> span;
-        int index2;
+        int index;
         int count = 3;
         List<DecoderValueInterface> list = new List<DecoderValueInterface>(count);
         // The count must match the number of span writes below; a lower count throws an index
         // error, a higher one leaves null entries.
         CollectionsMarshal.SetCount(list, count);
         span = CollectionsMarshal.AsSpan(list);
-        index2 = 0;
-        span[index2] = new ConfigurationVariable(3, 0, null);
-        index2++;
-        span[index2] = new ConfigurationVariable(4, 0, null);
-        index2++;
-        span[index2] = new ConfigurationVariable(48, 0, null);
+        index = 0;
+        span[index] = new ConfigurationVariable(3, 0, null);
+        index++;
+        span[index] = new ConfigurationVariable(4, 0, null);
+        index++;
+        span[index] = new ConfigurationVariable(48, 0, null);
         return list;
     }
 

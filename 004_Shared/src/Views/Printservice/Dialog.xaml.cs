@@ -242,9 +242,9 @@ namespace Shared.Views.Printservice
         private string _state;
         private Record _record;
 
-        public PrintjobViewModel(Record tmp)
+        public PrintjobViewModel(Record record)
         {
-            this._record = tmp;
+            this._record = record;
             this._jobName = this._record.GetTextValue("jobName", "");
             this._created = this._record.GetTextValue("Created", "");
             this._printerName = this._record.GetTextValue("printerName", "");

@@ -374,7 +374,7 @@ namespace Shared.Zentralen.Uhlenbrock
             }
 
             // Read outside the lock. The entry was inserted just above by this call.
-            var tcs2 = _pendingSlotRequests[dccAddress];
+            var slotRequest = _pendingSlotRequests[dccAddress];
             
             // The address is split into two 7-bit halves. For 300: low = 300 & 0x7F = 0x2C, high =
             // 2, and (2 << 7) | 0x2C = 300.
@@ -395,7 +395,7 @@ namespace Shared.Zentralen.Uhlenbrock
             
             
             var timeoutTask = Task.Delay(2000);
-            var completedTask = await Task.WhenAny(tcs2.Task, timeoutTask);
+            var completedTask = await Task.WhenAny(slotRequest.Task, timeoutTask);
 
             lock (_sync)
             {
@@ -409,11 +409,11 @@ namespace Shared.Zentralen.Uhlenbrock
                 Console.WriteLine($"[LocoNet] TIMEOUT bei Slot-Anfrage für Lok {dccAddress}");
                 // Completes the shared TCS with 0, so callers that joined this request also get
                 // the failure value.
-                tcs2.TrySetResult(0);
+                slotRequest.TrySetResult(0);
                 return 0;
             }
 
-            return await tcs2.Task;
+            return await slotRequest.Task;
         }
 
 

@@ -203,14 +203,14 @@ public class Server : Filesystem.Filesystem
         }
     }
 
-    private string GetJsonString(Dictionary<string, string> tmp)
+    private string GetJsonString(Dictionary<string, string> records)
     {
-        foreach (var key in tmp.Keys)
+        foreach (var key in records.Keys)
         {
-            tmp[key] = tmp[key].Replace("\n", "").Replace("\r", "");
+            records[key] = records[key].Replace("\n", "").Replace("\r", "");
         }
 
-        return JsonSerializer.Serialize(tmp, new JsonSerializerOptions { WriteIndented = false });
+        return JsonSerializer.Serialize(records, new JsonSerializerOptions { WriteIndented = false });
     }
 
     private static void RequireSingleSegment(string name)
@@ -290,22 +290,22 @@ public class Server : Filesystem.Filesystem
                                 break;
                             case nameof(LoadRecords):
                                 InitRecords(parts[1]);
-                                Dictionary<string, string> tmp = new Dictionary<string, string>();
+                                Dictionary<string, string> records = new Dictionary<string, string>();
                                 if (parts.Length == 3)
                                 {
                                     foreach (string key in _records[parts[1]].Keys)
                                     {
                                         if (key.StartsWith(parts[2] + "_"))
                                         {
-                                            tmp[key] = _records[parts[1]][key];
+                                            records[key] = _records[parts[1]][key];
                                         }
                                     }
                                 }
                                 else
                                 {
-                                    tmp = _records[parts[1]];
+                                    records = _records[parts[1]];
                                 }
-                                response = GetJsonString(tmp);
+                                response = GetJsonString(records);
                                 break;
                             case nameof(GetTypes):
                                 List<string> list = await GetTypes();

@@ -224,7 +224,6 @@ namespace Shared.TrainControl
             {
                 if (Units[i].UnitNummer == unitNummer)
                 {
-                    TrainUnit _ = Units[i];
                     trennIndex = i;
                     break;
                 }

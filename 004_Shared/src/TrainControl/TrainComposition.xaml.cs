@@ -96,14 +96,12 @@ namespace Shared.TrainControl
 
                 row.Margin = new Thickness(0, 5, 0, 5);
 
-                StackPanel stackPanel = row;
-
                 foreach (TrainUnit unit in zug.Units)
                 {
-                    stackPanel.Children.Add(new TrainControl(unit));
+                    row.Children.Add(new TrainControl(unit));
                 }
 
-                Trains.Children.Add(stackPanel);
+                Trains.Children.Add(row);
             }
         }
 

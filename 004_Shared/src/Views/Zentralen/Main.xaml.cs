@@ -78,9 +78,7 @@ namespace Shared.Views.Zentralen
         protected override void BtnAdd_Click(object sender, RoutedEventArgs e)
         {
             // The type name must match GetDatabaseType so the saved record shows up in this list.
-            Record Rec = new("Zentrale");
-
-            Control.GetInstance(this, Rec).Show();
+            Control.GetInstance(this, new Record("Zentrale")).Show();
         }
 
         /// <summary>

@@ -705,8 +705,7 @@ namespace Shared.Zentralen.Uhlenbrock
             {
                 0x83   // OPC_GPON
             };
-            byte chk = CalcLocoNetChecksum(frame);
-            frame.Add(chk);
+            frame.Add(CalcLocoNetChecksum(frame));
             SendFrame(frame);
             Console.WriteLine("[LocoNet] Power ON gesendet");
             EventHelper.InvokeOnUIThread(() => PowerStateChange?.Invoke(this, new PowerStateChangeArgs(true)));
@@ -718,8 +717,7 @@ namespace Shared.Zentralen.Uhlenbrock
             {
                 0x82   // OPC_GPOFF
             };
-            byte chk = CalcLocoNetChecksum(frame);
-            frame.Add(chk);
+            frame.Add(CalcLocoNetChecksum(frame));
             SendFrame(frame);
             Console.WriteLine("[LocoNet] Power OFF gesendet");
             EventHelper.InvokeOnUIThread(() => PowerStateChange?.Invoke(this, new PowerStateChangeArgs(false)));
@@ -745,10 +743,9 @@ namespace Shared.Zentralen.Uhlenbrock
             byte addrLow  = (byte)(addrNum & 0x7F);
             byte addrHigh = (byte)((addrNum >> 7) & 0x0F);
 
-            bool on = closed;
             // 0x10 turns the output on and 0x20 selects the closed direction. The second frame
             // repeats the direction without 0x10 to turn the output off.
-            byte sw2On = (byte)(addrHigh | (on ? 0x20 : 0x00) | 0x10);
+            byte sw2On = (byte)(addrHigh | (closed ? 0x20 : 0x00) | 0x10);
 
             var frameOn = new List<byte>
             {
@@ -762,7 +759,7 @@ namespace Shared.Zentralen.Uhlenbrock
             SendFrame(frameOn);
             EventHelper.InvokeOnUIThread(() => TurnoutChanged?.Invoke(this, new TurnoutChangedArgs(turnoutNumber, closed)));
 
-            byte sw2Off = (byte)(addrHigh | (on ? 0x20 : 0x00));
+            byte sw2Off = (byte)(addrHigh | (closed ? 0x20 : 0x00));
 
             var frameOff = new List<byte>
             {

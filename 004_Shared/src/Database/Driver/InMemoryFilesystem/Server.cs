@@ -427,16 +427,14 @@ private void NotifyConnectedClients()
 
     private string GetLockFile(string databasePath = null, string instance = null)
     {
-        string folder = GetInstanceDir();
-        return Path.Combine(folder, "lockfile");
+        return Path.Combine(GetInstanceDir(), "lockfile");
     }
 
     public Lock? GetLock()
     {
         try
         {
-            string lockFile = GetLockFile();
-            using (var fs = new FileStream(lockFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+            using (var fs = new FileStream(GetLockFile(), FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
             using (var sr = new StreamReader(fs, Encoding.UTF8))
             {
                 string[] content = sr.ReadToEnd().Split("\n");

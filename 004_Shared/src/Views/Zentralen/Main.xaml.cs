@@ -37,10 +37,10 @@ namespace Shared.Views.Zentralen
         protected override void InitializeColumns()
         {
             // Anzeigeänderungen für Spalten
-            var p = dataGrid.Columns;
+            var columns = dataGrid.Columns;
 
             // Zentralename Spalte
-            p.Add(new DataGridTextColumn
+            columns.Add(new DataGridTextColumn
             {
                 Header = "Name",
                 Binding = new System.Windows.Data.Binding("Name"),

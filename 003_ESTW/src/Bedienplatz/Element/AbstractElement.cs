@@ -25,7 +25,7 @@ namespace ESTW.Bedienplatz.Element
         protected readonly int Rotation;
         protected readonly ElementLeftClickCallback? LeftClickCallback;
         protected readonly ElementRightClickCallback? RightClickCallback;
-        protected AuswahlStatus hc;
+        protected AuswahlStatus Auswahl;
         /// <summary>
         /// Ticks every 500 ms, giving a blink period of one second.
         /// </summary>
@@ -223,7 +223,7 @@ namespace ESTW.Bedienplatz.Element
         {
             // Stores the highlight state before redrawing so Redraw can read it; option is ignored
             // here.
-            this.hc = ausgewaehltStatus;
+            this.Auswahl = ausgewaehltStatus;
             this.Redraw();
         }
 

@@ -176,12 +176,12 @@ namespace ESTW.Bedienplatz.Element.Lupe.Gleis {
 		}
 
 		public void ApplyAusgewaehlt(AuswahlStatus auswahlStatus) {
-			hc = auswahlStatus;
+			Auswahl = auswahlStatus;
 			Redraw();
 		}
 
 		public override void SetAusgewaehlt(AuswahlStatus auswahlStatus, int option = 0) {
-			hc = auswahlStatus;
+			Auswahl = auswahlStatus;
 			Redraw();
 			// The cast fails if a neighbour is not an AbstractGleis.
 			foreach (var nachbar in GetNachbarn()) {

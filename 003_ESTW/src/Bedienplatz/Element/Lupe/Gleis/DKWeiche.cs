@@ -229,7 +229,7 @@ public class DKWeiche : AbstractWeiche
         // overlay again first, so clearing Sperrtext removes the doubled lines on the next redraw.
         if (Sperrtext != "")
             RedrawGesperrt();
-        if (hc != AuswahlStatus.Nicht)
+        if (Auswahl != AuswahlStatus.Nicht)
             RedrawAusgewaehlt();
         else
             _ausgewaehltOben.Visibility = _ausgewaehltUnten.Visibility = Visibility.Hidden;
@@ -244,7 +244,7 @@ public class DKWeiche : AbstractWeiche
     private void RedrawAusgewaehlt()
     {
         _ausgewaehltOben.Visibility = _ausgewaehltUnten.Visibility = Visibility.Visible;
-        var ausgewaehltColor = this.hc == AuswahlStatus.Fahrstrasse ? Brushes.Green : Brushes.Blue;
+        var ausgewaehltColor = this.Auswahl == AuswahlStatus.Fahrstrasse ? Brushes.Green : Brushes.Blue;
         _ausgewaehltUnten.Stroke = ausgewaehltColor;
         var ausgewaehltColorTemp = ausgewaehltColor;
         _ausgewaehltOben.Stroke = ausgewaehltColorTemp;

@@ -122,8 +122,8 @@ namespace ESTW.Bedienplatz.Element.Lupe.Gleis
                 _sperrLinie.Stroke = Linie.Stroke;
             }
 
-            _ausgewaehltOben.Visibility = _ausgewaehltUnten.Visibility = hc != AuswahlStatus.Nicht ? Visibility.Visible : Visibility.Hidden;
-            _ausgewaehltOben.Stroke = _ausgewaehltUnten.Stroke = hc == AuswahlStatus.Fahrstrasse ? Brushes.Green : Brushes.Blue;
+            _ausgewaehltOben.Visibility = _ausgewaehltUnten.Visibility = Auswahl != AuswahlStatus.Nicht ? Visibility.Visible : Visibility.Hidden;
+            _ausgewaehltOben.Stroke = _ausgewaehltUnten.Stroke = Auswahl == AuswahlStatus.Fahrstrasse ? Brushes.Green : Brushes.Blue;
             SetzeLinie(_ausgewaehltOben, x1, y1, x2, y2, -5, nx, ny);
             SetzeLinie(_ausgewaehltUnten, x1, y1, x2, y2, 5, nx, ny);
 

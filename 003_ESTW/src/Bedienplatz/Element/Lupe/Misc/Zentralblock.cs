@@ -83,7 +83,7 @@ namespace ESTW.Bedienplatz.Element.Lupe.Misc {
 
 			// The green outline shows selection as part of a route; every other selection state
 			// leaves it invisible.
-			_klickBereich.Stroke = hc == AuswahlStatus.Fahrstrasse ? Brushes.Green : Brushes.Transparent;
+			_klickBereich.Stroke = Auswahl == AuswahlStatus.Fahrstrasse ? Brushes.Green : Brushes.Transparent;
 
 			if (ErlaubnisAbgegeben) {
 				// Turned 180 degrees about its top left corner, the arrow would land up and left

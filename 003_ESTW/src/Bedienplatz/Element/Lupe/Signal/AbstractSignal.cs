@@ -126,7 +126,7 @@ namespace ESTW.Bedienplatz.Element.Lupe.Signal
         {
             this._klickBereich.StrokeThickness = 2;
             // Green marks a route start, blue any other selection state, transparent no selection.
-            switch (this.hc)
+            switch (this.Auswahl)
             {
                 case AuswahlStatus.Nicht:
                     this._klickBereich.Stroke = Brushes.Transparent;

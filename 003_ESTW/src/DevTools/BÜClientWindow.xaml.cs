@@ -106,7 +106,7 @@ namespace ESTW.DevTools
         {
 
             BtnBüEinschalten.Background = new SolidColorBrush(Colors.Red);
-            BtnBüGesichertClick.Background = new SolidColorBrush(Colors.Yellow);
+            BtnBüGesichert.Background = new SolidColorBrush(Colors.Yellow);
 
 
 
@@ -119,7 +119,7 @@ namespace ESTW.DevTools
 
         private void BüGesichertClick(object sender, RoutedEventArgs e)
         {
-            BtnBüGesichertClick.Background = new SolidColorBrush(Colors.Green);
+            BtnBüGesichert.Background = new SolidColorBrush(Colors.Green);
 
             _ = Client.SendAsync("BÜGESICHERT#53");
         }
@@ -128,7 +128,7 @@ namespace ESTW.DevTools
         private void BüAusschaltenClick(object sender, RoutedEventArgs e)
         {
             BtnBüEinschalten.Background = new SolidColorBrush(Colors.LightGray);
-            BtnBüGesichertClick.Background = new SolidColorBrush(Colors.LightGray);
+            BtnBüGesichert.Background = new SolidColorBrush(Colors.LightGray);
 
             _ = Client.SendAsync("BÜEINGESCHALTET#53#false");
         }

@@ -52,7 +52,7 @@ public class DKWeiche : AbstractWeiche
     //Nachbarn
     public GleisInterface? NachbarAbzweigB, NachbarAbzweigD;
 
-    private bool _flankenschutzCab, _flankenschutzCcd, _umstellenGesperrtAb, _umstellenGesperrtCd;
+    private bool _flankenschutzAb, _flankenschutzCd, _umstellenGesperrtAb, _umstellenGesperrtCd;
 
     public DKWeiche(Record record) : base(record)
     {
@@ -75,14 +75,14 @@ public class DKWeiche : AbstractWeiche
         // moment.
         BlinkTimer.Tick += (s, e) =>
         {
-            if (_flankenschutzCab == false)
+            if (_flankenschutzAb == false)
             {
                 _verschlussmelderA.Visibility = _verschlussmelderA.Visibility == Visibility.Visible
                     ? Visibility.Hidden
                     : Visibility.Visible;
             }
 
-            if (_flankenschutzCcd == false)
+            if (_flankenschutzCd == false)
             {
                 _verschlussmelderC.Visibility = _verschlussmelderC.Visibility == Visibility.Visible
                     ? Visibility.Hidden
@@ -811,15 +811,15 @@ public class DKWeiche : AbstractWeiche
         // status, locked or not, shows the AB lock indicator in green. Flank protection also turns
         // it green, but only while the track is free, unknown or on an unlocked route, so occupied
         // and shunting colours win over flank protection.
-        if ((_flankenschutzCab == true &&
+        if ((_flankenschutzAb == true &&
              (Status == GleisStatus.Frei || Status == GleisStatus.FahrstrasseUnverschlossen ||
               Status == GleisStatus.Unbekannt)) ||
             Status == GleisStatus.FahrstrasseVerschlossen || Status == GleisStatus.FahrstrasseUnverschlossen)
             _verschlussmelderA.Stroke = Brushes.Green;
 
-        // This is the same rule for the CD half. It depends only on _flankenschutzCcd and never on
+        // This is the same rule for the CD half. It depends only on _flankenschutzCd and never on
         // the AB flag.
-        if ((_flankenschutzCcd == true &&
+        if ((_flankenschutzCd == true &&
              (Status == GleisStatus.Frei || Status == GleisStatus.FahrstrasseUnverschlossen ||
               Status == GleisStatus.Unbekannt)) ||
             Status == GleisStatus.FahrstrasseVerschlossen || Status == GleisStatus.FahrstrasseUnverschlossen)
@@ -1144,13 +1144,13 @@ public class DKWeiche : AbstractWeiche
     public void SetFlankenschutz(bool flankenschutz)
     {
         Debug.WriteLine("SetFlankenschutzCAB " + flankenschutz, Record);
-        _flankenschutzCab = flankenschutz;
+        _flankenschutzAb = flankenschutz;
         Redraw();
     }
 
     public void SetFlankenschutzCD(bool flankenschutz)
     {
-        this._flankenschutzCcd = flankenschutz;
+        this._flankenschutzCd = flankenschutz;
         Redraw();
     }
 

@@ -76,7 +76,7 @@ namespace ESTW.Bedienplatz.View.Eingabebereich.Bedienplatz {
             this.view = view;
             // Preview handler on the screen so typed keys reach the input line before focused
             // controls consume them.
-            this.view.Bildschirm.PreviewKeyDown += new KeyEventHandler(CheckLupeSwitch);
+            this.view.Bildschirm.PreviewKeyDown += new KeyEventHandler(HandleTastendruck);
             canvas = new Canvas();
 
             // Labels sit at x 200 and values at x 250; rows start at y 122 and step by 18.
@@ -129,21 +129,21 @@ namespace ESTW.Bedienplatz.View.Eingabebereich.Bedienplatz {
             Canvas.SetTop(buttonQuittieren, 0);
 
             // Right edge anchor: Abbrechen sits at 864 and Rücknehmen 160 to its left, at 704.
-            var b1 = 864;
+            var xAbbrechen = 864;
 
             buttonRücknehmen = new NoHoverButton {
                 Disabled = true,
                 Content = "Rücknehmen"
             };
             canvas.Children.Add(buttonRücknehmen);
-            Canvas.SetLeft(buttonRücknehmen, b1 - 130 - 30);
+            Canvas.SetLeft(buttonRücknehmen, xAbbrechen - 130 - 30);
             Canvas.SetTop(buttonRücknehmen, 0);
             buttonAbbrechen = new NoHoverButton {
                 Content = "Abbrechen"
             };
             buttonAbbrechen.Click += Abbrechen;
             canvas.Children.Add(buttonAbbrechen);
-            Canvas.SetLeft(buttonAbbrechen, b1);
+            Canvas.SetLeft(buttonAbbrechen, xAbbrechen);
             Canvas.SetTop(buttonAbbrechen, 0);
 
             labelZW = GetNewTextBlock(xOff, yValue, "ZW:");
@@ -300,7 +300,7 @@ namespace ESTW.Bedienplatz.View.Eingabebereich.Bedienplatz {
         /// Enter processes the line; other keys are appended only if they map to a letter, digit,
         /// '.', ',' or '-'.
         /// </summary>
-        private void CheckLupeSwitch(object sender, KeyEventArgs e) {
+        private void HandleTastendruck(object sender, KeyEventArgs e) {
             if(e.Key == Key.Enter) {
                 Verarbeiten();
                 e.Handled = true;

@@ -269,11 +269,11 @@ public abstract class AbstractSelectEingabebereich
         {
             // List items are anonymous types, so their fields are read by reflection; renaming Id,
             // Element or Record in the item initialisers breaks these lookups at run time.
-            var record = (string)_elementeListBox.SelectedItem.GetType().GetProperty("Id")!.GetValue(_elementeListBox.SelectedItem)!;
+            var elementId = (string)_elementeListBox.SelectedItem.GetType().GetProperty("Id")!.GetValue(_elementeListBox.SelectedItem)!;
             selectedElementElement = (AbstractElement)_elementeListBox.SelectedItem.GetType().GetProperty("Element")!.GetValue(_elementeListBox.SelectedItem)!;
             selectedElementElement.SetAusgewaehlt(_selectStatus, 0);
 
-            selectedElement = await Database.LoadRecord(GetElementType(), record);
+            selectedElement = await Database.LoadRecord(GetElementType(), elementId);
             ClearEditCanvas();
             Tool.Debug.WriteLine("SelectElement: " + selectedElement.Typ + " - " + selectedElement.Id);
             _editCanvas.Children.Add(selectedElementElement.GetFahrwegForm(selectedElement, CallbackFahrwegForm));

@@ -31,10 +31,10 @@ namespace ESTW.Bedienplatz.View.Eingabebereich.Instandhaltung {
         /// signal's element name.
         /// </summary>
         protected override async Task<bool> IsBaseRecord(Record record) {
-            var r2 = record.GetTextValue("SignalController", "");
-            var r3 = await SelectedSignal.GetElementName();
+            var signalController = record.GetTextValue("SignalController", "");
+            var signalName = await SelectedSignal.GetElementName();
 
-            return r2 == r3;
+            return signalController == signalName;
         }
 
         protected override string GetBaseRecordName(Record record) {

@@ -365,7 +365,7 @@ namespace ESTW.Bedienplatz
             switch (teile[0])
             {
                 case "STATUS":
-                    MonitorManager.GetInstance().BroadcastToViews(handler => ((IServerMessageHandler)handler).SetStatusGleis(teile[1], (GleisStatus)parseInt(teile, 2), parseInt(teile, 3)));
+                    MonitorManager.GetInstance().BroadcastToViews(handler => handler.SetStatusGleis(teile[1], (GleisStatus)parseInt(teile, 2), parseInt(teile, 3)));
                     break;
                 case "MELDER":
                     // Sets the bool property of SammelmelderValues named by the second field via

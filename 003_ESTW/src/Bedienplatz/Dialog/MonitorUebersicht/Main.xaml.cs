@@ -168,7 +168,7 @@ namespace ESTW.Bedienplatz.Dialog.MonitorUebersicht
 
             // Green means a record for sub-monitor 1 of this screen exists. Red means the screen
             // has not been set up yet.
-            Canvas box = new Canvas()
+            Canvas monitorCanvas = new Canvas()
             {
                 Width = width,
                 Height = height,
@@ -176,7 +176,6 @@ namespace ESTW.Bedienplatz.Dialog.MonitorUebersicht
                 ClipToBounds = true
             };
 
-            Canvas monitorCanvas = box; 
             canvas.Children.Add(monitorCanvas);
             Canvas.SetLeft(monitorCanvas, x);
             Canvas.SetTop(monitorCanvas, y + 20);

@@ -246,8 +246,7 @@ public class DKWeiche : AbstractWeiche
         _ausgewaehltOben.Visibility = _ausgewaehltUnten.Visibility = Visibility.Visible;
         var ausgewaehltColor = this.Auswahl == AuswahlStatus.Fahrstrasse ? Brushes.Green : Brushes.Blue;
         _ausgewaehltUnten.Stroke = ausgewaehltColor;
-        var ausgewaehltColorTemp = ausgewaehltColor;
-        _ausgewaehltOben.Stroke = ausgewaehltColorTemp;
+        _ausgewaehltOben.Stroke = ausgewaehltColor;
         // Any rotation other than 0 is drawn with the 180 geometry in this method, unlike
         // RedrawNormal, which ignores other rotations.
         if (Rotation == 0)
@@ -256,68 +255,60 @@ public class DKWeiche : AbstractWeiche
             // does not include the straight tracks A or C.
             if (_umgestelltA == true && _umgestelltC == true)
             {
-                var ausgewaehltTemp = _ausgewaehltOben;
                 var punktListTemp = new PointCollection();
                 punktListTemp.Add(new Point(_gleisAbzweigB.X1 + 8 - 4, _gleisAbzweigB.Y1 - 4));
                 punktListTemp.Add(new Point(_gleisAbzweigD.X1 + 8, _gleisAbzweigD.Y1));
-                ausgewaehltTemp.Points = punktListTemp;
+                _ausgewaehltOben.Points = punktListTemp;
 
-                var ausgewaehltTemp2 = _ausgewaehltUnten;
                 var punktListTemp2 = new PointCollection();
                 punktListTemp2.Add(new Point(_gleisAbzweigB.X1 - 8, _gleisAbzweigB.Y1));
                 punktListTemp2.Add(new Point(_gleisAbzweigD.X1 - 8 + 10, _gleisAbzweigD.Y1 + 10));
-                ausgewaehltTemp2.Points = punktListTemp2;
+                _ausgewaehltUnten.Points = punktListTemp2;
             }
 
             // When only A is reversed, the path enters from branch B and leaves along track C. The
             // bend points are fixed pixel offsets back from the end of track C.
             if (_umgestelltA == true && _umgestelltC == false)
             {
-                var ausgewaehltTemp = _ausgewaehltOben;
                 var punktListTemp = new PointCollection();
                 punktListTemp.Add(new Point(_gleisAbzweigB.X1 + 8 - 4, _gleisAbzweigB.Y1 - 4));
                 punktListTemp.Add(new Point(_gleisC.X2 - 26, _gleisA.Y1 - 5));
                 punktListTemp.Add(new Point(_gleisC.X2, _gleisA.Y1 - 5));
-                ausgewaehltTemp.Points = punktListTemp;
+                _ausgewaehltOben.Points = punktListTemp;
 
-                var ausgewaehltTemp2 = _ausgewaehltUnten;
                 var punktListTemp2 = new PointCollection();
                 punktListTemp2.Add(new Point(_gleisAbzweigB.X1 - 8, _gleisAbzweigB.Y1));
                 punktListTemp2.Add(new Point(_gleisC.X2 - 32, _gleisA.Y1 + 5));
                 punktListTemp2.Add(new Point(_gleisC.X2, _gleisA.Y1 + 5));
-                ausgewaehltTemp2.Points = punktListTemp2;
+                _ausgewaehltUnten.Points = punktListTemp2;
             }
 
             if (_umgestelltA == false && _umgestelltC == true)
             {
-                var ausgewaehltTemp = _ausgewaehltOben;
                 var punktListTemp = new PointCollection();
                 punktListTemp.Add(new Point(_gleisA.X1, _gleisA.Y1 - 5));
                 punktListTemp.Add(new Point(_gleisA.X1 + 30, _gleisA.Y1 - 5));
                 punktListTemp.Add(new Point(_gleisAbzweigD.X1 + 8, _gleisAbzweigD.Y1));
-                ausgewaehltTemp.Points = punktListTemp;
+                _ausgewaehltOben.Points = punktListTemp;
 
-                var ausgewaehltTemp2 = _ausgewaehltUnten;
                 var punktListTemp2 = new PointCollection();
                 punktListTemp2.Add(new Point(_gleisA.X1, _gleisA.Y1 + 5));
                 punktListTemp2.Add(new Point(_gleisA.X1 + 24, _gleisA.Y1 + 5));
                 punktListTemp2.Add(new Point(_gleisAbzweigD.X1 - 8 + 10, _gleisAbzweigD.Y1 + 10));
-                ausgewaehltTemp2.Points = punktListTemp2;
+                _ausgewaehltUnten.Points = punktListTemp2;
             }
 
             if (_umgestelltA == false && _umgestelltC == false)
             {
-                var ausgewaehltTemp = _ausgewaehltOben;
                 var punktListTemp = new PointCollection();
                 punktListTemp.Add(new Point(_gleisA.X1, _gleisA.Y1 - 5));
                 punktListTemp.Add(new Point(_gleisC.X2, _gleisA.Y1 - 5));
-                ausgewaehltTemp.Points = punktListTemp;
+                _ausgewaehltOben.Points = punktListTemp;
 
-                var ausgewaehltTemp2 = _ausgewaehltUnten;
                 var punktListTemp2 = new PointCollection();
                 punktListTemp2.Add(new Point(_gleisA.X1, _gleisA.Y1 + 5));
                 punktListTemp2.Add(new Point(_gleisC.X2, _gleisA.Y1 + 5));
-                ausgewaehltTemp2.Points = punktListTemp2;
+                _ausgewaehltUnten.Points = punktListTemp2;
             }
         }
         else //180
@@ -325,67 +316,59 @@ public class DKWeiche : AbstractWeiche
             if (_umgestelltA == true && _umgestelltC == true)
             {
                 {
-                    var ausgewaehltTemp = _ausgewaehltOben;
                     var punktListTemp = new PointCollection();
                     punktListTemp.Add(new Point(_gleisAbzweigB.X1 - 7, _gleisAbzweigB.Y1));
                     punktListTemp.Add(new Point(_gleisAbzweigD.X2 - 7 + 3, _gleisAbzweigD.Y2 - 3));
-                    ausgewaehltTemp.Points = punktListTemp;
+                    _ausgewaehltOben.Points = punktListTemp;
 
-                    var ausgewaehltTemp2 = _ausgewaehltUnten;
                     var punktListTemp2 = new PointCollection();
                     punktListTemp2.Add(new Point(_gleisAbzweigB.X1 + 7 - 3, _gleisAbzweigB.Y1 + 3));
                     punktListTemp2.Add(new Point(_gleisAbzweigD.X2 + 7, _gleisAbzweigD.Y2));
-                    ausgewaehltTemp2.Points = punktListTemp2;
+                    _ausgewaehltUnten.Points = punktListTemp2;
                 }
             }
 
             if (_umgestelltA == true && _umgestelltC == false)
             {
-                var ausgewaehltTemp = _ausgewaehltOben;
                 var punktListTemp = new PointCollection();
                 punktListTemp.Add(new Point(_gleisAbzweigB.X1 - 7, _gleisAbzweigB.Y1));
                 punktListTemp.Add(new Point(_gleisC.X2 - 31, _gleisA.Y1 - 5));
                 punktListTemp.Add(new Point(_gleisC.X2, _gleisA.Y1 - 5));
-                ausgewaehltTemp.Points = punktListTemp;
+                _ausgewaehltOben.Points = punktListTemp;
 
-                var ausgewaehltTemp2 = _ausgewaehltUnten;
                 var punktListTemp2 = new PointCollection();
                 punktListTemp2.Add(new Point(_gleisAbzweigB.X1 + 7 - 3, _gleisAbzweigB.Y1 + 3));
                 punktListTemp2.Add(new Point(_gleisC.X2 - 27, _gleisA.Y1 + 5));
                 punktListTemp2.Add(new Point(_gleisC.X2, _gleisA.Y1 + 5));
-                ausgewaehltTemp2.Points = punktListTemp2;
+                _ausgewaehltUnten.Points = punktListTemp2;
             }
 
             if (_umgestelltA == false && _umgestelltC == true)
             {
-                var ausgewaehltTemp = _ausgewaehltOben;
                 var punktListTemp = new PointCollection();
                 punktListTemp.Add(new Point(_gleisA.X1, _gleisA.Y1 - 5));
                 punktListTemp.Add(new Point(_gleisA.X1 + 25, _gleisA.Y1 - 5));
                 punktListTemp.Add(new Point(_gleisAbzweigD.X2 - 7 + 3, _gleisAbzweigD.Y2 - 3));
-                ausgewaehltTemp.Points = punktListTemp;
+                _ausgewaehltOben.Points = punktListTemp;
 
-                var ausgewaehltTemp2 = _ausgewaehltUnten;
                 var punktListTemp2 = new PointCollection();
                 punktListTemp2.Add(new Point(_gleisA.X1, _gleisA.Y1 + 5));
                 punktListTemp2.Add(new Point(_gleisA.X1 + 29, _gleisA.Y1 + 5));
                 punktListTemp2.Add(new Point(_gleisAbzweigD.X2 + 7, _gleisAbzweigD.Y2));
-                ausgewaehltTemp2.Points = punktListTemp2;
+                _ausgewaehltUnten.Points = punktListTemp2;
             }
 
             if (_umgestelltA == false && _umgestelltC == false)
             {
-                var ausgewaehltTemp = _ausgewaehltOben;
                 var punktListTemp = new PointCollection();
                 punktListTemp.Add(new Point(_gleisA.X1, _gleisA.Y1 - 5));
                 punktListTemp.Add(new Point(_gleisC.X2, _gleisA.Y1 - 5));
-                ausgewaehltTemp.Points = punktListTemp;
+                _ausgewaehltOben.Points = punktListTemp;
 
-                var ausgewaehltTemp2 = _ausgewaehltUnten;
                 var punktListTemp2 = new PointCollection();
                 punktListTemp2.Add(new Point(_gleisA.X1, _gleisA.Y1 + 5));
                 punktListTemp2.Add(new Point(_gleisC.X2, _gleisA.Y1 + 5));
-                ausgewaehltTemp2.Points = punktListTemp2;
+                _ausgewaehltUnten.Points = punktListTemp2;
             }
         }
     }

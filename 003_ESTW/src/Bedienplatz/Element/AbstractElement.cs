@@ -69,7 +69,7 @@ namespace ESTW.Bedienplatz.Element
         protected (int? X, int? Y) CalcRasterPosition(int x, int y)
         {
             // The grid cell is 14 units, so cell (3, 2) maps to (42, 28).
-            return (x * 14, y * 14);
+            return (x * View.Lupe.AbstractLupe.RasterSize, y * View.Lupe.AbstractLupe.RasterSize);
         }
 
         public int GetRotation()

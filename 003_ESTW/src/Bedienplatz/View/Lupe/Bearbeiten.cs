@@ -299,8 +299,8 @@ public class Bearbeiten : AbstractLupe{
     /// starts at 42/28. The "-14" keeps a partial cell off the right and bottom edges.
     /// </summary>
     private void DrawGrid() {
-        for (var x = 0; x * 14 < ElementeCanvas.Width-14; x++) {
-            for (var y = 0; y * 14 < ElementeCanvas.Height-14; y++) {
+        for (var x = 0; x * RasterSize < ElementeCanvas.Width-RasterSize; x++) {
+            for (var y = 0; y * RasterSize < ElementeCanvas.Height-RasterSize; y++) {
                 // Copies of the loop counters are taken so each handler keeps its own cell, not
                 // the last loop value.
                 int currentX = x;
@@ -312,8 +312,8 @@ public class Bearbeiten : AbstractLupe{
                     Width = 13, 
                     Height = 13 
                 };
-                Canvas.SetLeft(rect, currentX *14);
-                Canvas.SetTop(rect, currentY *14);
+                Canvas.SetLeft(rect, currentX *RasterSize);
+                Canvas.SetTop(rect, currentY *RasterSize);
                     
                 rect.MouseEnter += (s, e) => {
                     // Hovering moves the pending copy onto this cell, and that is the position
@@ -326,10 +326,10 @@ public class Bearbeiten : AbstractLupe{
 
                     _textBlockPosition.Text =
                         currentX + " / " + currentY +
-                        "\nTL " + (currentX * 14) + " / " + (currentY * 14)
-                        + " TR " + ((currentX + 1) * 14) + " / " + (currentY * 14)
-                        + "\nBL " + (currentX * 14) + " / " + ((currentY + 1) * 14)
-                        + " BR " + ((currentX + 1) * 14) + " / " + ((currentY + 1) * 14);
+                        "\nTL " + (currentX * RasterSize) + " / " + (currentY * RasterSize)
+                        + " TR " + ((currentX + 1) * RasterSize) + " / " + (currentY * RasterSize)
+                        + "\nBL " + (currentX * RasterSize) + " / " + ((currentY + 1) * RasterSize)
+                        + " BR " + ((currentX + 1) * RasterSize) + " / " + ((currentY + 1) * RasterSize);
                     rect.Background = Brushes.LightGray;
                 };
                 rect.MouseLeave += (s, e) => {

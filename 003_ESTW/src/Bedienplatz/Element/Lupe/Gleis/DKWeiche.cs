@@ -506,8 +506,8 @@ public class DKWeiche : AbstractWeiche
     {
         // One grid cell is 14 pixels. For example, X = 3 and Y = 2 give a pixel origin of (42,
         // 28).
-        var x = Record.GetNumberValue("X") * 14;
-        var y = Record.GetNumberValue("Y") * 14;
+        var x = Record.GetNumberValue("X") * AbstractLupe.RasterSize;
+        var y = Record.GetNumberValue("Y") * AbstractLupe.RasterSize;
 
         _gleisAOben.Visibility = _gleisAUnten.Visibility = _gleisAbzweigBOben.Visibility =
             _gleisAbzweigBUnten.Visibility =

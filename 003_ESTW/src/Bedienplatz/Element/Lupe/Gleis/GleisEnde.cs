@@ -47,10 +47,10 @@ namespace ESTW.Bedienplatz.Element.Lupe.Gleis
             base.Redraw();
             var (x, y) = Rotation is 180 or 270 ? (Record.GetNumberValue("X", 0), Record.GetNumberValue("Y", 0)) : GetEndpunkt();
             bool senkrecht = Rotation is 90 or 270;
-            _prellbock.X1 = x * 14 - (senkrecht ? 5 : 0);
-            _prellbock.X2 = x * 14 + (senkrecht ? 5 : 0);
-            _prellbock.Y1 = y * 14 - (senkrecht ? 0 : 5);
-            _prellbock.Y2 = y * 14 + (senkrecht ? 0 : 5);
+            _prellbock.X1 = x * AbstractLupe.RasterSize - (senkrecht ? 5 : 0);
+            _prellbock.X2 = x * AbstractLupe.RasterSize + (senkrecht ? 5 : 0);
+            _prellbock.Y1 = y * AbstractLupe.RasterSize - (senkrecht ? 0 : 5);
+            _prellbock.Y2 = y * AbstractLupe.RasterSize + (senkrecht ? 0 : 5);
             _prellbock.Stroke = Linie.Stroke;
         }
 

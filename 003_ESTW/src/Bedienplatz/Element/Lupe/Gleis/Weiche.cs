@@ -185,8 +185,8 @@ namespace ESTW.Bedienplatz.Element.Lupe.Gleis
             // Grid units are 14 pixels. The click area is 40 pixels tall, centred on the track,
             // and 28 pixels (two cells) wide. For example, X=2, Y=3 gives the rectangle from
             // (28,22) to (56,62).
-            int x = Record.GetNumberValue("X", 0) * 14;
-            int y = Record.GetNumberValue("Y", 0) * 14;
+            int x = Record.GetNumberValue("X", 0) * AbstractLupe.RasterSize;
+            int y = Record.GetNumberValue("Y", 0) * AbstractLupe.RasterSize;
             _klickBereich.Points = new PointCollection(
             [
                 new Point(x, y - 20),
@@ -506,9 +506,9 @@ namespace ESTW.Bedienplatz.Element.Lupe.Gleis
             // order is reversed, starting with the end segment at the anchor.
             if(Rotation == 0 || Rotation == 180)
             {
-                _gleisAnfang.X1 = (Record.GetNumberValue("X", 0) * 14);
+                _gleisAnfang.X1 = (Record.GetNumberValue("X", 0) * AbstractLupe.RasterSize);
                 _gleisAnfang.X2 = (_gleisAnfang.X1+3);
-                _gleisAnfang.Y1 = (Record.GetNumberValue("Y", 0) * 14);
+                _gleisAnfang.Y1 = (Record.GetNumberValue("Y", 0) * AbstractLupe.RasterSize);
                 _gleisAnfang.Y2 = (_gleisAnfang.Y1);
 
                 _verschlussmelder.X1 = (_gleisAnfang.X2+2);
@@ -527,9 +527,9 @@ namespace ESTW.Bedienplatz.Element.Lupe.Gleis
             }
             else if (Rotation == 90 || Rotation == 270)
             {
-                _gleisEnde.X1 = (Record.GetNumberValue("X", 0) * 14);
+                _gleisEnde.X1 = (Record.GetNumberValue("X", 0) * AbstractLupe.RasterSize);
                 _gleisEnde.X2 = (_gleisEnde.X1+3);
-                _gleisEnde.Y1 = (Record.GetNumberValue("Y", 0) * 14);
+                _gleisEnde.Y1 = (Record.GetNumberValue("Y", 0) * AbstractLupe.RasterSize);
                 _gleisEnde.Y2 = (_gleisEnde.Y1);
 
                 _weichenzunge.X1 = (_gleisEnde.X2);

@@ -49,8 +49,8 @@ namespace ESTW.Bedienplatz.Element.Lupe.Misc
             // pixels.
             double offset = 0.5;
 
-            int x = this.Record.GetNumberValue("X", 0) * 14;
-            int y = this.Record.GetNumberValue("Y", 0) * 14;
+            int x = this.Record.GetNumberValue("X", 0) * AbstractLupe.RasterSize;
+            int y = this.Record.GetNumberValue("Y", 0) * AbstractLupe.RasterSize;
             // Length in grid units, 2 by default; zero or a negative value leaves the line empty.
             int längeInA = this.Record.GetNumberValue("Laenge", 2);
 
@@ -61,8 +61,8 @@ namespace ESTW.Bedienplatz.Element.Lupe.Misc
             this._klickBereich.Points = [
                 new(x, y1),
                 new(x, y2),
-                new(x + 14 * längeInA, y2),
-                new(x + 14 * längeInA, y1),
+                new(x + AbstractLupe.RasterSize * längeInA, y2),
+                new(x + AbstractLupe.RasterSize * längeInA, y1),
             ];
 
             this._linie.Points = [];

@@ -75,8 +75,8 @@ public class BereichLabel : AbstractLupeElement
         }
 
         // Grid coordinates are scaled by 14 pixels per cell, e.g. X=3 places the box at 42.
-        Canvas.SetLeft(_borderBox, Record.GetNumberValue("X", 0) * 14);
-        Canvas.SetTop(_borderBox, Record.GetNumberValue("Y", 0) * 14);
+        Canvas.SetLeft(_borderBox, Record.GetNumberValue("X", 0) * AbstractLupe.RasterSize);
+        Canvas.SetTop(_borderBox, Record.GetNumberValue("Y", 0) * AbstractLupe.RasterSize);
     }
 
     public override StackPanel ShowEditForm(Record record)

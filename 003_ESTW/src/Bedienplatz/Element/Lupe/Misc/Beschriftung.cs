@@ -47,8 +47,8 @@ public class Beschriftung : AbstractLupeElement
         // clickable.
         textBlock.Text = Record.GetTextValue("Bezeichnung", "Neu");
 
-        Canvas.SetLeft(textBlock, Record.GetNumberValue("X", 0) * 14);
-        Canvas.SetTop(textBlock, Record.GetNumberValue("Y", 0) * 14);
+        Canvas.SetLeft(textBlock, Record.GetNumberValue("X", 0) * AbstractLupe.RasterSize);
+        Canvas.SetTop(textBlock, Record.GetNumberValue("Y", 0) * AbstractLupe.RasterSize);
     }
 
     public override StackPanel ShowEditForm(Record record)

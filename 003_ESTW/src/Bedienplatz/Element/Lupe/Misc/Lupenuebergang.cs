@@ -113,8 +113,8 @@ public class Lupenübergang : AbstractLupeElement
 
     private void RedrawCallback()
     {
-        var x = Record.GetNumberValue("X", 0) * 14;
-        var y = Record.GetNumberValue("Y", 0) * 14;
+        var x = Record.GetNumberValue("X", 0) * AbstractLupe.RasterSize;
+        var y = Record.GetNumberValue("Y", 0) * AbstractLupe.RasterSize;
 
 
         // Each rotation has its own hand-tuned offsets; rotations other than 0, 90, 180 and 270

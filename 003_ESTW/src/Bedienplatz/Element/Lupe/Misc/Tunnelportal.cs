@@ -136,11 +136,11 @@ public class Tunnelportal : AbstractLupeElement
 
     public override void Redraw()
     {
-        var x = Record.GetNumberValue("X", 0) * 14;
-        var y = Record.GetNumberValue("Y", 0) * 14;
+        var x = Record.GetNumberValue("X", 0) * AbstractLupe.RasterSize;
+        var y = Record.GetNumberValue("Y", 0) * AbstractLupe.RasterSize;
         // The length is given in grid cells and defaults to 2, so 28 px; the end strokes each add
         // 5 px sideways and 10 px upward.
-        var länge = Record.GetNumberValue("Laenge", 2) * 14;
+        var länge = Record.GetNumberValue("Laenge", 2) * AbstractLupe.RasterSize;
 
 
         _links.X1 = x - 5;

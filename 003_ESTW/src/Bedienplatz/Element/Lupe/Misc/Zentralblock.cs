@@ -62,8 +62,8 @@ namespace ESTW.Bedienplatz.Element.Lupe.Misc {
 		public override void Redraw() {
 			// Grid cells are 14 pixels; e.g. X=3, Y=2 gives the point (42, 25) after the 3 pixel
 			// upward shift.
-			int xCoordinate = Record.GetNumberValue("X") * 14;
-			int yCoordinate = Record.GetNumberValue("Y") * 14 - 3;
+			int xCoordinate = Record.GetNumberValue("X") * AbstractLupe.RasterSize;
+			int yCoordinate = Record.GetNumberValue("Y") * AbstractLupe.RasterSize - 3;
 
 			_spitzeA.Fill = Brushes.Yellow;
 			_spitzeA.Background = Brushes.Black;

@@ -91,8 +91,8 @@ namespace ESTW.Bedienplatz.Element.Lupe.Signal
         public override void Redraw()
         {
             // Grid coordinates are multiplied by 14 pixels per cell, e.g. X=3 gives 42.
-            this._x = this.Record.GetNumberValue("X", 0) * 14;
-            this._y = this.Record.GetNumberValue("Y", 0) * 14;
+            this._x = this.Record.GetNumberValue("X", 0) * View.Lupe.AbstractLupe.RasterSize;
+            this._y = this.Record.GetNumberValue("Y", 0) * View.Lupe.AbstractLupe.RasterSize;
 
             Canvas.SetLeft(this.Signal, this._x);
             Canvas.SetTop(this.Signal, this._y - 5);

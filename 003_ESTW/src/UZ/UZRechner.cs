@@ -305,7 +305,7 @@ namespace ESTW.UZ
                             break;
                         }
 
-                        if (feldElementZustand?.GetNumberValue("FahrtrasseZustand", 0) == 2)
+                        if (feldElementZustand?.GetNumberValue("FahrtrasseZustand", 0) == (int)ESTW.Bedienplatz.Element.Status.GleisStatus.Belegt)
                         {
                             break;
                         }
@@ -316,16 +316,16 @@ namespace ESTW.UZ
 
 
 
-                        if (feldElementZustand?.GetNumberValue("FahrtrasseZustand", 0) == 2)
+                        if (feldElementZustand?.GetNumberValue("FahrtrasseZustand", 0) == (int)ESTW.Bedienplatz.Element.Status.GleisStatus.Belegt)
                         {
                             Debug.WriteLine("Gleis " + nachricht[1] + "  Davor: " + FeldElementeManager.GetInstance().GetFeldelementZustand(nachricht[1]).GetTextValue("ElementDavor", "") + " Danach: " + FeldElementeManager.GetInstance().GetFeldelementZustand(nachricht[1]).GetTextValue("ElementDanach", ""));
-                            if (FeldElementeManager.GetInstance().GetFeldelementZustand(FeldElementeManager.GetInstance().GetFeldelementZustand(nachricht[1])?.GetTextValue("ElementDavor", ""))?.GetNumberValue("FahrtrasseZustand", 0) == 2)
+                            if (FeldElementeManager.GetInstance().GetFeldelementZustand(FeldElementeManager.GetInstance().GetFeldelementZustand(nachricht[1])?.GetTextValue("ElementDavor", ""))?.GetNumberValue("FahrtrasseZustand", 0) == (int)ESTW.Bedienplatz.Element.Status.GleisStatus.Belegt)
                             {
                                 Debug.WriteLine("Gleis " + FeldElementeManager.GetInstance().GetFeldelementZustand(nachricht[1])?.GetTextValue("ElementDavor", "") + " auch belegt wenn " + nachricht[1] + " belegt war!");
                                 FeldElementeManager.GetInstance().GetFeldelementZustand(FeldElementeManager.GetInstance().GetFeldelementZustand(nachricht[1])?.GetTextValue("ElementDavor", ""))?.SetValue("ElementDanachAuchBelegt", true);
                                 FeldElementeManager.GetInstance().GetFeldelementZustand(nachricht[1])?.SetValue("ElementDavorAuchBelegt", true);
                             }
-                            if (FeldElementeManager.GetInstance().GetFeldelementZustand(FeldElementeManager.GetInstance().GetFeldelementZustand(nachricht[1])?.GetTextValue("ElementDanach", ""))?.GetNumberValue("FahrtrasseZustand", 0) == 2)
+                            if (FeldElementeManager.GetInstance().GetFeldelementZustand(FeldElementeManager.GetInstance().GetFeldelementZustand(nachricht[1])?.GetTextValue("ElementDanach", ""))?.GetNumberValue("FahrtrasseZustand", 0) == (int)ESTW.Bedienplatz.Element.Status.GleisStatus.Belegt)
                             {
                                 Debug.WriteLine("Gleis " + FeldElementeManager.GetInstance().GetFeldelementZustand(nachricht[1])?.GetTextValue("ElementDanach", "") + " auch belegt wenn " + nachricht[1] + " belegt war!");
                                 FeldElementeManager.GetInstance().GetFeldelementZustand(FeldElementeManager.GetInstance().GetFeldelementZustand(nachricht[1])?.GetTextValue("ElementDanach", ""))?.SetValue("ElementDavorAuchBelegt", true);
@@ -339,7 +339,7 @@ namespace ESTW.UZ
                         if (await FahrstrassenManager.GetInstance().IsLastGleis(feldElementZustand?.GetTextValue("StartSignal", ""), feldElementZustand?.GetTextValue("ZielSignal", ""), nachricht[1]))
                         {
                             Record? zielSignal = FeldElementeManager.GetInstance().GetFeldelementZustand(feldElementZustand?.GetTextValue("ZielSignal", ""));
-                            if (zielSignal?.GetNumberValue("HauptSignalbild", 2) == 2 && FeldElementeManager.GetInstance().GetDWeg(zielSignal.GetTextValue("DwegZielSignal", "")) != null)
+                            if (zielSignal?.GetNumberValue("HauptSignalbild", (int)ESTW.Bedienplatz.Element.Status.SignalStatus.Halt) == (int)ESTW.Bedienplatz.Element.Status.SignalStatus.Halt && FeldElementeManager.GetInstance().GetDWeg(zielSignal.GetTextValue("DwegZielSignal", "")) != null)
                             {
                                 void auflösen(object? state)
                                 {

@@ -174,7 +174,7 @@ namespace ESTW.UZ.Bedienauftrag
             Debug.WriteLine("ReserviertUmstellen: " + aktuellerZustand.GetTextValue("ReserviertUmstellen", "") + " ReserviertFlankenschutz: " + aktuellerZustand.GetTextValue("ReserviertFlankenschutz", "") + " ReserviertFahrstrasse: " + aktuellerZustand.GetTextValue("ReserviertAuftrag", "") + " ");
             if (ausfuehrbar)
             {
-                if (aktuellerZustand.GetBoolValue("UmstellenGesperrt", false) || aktuellerZustand.GetBoolValue("Flankenschutz", false) || (aktuellerZustand.GetNumberValue("FahrtrasseZustand", -1) != -1 && aktuellerZustand.GetNumberValue("FahrtrasseZustand", 0) != 99 && aktuellerZustand.GetNumberValue("FahrtrasseZustand", 0) != 1))
+                if (aktuellerZustand.GetBoolValue("UmstellenGesperrt", false) || aktuellerZustand.GetBoolValue("Flankenschutz", false) || (aktuellerZustand.GetNumberValue("FahrtrasseZustand", -1) != -1 && aktuellerZustand.GetNumberValue("FahrtrasseZustand", 0) != (int)Bedienplatz.Element.Status.GleisStatus.Unbekannt && aktuellerZustand.GetNumberValue("FahrtrasseZustand", 0) != (int)Bedienplatz.Element.Status.GleisStatus.Frei))
                 {
                     return false;
                 }

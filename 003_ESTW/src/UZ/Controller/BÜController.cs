@@ -162,7 +162,7 @@ namespace ESTW.UZ.Controller
                             .GetInstance()
                             .GetFeldelementZustand(await bue.GetElementName(false))
                             .GetNumberValue("FahrtrasseZustand", 0)
-                        == 4
+                        == (int)GleisStatus.FahrstrasseUnverschlossen
                     )
                     {
                         Debug.WriteLine(

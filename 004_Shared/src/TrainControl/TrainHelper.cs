@@ -237,7 +237,7 @@ namespace Shared.TrainControl
 
                     double zeitProMM = (double)medianZeitMs / streckeMm;
                     // Example: 1000 mm in a median of 2000 ms is 2 ms/mm, i.e. 500 mm/s.
-                    double mmProSekunde = 1000.0 / zeitProMM;
+                    double mmProSekunde = medianZeitMs > 0 ? 1000.0 / zeitProMM : 0;
 
                     if (direction) // Nur für vorwärts debuggen
                     {
@@ -330,10 +330,10 @@ namespace Shared.TrainControl
 
                     // Distance run at the slow reference speed during the median time; ms × mm/s /
                     // 1000 gives mm, e.g. 2000 ms at 50 mm/s is 100 mm.
-                    int slowZeit = (GetMedian(zeiten) * geschwindigkeitAlsSlow2) / 1000;
+                    int slowStrecke = (GetMedian(zeiten) * geschwindigkeitAlsSlow2) / 1000;
 
                     // The remainder of the measured length is credited to the coasting itself.
-                    rohdurchrutschWege[direction][keyWert] = strecke - slowZeit;
+                    rohdurchrutschWege[direction][keyWert] = strecke - slowStrecke;
                 }
             }
 
@@ -347,17 +347,17 @@ namespace Shared.TrainControl
             }
 
             // Interpolation für alle Fahrstufen
-            var durchrutschWege2 = new Dictionary<bool, Dictionary<int, int>>
+            var interpolierteDurchrutschWege = new Dictionary<bool, Dictionary<int, int>>
             {
-                [true] = InterpoliereFahrstufenWerte(gemesseneFahrstufen, rohdurchrutschWege[true], maxFahrstufe),
-                [false] = InterpoliereFahrstufenWerte(gemesseneFahrstufen, rohdurchrutschWege[false], maxFahrstufe)
+                [true] = InterpoliereFahrstufenWerte(rohdurchrutschWege[true].Keys.OrderBy(k => k).ToList(), rohdurchrutschWege[true], maxFahrstufe),
+                [false] = InterpoliereFahrstufenWerte(rohdurchrutschWege[false].Keys.OrderBy(k => k).ToList(), rohdurchrutschWege[false], maxFahrstufe)
             };
 
             // Übernehme alle Fahrstufen in das result
             for (int fahrstufe = 1; fahrstufe <= maxFahrstufe; fahrstufe++)
             {
-                result[true][fahrstufe] = durchrutschWege2[true][fahrstufe];
-                result[false][fahrstufe] = durchrutschWege2[false][fahrstufe];
+                result[true][fahrstufe] = interpolierteDurchrutschWege[true][fahrstufe];
+                result[false][fahrstufe] = interpolierteDurchrutschWege[false][fahrstufe];
             }
 
             return result;

@@ -25,7 +25,7 @@ namespace ESTW.Bedienplatz.Element
         protected readonly int Rotation;
         protected readonly ElementLeftClickCallback? LeftClickCallback;
         protected readonly ElementRightClickCallback? RightClickCallback;
-        protected AuswahlStatus hc;
+        protected AuswahlStatus Auswahl;
         /// <summary>
         /// Ticks every 500 ms, giving a blink period of one second.
         /// </summary>
@@ -69,7 +69,7 @@ namespace ESTW.Bedienplatz.Element
         protected (int? X, int? Y) CalcRasterPosition(int x, int y)
         {
             // The grid cell is 14 units, so cell (3, 2) maps to (42, 28).
-            return (x * 14, y * 14);
+            return (x * View.Lupe.AbstractLupe.RasterSize, y * View.Lupe.AbstractLupe.RasterSize);
         }
 
         public int GetRotation()
@@ -223,7 +223,7 @@ namespace ESTW.Bedienplatz.Element
         {
             // Stores the highlight state before redrawing so Redraw can read it; option is ignored
             // here.
-            this.hc = ausgewaehltStatus;
+            this.Auswahl = ausgewaehltStatus;
             this.Redraw();
         }
 

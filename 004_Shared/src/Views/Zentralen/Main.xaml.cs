@@ -37,10 +37,10 @@ namespace Shared.Views.Zentralen
         protected override void InitializeColumns()
         {
             // Anzeigeänderungen für Spalten
-            var p = dataGrid.Columns;
+            var columns = dataGrid.Columns;
 
             // Zentralename Spalte
-            p.Add(new DataGridTextColumn
+            columns.Add(new DataGridTextColumn
             {
                 Header = "Name",
                 Binding = new System.Windows.Data.Binding("Name"),
@@ -78,9 +78,7 @@ namespace Shared.Views.Zentralen
         protected override void BtnAdd_Click(object sender, RoutedEventArgs e)
         {
             // The type name must match GetDatabaseType so the saved record shows up in this list.
-            Record Rec = new("Zentrale");
-
-            Control.GetInstance(this, Rec).Show();
+            Control.GetInstance(this, new Record("Zentrale")).Show();
         }
 
         /// <summary>

@@ -374,7 +374,7 @@ namespace Shared.Zentralen.Uhlenbrock
             }
 
             // Read outside the lock. The entry was inserted just above by this call.
-            var tcs2 = _pendingSlotRequests[dccAddress];
+            var slotRequest = _pendingSlotRequests[dccAddress];
             
             // The address is split into two 7-bit halves. For 300: low = 300 & 0x7F = 0x2C, high =
             // 2, and (2 << 7) | 0x2C = 300.
@@ -395,7 +395,7 @@ namespace Shared.Zentralen.Uhlenbrock
             
             
             var timeoutTask = Task.Delay(2000);
-            var completedTask = await Task.WhenAny(tcs2.Task, timeoutTask);
+            var completedTask = await Task.WhenAny(slotRequest.Task, timeoutTask);
 
             lock (_sync)
             {
@@ -409,11 +409,11 @@ namespace Shared.Zentralen.Uhlenbrock
                 Console.WriteLine($"[LocoNet] TIMEOUT bei Slot-Anfrage für Lok {dccAddress}");
                 // Completes the shared TCS with 0, so callers that joined this request also get
                 // the failure value.
-                tcs2.TrySetResult(0);
+                slotRequest.TrySetResult(0);
                 return 0;
             }
 
-            return await tcs2.Task;
+            return await slotRequest.Task;
         }
 
 
@@ -705,8 +705,7 @@ namespace Shared.Zentralen.Uhlenbrock
             {
                 0x83   // OPC_GPON
             };
-            byte chk = CalcLocoNetChecksum(frame);
-            frame.Add(chk);
+            frame.Add(CalcLocoNetChecksum(frame));
             SendFrame(frame);
             Console.WriteLine("[LocoNet] Power ON gesendet");
             EventHelper.InvokeOnUIThread(() => PowerStateChange?.Invoke(this, new PowerStateChangeArgs(true)));
@@ -718,8 +717,7 @@ namespace Shared.Zentralen.Uhlenbrock
             {
                 0x82   // OPC_GPOFF
             };
-            byte chk = CalcLocoNetChecksum(frame);
-            frame.Add(chk);
+            frame.Add(CalcLocoNetChecksum(frame));
             SendFrame(frame);
             Console.WriteLine("[LocoNet] Power OFF gesendet");
             EventHelper.InvokeOnUIThread(() => PowerStateChange?.Invoke(this, new PowerStateChangeArgs(false)));
@@ -745,10 +743,9 @@ namespace Shared.Zentralen.Uhlenbrock
             byte addrLow  = (byte)(addrNum & 0x7F);
             byte addrHigh = (byte)((addrNum >> 7) & 0x0F);
 
-            bool on = closed;
             // 0x10 turns the output on and 0x20 selects the closed direction. The second frame
             // repeats the direction without 0x10 to turn the output off.
-            byte sw2On = (byte)(addrHigh | (on ? 0x20 : 0x00) | 0x10);
+            byte sw2On = (byte)(addrHigh | (closed ? 0x20 : 0x00) | 0x10);
 
             var frameOn = new List<byte>
             {
@@ -762,7 +759,7 @@ namespace Shared.Zentralen.Uhlenbrock
             SendFrame(frameOn);
             EventHelper.InvokeOnUIThread(() => TurnoutChanged?.Invoke(this, new TurnoutChangedArgs(turnoutNumber, closed)));
 
-            byte sw2Off = (byte)(addrHigh | (on ? 0x20 : 0x00));
+            byte sw2Off = (byte)(addrHigh | (closed ? 0x20 : 0x00));
 
             var frameOff = new List<byte>
             {

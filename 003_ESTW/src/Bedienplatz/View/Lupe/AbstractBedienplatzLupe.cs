@@ -33,7 +33,9 @@ public abstract class AbstractBedienplatzLupe : AbstractLupe, ILocalMessageHandl
 
             foreach (Record childRecord in elements.Values)
             {
-                Elemente.Add(DrawRecord(childRecord));
+                var element = DrawRecord(childRecord);
+                if (element != null)
+                    Elemente.Add(element);
             }
 
             // Started without awaiting, so name lookups may fail until all names have been
@@ -51,9 +53,8 @@ public abstract class AbstractBedienplatzLupe : AbstractLupe, ILocalMessageHandl
     {
         foreach (AbstractElement element in Elemente)
         {
-            // Add throws on a duplicate name; inside async void that exception is not caught by
-            // the caller.
-            _elementeByName.Add(await element.GetElementName(true), element);
+            // A duplicate name replaces the earlier entry instead of throwing inside async void.
+            _elementeByName[await element.GetElementName(true)] = element;
         }
     }
 

@@ -52,7 +52,7 @@ public class DKWeiche : AbstractWeiche
     //Nachbarn
     public GleisInterface? NachbarAbzweigB, NachbarAbzweigD;
 
-    private bool _flankenschutzCab, _flankenschutzCcd, _umstellenGesperrtAb, _umstellenGesperrtCd;
+    private bool _flankenschutzAb, _flankenschutzCd, _umstellenGesperrtAb, _umstellenGesperrtCd;
 
     public DKWeiche(Record record) : base(record)
     {
@@ -75,14 +75,14 @@ public class DKWeiche : AbstractWeiche
         // moment.
         BlinkTimer.Tick += (s, e) =>
         {
-            if (_flankenschutzCab == false)
+            if (_flankenschutzAb == false)
             {
                 _verschlussmelderA.Visibility = _verschlussmelderA.Visibility == Visibility.Visible
                     ? Visibility.Hidden
                     : Visibility.Visible;
             }
 
-            if (_flankenschutzCcd == false)
+            if (_flankenschutzCd == false)
             {
                 _verschlussmelderC.Visibility = _verschlussmelderC.Visibility == Visibility.Visible
                     ? Visibility.Hidden
@@ -162,13 +162,13 @@ public class DKWeiche : AbstractWeiche
             _labelB.MouseLeftButtonUp = (s, e) => { LeftClickCallback(_child, s, e); };
         }
 
-        // The right-click wiring for the two click areas is the reverse of the left-click wiring:
-        // the lower area reports this and the upper area reports _child. The labels report the
+        // The right-click wiring for the two click areas matches the left-click wiring:
+        // the upper area reports this and the lower area reports _child. The labels report the
         // same element for both buttons.
         if (RightClickCallback != null)
         {
-            _klickBereichUnten.MouseRightButtonUp += (s, e) => { RightClickCallback(this, s, e); };
-            _klickBereichOben.MouseRightButtonUp += (s, e) => { RightClickCallback(_child, s, e); };
+            _klickBereichOben.MouseRightButtonUp += (s, e) => { RightClickCallback(this, s, e); };
+            _klickBereichUnten.MouseRightButtonUp += (s, e) => { RightClickCallback(_child, s, e); };
             _labelA.MouseRightButtonUp = (s, e) => { RightClickCallback(this, s, e); };
             _labelB.MouseRightButtonUp = (s, e) => { RightClickCallback(_child, s, e); };
         }
@@ -229,7 +229,7 @@ public class DKWeiche : AbstractWeiche
         // overlay again first, so clearing Sperrtext removes the doubled lines on the next redraw.
         if (Sperrtext != "")
             RedrawGesperrt();
-        if (hc != AuswahlStatus.Nicht)
+        if (Auswahl != AuswahlStatus.Nicht)
             RedrawAusgewaehlt();
         else
             _ausgewaehltOben.Visibility = _ausgewaehltUnten.Visibility = Visibility.Hidden;
@@ -244,10 +244,9 @@ public class DKWeiche : AbstractWeiche
     private void RedrawAusgewaehlt()
     {
         _ausgewaehltOben.Visibility = _ausgewaehltUnten.Visibility = Visibility.Visible;
-        var ausgewaehltColor = this.hc == AuswahlStatus.Fahrstrasse ? Brushes.Green : Brushes.Blue;
+        var ausgewaehltColor = this.Auswahl == AuswahlStatus.Fahrstrasse ? Brushes.Green : Brushes.Blue;
         _ausgewaehltUnten.Stroke = ausgewaehltColor;
-        var ausgewaehltColorTemp = ausgewaehltColor;
-        _ausgewaehltOben.Stroke = ausgewaehltColorTemp;
+        _ausgewaehltOben.Stroke = ausgewaehltColor;
         // Any rotation other than 0 is drawn with the 180 geometry in this method, unlike
         // RedrawNormal, which ignores other rotations.
         if (Rotation == 0)
@@ -256,68 +255,60 @@ public class DKWeiche : AbstractWeiche
             // does not include the straight tracks A or C.
             if (_umgestelltA == true && _umgestelltC == true)
             {
-                var ausgewaehltTemp = _ausgewaehltOben;
                 var punktListTemp = new PointCollection();
                 punktListTemp.Add(new Point(_gleisAbzweigB.X1 + 8 - 4, _gleisAbzweigB.Y1 - 4));
                 punktListTemp.Add(new Point(_gleisAbzweigD.X1 + 8, _gleisAbzweigD.Y1));
-                ausgewaehltTemp.Points = punktListTemp;
+                _ausgewaehltOben.Points = punktListTemp;
 
-                var ausgewaehltTemp2 = _ausgewaehltUnten;
                 var punktListTemp2 = new PointCollection();
                 punktListTemp2.Add(new Point(_gleisAbzweigB.X1 - 8, _gleisAbzweigB.Y1));
                 punktListTemp2.Add(new Point(_gleisAbzweigD.X1 - 8 + 10, _gleisAbzweigD.Y1 + 10));
-                ausgewaehltTemp2.Points = punktListTemp2;
+                _ausgewaehltUnten.Points = punktListTemp2;
             }
 
             // When only A is reversed, the path enters from branch B and leaves along track C. The
             // bend points are fixed pixel offsets back from the end of track C.
             if (_umgestelltA == true && _umgestelltC == false)
             {
-                var ausgewaehltTemp = _ausgewaehltOben;
                 var punktListTemp = new PointCollection();
                 punktListTemp.Add(new Point(_gleisAbzweigB.X1 + 8 - 4, _gleisAbzweigB.Y1 - 4));
                 punktListTemp.Add(new Point(_gleisC.X2 - 26, _gleisA.Y1 - 5));
                 punktListTemp.Add(new Point(_gleisC.X2, _gleisA.Y1 - 5));
-                ausgewaehltTemp.Points = punktListTemp;
+                _ausgewaehltOben.Points = punktListTemp;
 
-                var ausgewaehltTemp2 = _ausgewaehltUnten;
                 var punktListTemp2 = new PointCollection();
                 punktListTemp2.Add(new Point(_gleisAbzweigB.X1 - 8, _gleisAbzweigB.Y1));
                 punktListTemp2.Add(new Point(_gleisC.X2 - 32, _gleisA.Y1 + 5));
                 punktListTemp2.Add(new Point(_gleisC.X2, _gleisA.Y1 + 5));
-                ausgewaehltTemp2.Points = punktListTemp2;
+                _ausgewaehltUnten.Points = punktListTemp2;
             }
 
             if (_umgestelltA == false && _umgestelltC == true)
             {
-                var ausgewaehltTemp = _ausgewaehltOben;
                 var punktListTemp = new PointCollection();
                 punktListTemp.Add(new Point(_gleisA.X1, _gleisA.Y1 - 5));
                 punktListTemp.Add(new Point(_gleisA.X1 + 30, _gleisA.Y1 - 5));
                 punktListTemp.Add(new Point(_gleisAbzweigD.X1 + 8, _gleisAbzweigD.Y1));
-                ausgewaehltTemp.Points = punktListTemp;
+                _ausgewaehltOben.Points = punktListTemp;
 
-                var ausgewaehltTemp2 = _ausgewaehltUnten;
                 var punktListTemp2 = new PointCollection();
                 punktListTemp2.Add(new Point(_gleisA.X1, _gleisA.Y1 + 5));
                 punktListTemp2.Add(new Point(_gleisA.X1 + 24, _gleisA.Y1 + 5));
                 punktListTemp2.Add(new Point(_gleisAbzweigD.X1 - 8 + 10, _gleisAbzweigD.Y1 + 10));
-                ausgewaehltTemp2.Points = punktListTemp2;
+                _ausgewaehltUnten.Points = punktListTemp2;
             }
 
             if (_umgestelltA == false && _umgestelltC == false)
             {
-                var ausgewaehltTemp = _ausgewaehltOben;
                 var punktListTemp = new PointCollection();
                 punktListTemp.Add(new Point(_gleisA.X1, _gleisA.Y1 - 5));
                 punktListTemp.Add(new Point(_gleisC.X2, _gleisA.Y1 - 5));
-                ausgewaehltTemp.Points = punktListTemp;
+                _ausgewaehltOben.Points = punktListTemp;
 
-                var ausgewaehltTemp2 = _ausgewaehltUnten;
                 var punktListTemp2 = new PointCollection();
                 punktListTemp2.Add(new Point(_gleisA.X1, _gleisA.Y1 + 5));
                 punktListTemp2.Add(new Point(_gleisC.X2, _gleisA.Y1 + 5));
-                ausgewaehltTemp2.Points = punktListTemp2;
+                _ausgewaehltUnten.Points = punktListTemp2;
             }
         }
         else //180
@@ -325,67 +316,59 @@ public class DKWeiche : AbstractWeiche
             if (_umgestelltA == true && _umgestelltC == true)
             {
                 {
-                    var ausgewaehltTemp = _ausgewaehltOben;
                     var punktListTemp = new PointCollection();
                     punktListTemp.Add(new Point(_gleisAbzweigB.X1 - 7, _gleisAbzweigB.Y1));
                     punktListTemp.Add(new Point(_gleisAbzweigD.X2 - 7 + 3, _gleisAbzweigD.Y2 - 3));
-                    ausgewaehltTemp.Points = punktListTemp;
+                    _ausgewaehltOben.Points = punktListTemp;
 
-                    var ausgewaehltTemp2 = _ausgewaehltUnten;
                     var punktListTemp2 = new PointCollection();
                     punktListTemp2.Add(new Point(_gleisAbzweigB.X1 + 7 - 3, _gleisAbzweigB.Y1 + 3));
                     punktListTemp2.Add(new Point(_gleisAbzweigD.X2 + 7, _gleisAbzweigD.Y2));
-                    ausgewaehltTemp2.Points = punktListTemp2;
+                    _ausgewaehltUnten.Points = punktListTemp2;
                 }
             }
 
             if (_umgestelltA == true && _umgestelltC == false)
             {
-                var ausgewaehltTemp = _ausgewaehltOben;
                 var punktListTemp = new PointCollection();
                 punktListTemp.Add(new Point(_gleisAbzweigB.X1 - 7, _gleisAbzweigB.Y1));
                 punktListTemp.Add(new Point(_gleisC.X2 - 31, _gleisA.Y1 - 5));
                 punktListTemp.Add(new Point(_gleisC.X2, _gleisA.Y1 - 5));
-                ausgewaehltTemp.Points = punktListTemp;
+                _ausgewaehltOben.Points = punktListTemp;
 
-                var ausgewaehltTemp2 = _ausgewaehltUnten;
                 var punktListTemp2 = new PointCollection();
                 punktListTemp2.Add(new Point(_gleisAbzweigB.X1 + 7 - 3, _gleisAbzweigB.Y1 + 3));
                 punktListTemp2.Add(new Point(_gleisC.X2 - 27, _gleisA.Y1 + 5));
                 punktListTemp2.Add(new Point(_gleisC.X2, _gleisA.Y1 + 5));
-                ausgewaehltTemp2.Points = punktListTemp2;
+                _ausgewaehltUnten.Points = punktListTemp2;
             }
 
             if (_umgestelltA == false && _umgestelltC == true)
             {
-                var ausgewaehltTemp = _ausgewaehltOben;
                 var punktListTemp = new PointCollection();
                 punktListTemp.Add(new Point(_gleisA.X1, _gleisA.Y1 - 5));
                 punktListTemp.Add(new Point(_gleisA.X1 + 25, _gleisA.Y1 - 5));
                 punktListTemp.Add(new Point(_gleisAbzweigD.X2 - 7 + 3, _gleisAbzweigD.Y2 - 3));
-                ausgewaehltTemp.Points = punktListTemp;
+                _ausgewaehltOben.Points = punktListTemp;
 
-                var ausgewaehltTemp2 = _ausgewaehltUnten;
                 var punktListTemp2 = new PointCollection();
                 punktListTemp2.Add(new Point(_gleisA.X1, _gleisA.Y1 + 5));
                 punktListTemp2.Add(new Point(_gleisA.X1 + 29, _gleisA.Y1 + 5));
                 punktListTemp2.Add(new Point(_gleisAbzweigD.X2 + 7, _gleisAbzweigD.Y2));
-                ausgewaehltTemp2.Points = punktListTemp2;
+                _ausgewaehltUnten.Points = punktListTemp2;
             }
 
             if (_umgestelltA == false && _umgestelltC == false)
             {
-                var ausgewaehltTemp = _ausgewaehltOben;
                 var punktListTemp = new PointCollection();
                 punktListTemp.Add(new Point(_gleisA.X1, _gleisA.Y1 - 5));
                 punktListTemp.Add(new Point(_gleisC.X2, _gleisA.Y1 - 5));
-                ausgewaehltTemp.Points = punktListTemp;
+                _ausgewaehltOben.Points = punktListTemp;
 
-                var ausgewaehltTemp2 = _ausgewaehltUnten;
                 var punktListTemp2 = new PointCollection();
                 punktListTemp2.Add(new Point(_gleisA.X1, _gleisA.Y1 + 5));
                 punktListTemp2.Add(new Point(_gleisC.X2, _gleisA.Y1 + 5));
-                ausgewaehltTemp2.Points = punktListTemp2;
+                _ausgewaehltUnten.Points = punktListTemp2;
             }
         }
     }
@@ -523,8 +506,8 @@ public class DKWeiche : AbstractWeiche
     {
         // One grid cell is 14 pixels. For example, X = 3 and Y = 2 give a pixel origin of (42,
         // 28).
-        var x = Record.GetNumberValue("X") * 14;
-        var y = Record.GetNumberValue("Y") * 14;
+        var x = Record.GetNumberValue("X") * AbstractLupe.RasterSize;
+        var y = Record.GetNumberValue("Y") * AbstractLupe.RasterSize;
 
         _gleisAOben.Visibility = _gleisAUnten.Visibility = _gleisAbzweigBOben.Visibility =
             _gleisAbzweigBUnten.Visibility =
@@ -735,22 +718,23 @@ public class DKWeiche : AbstractWeiche
         }
 
         // The timer is stopped on every redraw and restarted only in the Rangierstrasse and
-        // FahrstrasseUnverschlossen branches below. Every other status therefore leaves the lock
-        // indicators at whatever visibility the last tick set.
+        // FahrstrasseUnverschlossen branches below. Both lock indicators are made visible again
+        // here, so every other status shows them steadily.
         BlinkTimer.Stop();
+        _verschlussmelderA.Visibility = _verschlussmelderC.Visibility = Visibility.Visible;
         switch (Status)
         {
             case GleisStatus.Frei:
                 // When the track is free, the leg in use is yellow and the unused leg is white.
-                // For A, a reversed switch turns track A white and branch D yellow; for C, it
-                // turns track C white and branch B yellow.
+                // For A, a reversed switch turns track A white and branch B yellow; for C, it
+                // turns track C white and branch D yellow.
                 _gleisA.Stroke = _umgestelltA ? Brushes.White : Brushes.Yellow;
                 _verschlussmelderA.Stroke = Brushes.White;
                 _verschlussmelderC.Stroke = Brushes.White;
                 _weichenzungeA.Stroke = Brushes.Yellow;
                 _weichenzungeC.Stroke = Brushes.Yellow;
-                _gleisAbzweigD.Stroke = _umgestelltA ? Brushes.Yellow : Brushes.White;
-                _gleisAbzweigB.Stroke = _umgestelltC ? Brushes.Yellow : Brushes.White;
+                _gleisAbzweigD.Stroke = _umgestelltC ? Brushes.Yellow : Brushes.White;
+                _gleisAbzweigB.Stroke = _umgestelltA ? Brushes.Yellow : Brushes.White;
                 _gleisC.Stroke = _umgestelltC ? Brushes.White : Brushes.Yellow;
                 break;
             case GleisStatus.Belegt:
@@ -810,15 +794,15 @@ public class DKWeiche : AbstractWeiche
         // status, locked or not, shows the AB lock indicator in green. Flank protection also turns
         // it green, but only while the track is free, unknown or on an unlocked route, so occupied
         // and shunting colours win over flank protection.
-        if ((_flankenschutzCab == true &&
+        if ((_flankenschutzAb == true &&
              (Status == GleisStatus.Frei || Status == GleisStatus.FahrstrasseUnverschlossen ||
               Status == GleisStatus.Unbekannt)) ||
             Status == GleisStatus.FahrstrasseVerschlossen || Status == GleisStatus.FahrstrasseUnverschlossen)
             _verschlussmelderA.Stroke = Brushes.Green;
 
-        // This is the same rule for the CD half. It depends only on _flankenschutzCcd and never on
+        // This is the same rule for the CD half. It depends only on _flankenschutzCd and never on
         // the AB flag.
-        if ((_flankenschutzCcd == true &&
+        if ((_flankenschutzCd == true &&
              (Status == GleisStatus.Frei || Status == GleisStatus.FahrstrasseUnverschlossen ||
               Status == GleisStatus.Unbekannt)) ||
             Status == GleisStatus.FahrstrasseVerschlossen || Status == GleisStatus.FahrstrasseUnverschlossen)
@@ -900,8 +884,8 @@ public class DKWeiche : AbstractWeiche
     }
 
     /// <summary>
-    /// This removes the base shapes, the click areas, the protection frames and both labels from
-    /// the canvas.
+    /// This removes the base shapes, the click areas, the protection frames, the selection
+    /// outlines, the blocked overlay and both labels from the canvas.
     /// </summary>
     public override void Remove()
     {
@@ -917,6 +901,18 @@ public class DKWeiche : AbstractWeiche
         Canvas.Children.Remove(_klickBereichUnten);
         Canvas.Children.Remove(_schutzA);
         Canvas.Children.Remove(_schutzC);
+        Canvas.Children.Remove(_ausgewaehltOben);
+        Canvas.Children.Remove(_ausgewaehltUnten);
+        Canvas.Children.Remove(_gleisWeichenzungeOben);
+        Canvas.Children.Remove(_gleisWeichenzungeUnten);
+        Canvas.Children.Remove(_gleisAOben);
+        Canvas.Children.Remove(_gleisAUnten);
+        Canvas.Children.Remove(_gleisAbzweigBOben);
+        Canvas.Children.Remove(_gleisAbzweigBUnten);
+        Canvas.Children.Remove(_gleisAbzweigDOben);
+        Canvas.Children.Remove(_gleisAbzweigDUnten);
+        Canvas.Children.Remove(_gleisCOben);
+        Canvas.Children.Remove(_gleisCUnten);
         _labelA.Remove();
         _labelB.Remove();
     }
@@ -935,12 +931,15 @@ public class DKWeiche : AbstractWeiche
 
     /// <summary>
     /// The Name values compared here are the record keys passed to AddCheckBox. The handler is also
-    /// registered for the text box and the combo box, and the cast to CheckBox assumes only
-    /// checkboxes raise it.
+    /// registered for the text box and the combo box; for those senders it only redraws.
     /// </summary>
     protected void SettingsCheckbox_Click(object sender, Record record)
     {
-        var chkbox = (CheckBox)sender;
+        if (sender is not CheckBox chkbox)
+        {
+            Redraw();
+            return;
+        }
         if (chkbox.Name == "UmgestelltA")
         {
             // IsChecked is assumed to be non-null, so the checkbox must be two-state.
@@ -987,7 +986,7 @@ public class DKWeiche : AbstractWeiche
             case 0:
                 return CalcRasterPosition(x + 1, y - 1);
             case 180:
-                return CalcRasterPosition(x, y + 2);
+                return CalcRasterPosition(x + 1, y + 1);
         }
 
         return (0, 0);
@@ -1128,13 +1127,13 @@ public class DKWeiche : AbstractWeiche
     public void SetFlankenschutz(bool flankenschutz)
     {
         Debug.WriteLine("SetFlankenschutzCAB " + flankenschutz, Record);
-        _flankenschutzCab = flankenschutz;
+        _flankenschutzAb = flankenschutz;
         Redraw();
     }
 
     public void SetFlankenschutzCD(bool flankenschutz)
     {
-        this._flankenschutzCcd = flankenschutz;
+        this._flankenschutzCd = flankenschutz;
         Redraw();
     }
 

@@ -62,8 +62,8 @@ namespace ESTW.Bedienplatz.Element.Lupe.Misc {
 		public override void Redraw() {
 			// Grid cells are 14 pixels; e.g. X=3, Y=2 gives the point (42, 25) after the 3 pixel
 			// upward shift.
-			int xCoordinate = Record.GetNumberValue("X") * 14;
-			int yCoordinate = Record.GetNumberValue("Y") * 14 - 3;
+			int xCoordinate = Record.GetNumberValue("X") * AbstractLupe.RasterSize;
+			int yCoordinate = Record.GetNumberValue("Y") * AbstractLupe.RasterSize - 3;
 
 			_spitzeA.Fill = Brushes.Yellow;
 			_spitzeA.Background = Brushes.Black;
@@ -83,7 +83,7 @@ namespace ESTW.Bedienplatz.Element.Lupe.Misc {
 
 			// The green outline shows selection as part of a route; every other selection state
 			// leaves it invisible.
-			_klickBereich.Stroke = hc == AuswahlStatus.Fahrstrasse ? Brushes.Green : Brushes.Transparent;
+			_klickBereich.Stroke = Auswahl == AuswahlStatus.Fahrstrasse ? Brushes.Green : Brushes.Transparent;
 
 			if (ErlaubnisAbgegeben) {
 				// Turned 180 degrees about its top left corner, the arrow would land up and left

@@ -91,8 +91,8 @@ namespace ESTW.Bedienplatz.Element.Lupe.Signal
         public override void Redraw()
         {
             // Grid coordinates are multiplied by 14 pixels per cell, e.g. X=3 gives 42.
-            this._x = this.Record.GetNumberValue("X", 0) * 14;
-            this._y = this.Record.GetNumberValue("Y", 0) * 14;
+            this._x = this.Record.GetNumberValue("X", 0) * View.Lupe.AbstractLupe.RasterSize;
+            this._y = this.Record.GetNumberValue("Y", 0) * View.Lupe.AbstractLupe.RasterSize;
 
             Canvas.SetLeft(this.Signal, this._x);
             Canvas.SetTop(this.Signal, this._y - 5);
@@ -126,7 +126,7 @@ namespace ESTW.Bedienplatz.Element.Lupe.Signal
         {
             this._klickBereich.StrokeThickness = 2;
             // Green marks a route start, blue any other selection state, transparent no selection.
-            switch (this.hc)
+            switch (this.Auswahl)
             {
                 case AuswahlStatus.Nicht:
                     this._klickBereich.Stroke = Brushes.Transparent;

@@ -269,11 +269,11 @@ public abstract class AbstractSelectEingabebereich
         {
             // List items are anonymous types, so their fields are read by reflection; renaming Id,
             // Element or Record in the item initialisers breaks these lookups at run time.
-            var record = (string)_elementeListBox.SelectedItem.GetType().GetProperty("Id")!.GetValue(_elementeListBox.SelectedItem)!;
+            var elementId = (string)_elementeListBox.SelectedItem.GetType().GetProperty("Id")!.GetValue(_elementeListBox.SelectedItem)!;
             selectedElementElement = (AbstractElement)_elementeListBox.SelectedItem.GetType().GetProperty("Element")!.GetValue(_elementeListBox.SelectedItem)!;
             selectedElementElement.SetAusgewaehlt(_selectStatus, 0);
 
-            selectedElement = await Database.LoadRecord(GetElementType(), record);
+            selectedElement = await Database.LoadRecord(GetElementType(), elementId);
             ClearEditCanvas();
             Tool.Debug.WriteLine("SelectElement: " + selectedElement.Typ + " - " + selectedElement.Id);
             _editCanvas.Children.Add(selectedElementElement.GetFahrwegForm(selectedElement, CallbackFahrwegForm));
@@ -373,6 +373,8 @@ public abstract class AbstractSelectEingabebereich
 
     protected void DeleteBase(object sender, RoutedEventArgs e)
     {
+        if (selectedBase == null)
+            return;
         if (MessageBox.Show("\"" + GetBaseRecordName(selectedBase!) + "\" Löschen?", "Bestätigen", MessageBoxButton.YesNo,
                 MessageBoxImage.Question) == MessageBoxResult.Yes)
         {
@@ -442,6 +444,8 @@ public abstract class AbstractSelectEingabebereich
 
     private async void DeleteElement(object sender, RoutedEventArgs e)
     {
+        if (_elementeListBox.SelectedItem == null)
+            return;
         // Fixed entries belong to the route by definition and cannot be removed by the user.
         if (selectedElement!.GetBoolValue("Fixed", false))
         {

@@ -97,14 +97,10 @@ namespace Betriebswerk.Views.Lager
            PrintService.PrintQrCode("Box", box.GetTextValue("Nummer", ""));
         }
 
-        /// <summary>
-        /// A double click with no row selected makes selected null, and then accessing Nummer
-        /// throws.
-        /// </summary>
         private void DataGrid_OpenRecordClick(object sender, MouseButtonEventArgs e)
         {
-            var selected = (BoxenViewModel)dataGrid.SelectedItem;
-            Erfassen.ShowDialog(this, selected.Nummer.ToString());
+            var selected = dataGrid.SelectedItem as BoxenViewModel;
+            if (selected != null) Erfassen.ShowDialog(this, selected.Nummer.ToString());
         }
 
         private void BtnEtikettenDrucken_Click(object sender, RoutedEventArgs e)

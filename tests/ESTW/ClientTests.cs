@@ -27,7 +27,7 @@ namespace Tests.ESTW
             var zweiZeilen = new TaskCompletionSource();
             client.MessageIn += m => { lock (empfangen) { empfangen.Add(m); if (empfangen.Count == 2) zweiZeilen.TrySetResult(); } };
 
-            // As the operator station does it: connect and send without awaiting the connect.
+            // Connect and send without awaiting the connect: the send waits for it.
             _ = client.ConnectAsync("127.0.0.1", port);
             var send = client.SendAsync("BÜHELO#53#true");
 

@@ -43,23 +43,22 @@ namespace ESTW.Bedienplatz
             Closing += OnClosing;
         }
 
-        private void OnLoaded(object sender, EventArgs e)
+        private async void OnLoaded(object sender, EventArgs e)
         {
+            await MonitorManager.GetInstance().MonitoreGeladen;
             MonitorManager.GetInstance().PlaceOnFirstMonitor(this);
 
             // Deferred at Render priority so the window is placed and laid out before menus and
-            // screens are built. InitMonitorMenüs is not awaited, so ErstelleBildschirme and
-            // Aufruesten can run before the menu lists are filled.
+            // screens are built.
             Dispatcher.InvokeAsync(async () =>
             {
                 InvalidateVisual();
                 UpdateLayout();
 
-                InitMonitorMenüs();
+                // UpdateMonitorSelection reads MenüBerÜs and MenüLupen, so they are built before
+                // the screens that raise ViewChanged.
+                await InitMonitorMenüs();
 
-                // UpdateMonitorSelection reads MenüBerÜs and MenüLupen, so a ViewChanged raised
-                // before InitMonitorMenüs has assigned them passes null lists to
-                // UpdateMonitorMenuSelection.
                 MonitorManager.GetInstance().ErstelleBildschirme(UpdateMonitorSelection);
                 // Without Monitor records there is nothing to show the Lupen on: the station stays
                 // abgerüstet, so the Monitorübersicht can create them (read at the next start).
@@ -322,17 +321,13 @@ namespace ESTW.Bedienplatz
             try
             {
                 Debug.WriteLine("Starte verbindung zum Server: ", "Dialogmonitor");
-                // Neither call is awaited, so the catch only sees synchronous exceptions; the HELO
-                // waits in SendAsync until the connection is up.
-                Client.ConnectAsync("127.0.0.1", 5000);
-                Client.SendAsync("BPHELO#001");
+                await Client.ConnectAsync("127.0.0.1", 5000);
+                await Client.SendAsync("BPHELO#001");
             }
             catch (Exception ex)
             {
                 Debug.WriteLine("Fehler beim Verbinden: " + ex.Message, "Dialogmonitor");
             }
-            
-            await Task.CompletedTask;
         }
         public void Abruesten()
         {

@@ -35,6 +35,8 @@ namespace ESTW.UZ.Controller
         /// </summary>
         public static void UpdateSignal(ReceiverCollection collection, string signalname, SignalStatus? signalstatus = null)
         {
+            // A signal without a state record is left unchanged, as StelleSignal does.
+            if (FeldElementeManager.GetInstance().GetFeldelementZustand(signalname) == null) return;
             // Without an explicit status, the stored main aspect is used. If none is stored, Hp0
             // is assumed.
             SignalStatus? zielsignalstatus = signalstatus != null ? signalstatus : (SignalStatus?)FeldElementeManager.GetInstance().GetFeldelementZustand(signalname).GetNumberValue("HauptSignalbild", (int)SignalStatus.Halt);

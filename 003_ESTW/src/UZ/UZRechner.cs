@@ -122,6 +122,10 @@ namespace ESTW.UZ
             using (client)
             {
                 byte[] buffer = new byte[4096];
+                // A command or character cut by a read is kept until the next read completes it.
+                var decoder = Encoding.UTF8.GetDecoder();
+                char[] zeichen = new char[Encoding.UTF8.GetMaxCharCount(buffer.Length)];
+                string rest = "";
                 var stream = client.GetStream();
                 Log?.Invoke("Client verbunden");
 
@@ -140,12 +144,13 @@ namespace ESTW.UZ
                     }
 
 
-                    string message = Encoding.UTF8.GetString(buffer, 0, bytesRead) + "\n"; ;
+                    string message = rest + new string(zeichen, 0, decoder.GetChars(buffer, 0, bytesRead, zeichen, 0));
 
 
                     string[] nachrichten = message.Split("\n");
+                    rest = nachrichten[^1];
 
-                    foreach (var nachricht in nachrichten)
+                    foreach (var nachricht in nachrichten[..^1])
                     {
                         if (nachricht == "") continue;
 
@@ -347,7 +352,8 @@ namespace ESTW.UZ
                                     FahrstrassenController.DwegAuflösen(zielSignal);
                                 }
                                 double time = FeldElementeManager.GetInstance().GetDWeg(zielSignal?.GetTextValue("DwegZielSignal", "")).GetNumberValue("Aufloesezeit", 1) * 1000;
-                                System.Threading.Timer timer = new System.Threading.Timer(auflösen, null, (int)time, -1);
+                                // Task.Delay's timer is held until it fires; an unreferenced Timer could be collected first.
+                                _ = Task.Delay((int)time).ContinueWith(_ => auflösen(null));
                             }
                         }
                         if (FeldElementeManager.GetInstance().GetFeldelementZustand(nachricht[1]) != null)
@@ -433,7 +439,7 @@ namespace ESTW.UZ
                     BÜController.GetInstance().RegisterBÜ(senderStream, nachricht[1]);
                     break;
                 case "BÜEINGESCHALTET":
-                    BÜController.GetInstance().SetStatus(nachricht[1], nachricht[2].ToLower() == "true" ? ESTW.Bedienplatz.Element.Status.BÜStatus.Ein : ESTW.Bedienplatz.Element.Status.BÜStatus.Aus);
+                    BÜController.GetInstance().SetStatus(nachricht[1], (nachricht.ElementAtOrDefault(2) ?? "").ToLower() == "true" ? ESTW.Bedienplatz.Element.Status.BÜStatus.Ein : ESTW.Bedienplatz.Element.Status.BÜStatus.Aus);
                     break;
                 case "BÜGESICHERT":
                     BÜController.GetInstance().SetGesichert(nachricht[1]);

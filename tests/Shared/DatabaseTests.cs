@@ -27,6 +27,9 @@ namespace Tests.Shared
             Assert.Equal(3, loaded.GetNumberValue("Adresse"));
             Assert.True(loaded.GetBoolValue("Sound"));
             Assert.Equal("BR 218", loaded.GetRelationValue("Baureihe").GetTextValue("Name"));
+            var andere = new Record("Baureihe").SetValue("Name", "BR 216");
+            await Db.SaveRecord(andere);
+            Assert.Equal("BR 216", loaded.SetValue("Baureihe", andere).GetRelationValue("Baureihe").GetTextValue("Name"));
             Assert.Null(loaded.GetRelationValue("Halter"));
             Assert.Equal("kept", loaded.GetTextValue("Nach"));
 

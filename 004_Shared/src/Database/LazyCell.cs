@@ -7,6 +7,12 @@ public class LazyCell : Cell
     private Record _lazyValue;
     private bool _initialized;
 
+    public LazyCell()
+    {
+        // A new ID or target (SetValue) points to another record, so the cached one is dropped.
+        PropertyChanged += (_, _) => _initialized = false;
+    }
+
     public Record LazyValue
     {
         get

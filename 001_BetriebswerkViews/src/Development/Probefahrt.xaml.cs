@@ -190,10 +190,13 @@ namespace Betriebswerk.Views.Development
             else if (sensor == "4" && belegt)
             {
                 Logger.LogInfo(this, "Sensor 4 belegt - ca. 840mm gefahren", "HandleRueckmeldung");
+                // A later sensor before sensor 3 means sensor 3 was missed.
+                _bremstrecke_erreicht.TrySetResult(false);
             }
             else if (sensor == "5" && belegt)
             {
                 Logger.LogInfo(this, "Sensor 5 belegt - ca. 1400mm gefahren", "HandleRueckmeldung");
+                _bremstrecke_erreicht.TrySetResult(false);
             }
         }
 
@@ -220,9 +223,13 @@ namespace Betriebswerk.Views.Development
 
             // Warte auf Sensor 3 (nach ca. 500mm)
             Logger.LogInfo(this, "Warte auf Sensor 3 (ca. 500mm)...", "ProbefahrtDurchfuehren");
-            // This waits only for sensor 3. If that sensor never reports, the run keeps driving at
-            // the starting step and does not return.
-            await _bremstrecke_erreicht.Task;
+            // If sensor 3 is missed, sensor 4 or 5 ends the wait and the loco is stopped.
+            if (!await _bremstrecke_erreicht.Task)
+            {
+                Logger.LogInfo(this, "Sensor 3 nicht gemeldet - Lok wird angehalten", "ProbefahrtDurchfuehren");
+                await _zentraleFahren.SetTrainSpeed(vehicle.GetAdresse(), 0);
+                return;
+            }
 
             // Sensor 3 wurde erreicht → Berechne Bremsstrecke
             Logger.LogInfo(this, "Sensor 3 erreicht! Starte Bremsvorgang...", "ProbefahrtDurchfuehren");

@@ -91,8 +91,8 @@ namespace ESTW.UZ
         }
 
         /// <summary>
-        /// Moves a number to another track. If the target track is refused, the number has already
-        /// been deleted and is not restored.
+        /// Moves a number to another track. If the target track is refused, the number stays on
+        /// its track; ZugnummerSetzen removes it from there only once the target takes it.
         /// </summary>
         public bool ZugnummerWeiterreichen(
             ReceiverCollection collection,
@@ -100,7 +100,7 @@ namespace ESTW.UZ
             string gleis
         )
         {
-            if (!ZugnummerLoeschen(collection, zugnummer))
+            if (!_zugnummern.ContainsKey(zugnummer))
                 return false;
             return ZugnummerSetzen(collection, zugnummer, gleis);
         }

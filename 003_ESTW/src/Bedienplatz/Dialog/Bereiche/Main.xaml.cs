@@ -202,8 +202,8 @@ namespace ESTW.Bedienplatz.Dialog.Bereiche
                 {
                     Database.DeleteRecord(selectedRow.getRecord());
                     statusText.Text = "Datensatz gelöscht";
-                    // Reload drops the deleted record from the grid.
-                    LoadData();
+                    // Only the deleted row leaves the grid; a reload would drop unsaved rows and edits.
+                    DataRows.Remove(selectedRow);
                 }
             }
             else { MessageBox.Show("Bitte wählen Sie eine Zeile zum Löschen aus.", "Keine Auswahl", MessageBoxButton.OK, MessageBoxImage.Information); }

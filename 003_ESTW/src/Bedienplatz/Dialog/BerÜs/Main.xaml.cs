@@ -211,8 +211,8 @@ namespace ESTW.Bedienplatz.Dialog.BerÜs
                 {
                     Database.DeleteRecord(selectedRow.getRecord());
                     statusText.Text = "Datensatz gelöscht";
-                    // Reload removes the deleted row from the grid.
-                    LoadData();
+                    // Only the deleted row leaves the grid; a reload would drop unsaved rows and edits.
+                    DataRows.Remove(selectedRow);
                 }
             }
         }

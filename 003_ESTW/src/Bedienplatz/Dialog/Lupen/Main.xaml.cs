@@ -228,8 +228,8 @@ namespace ESTW.Bedienplatz.Dialog.Lupen
                 {
                     Database.DeleteRecord(selectedRow.getRecord());
                     statusText.Text = "Datensatz gelöscht";
-                    // Reloads so the deleted record leaves the grid.
-                    LoadData();
+                    // Only the deleted row leaves the grid; a reload would drop unsaved rows and edits.
+                    DataRows.Remove(selectedRow);
                 }
             }
         }

@@ -13,6 +13,7 @@ namespace ESTW.Bedienplatz
         private static MonitorManager _instance;
         private List<Record> Monitore = new();
         private Dictionary<string, Bildschirm> bildschirme = new();
+        private readonly TaskCompletionSource<bool> _monitoreGeladen = new();
 
         private MonitorManager() {
             InitMonitore();
@@ -43,8 +44,13 @@ namespace ESTW.Bedienplatz
         }
 
         /// <summary>
-        /// async void: the constructor cannot wait for it, so Monitore may still be empty or partly
-        /// filled when GetMonitore or PlaceOnFirstMonitor run right after GetInstance.
+        /// Completes once InitMonitore has loaded the Monitor records.
+        /// </summary>
+        public Task MonitoreGeladen => _monitoreGeladen.Task;
+
+        /// <summary>
+        /// async void: the constructor cannot wait for it, so callers that read Monitore right after
+        /// GetInstance wait for MonitoreGeladen first.
         /// </summary>
         public async void InitMonitore()
         {
@@ -55,6 +61,7 @@ namespace ESTW.Bedienplatz
                     Monitore.Add(monitor);
                 }
             }
+            _monitoreGeladen.TrySetResult(true);
         }
 
 

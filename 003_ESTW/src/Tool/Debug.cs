@@ -29,7 +29,7 @@ namespace ESTW.Tool
 
             Loaded += OnLoaded;
         }
-        private void OnLoaded(object sender, RoutedEventArgs e)
+        private async void OnLoaded(object sender, RoutedEventArgs e)
         {
 
             // These screen-corner coordinates are overwritten immediately below; only the fixed
@@ -42,6 +42,7 @@ namespace ESTW.Tool
 
             // Runs on Loaded rather than in the constructor, so filling the combo boxes (and their
             // SelectionChanged handlers) happens only once the window is shown.
+            await MonitorManager.GetInstance().MonitoreGeladen;
             InitMonitoreComboBox();
             InitLupeComboBox();
         }

@@ -95,8 +95,8 @@ namespace Betriebswerk.Views.Loks.Tools
         private async void BtnEinfahrenAbbrechen_Click(object sender, RoutedEventArgs e)
         {
             // Sets cancelled before Abbrechen so the awaiting start handler leaves through its
-            // catch and skips saving the date.
-            EinfahrenAbgeschlossen?.SetCanceled();
+            // catch and skips saving the date; once the run has finished, it only stops the loco.
+            EinfahrenAbgeschlossen?.TrySetCanceled();
             await Abbrechen();
         }
 

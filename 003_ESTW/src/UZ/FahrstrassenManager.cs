@@ -35,6 +35,8 @@ public class FahrstrassenManager : AbstractStrassenManager
     protected override async void Init(string typ, string elementTyp, string separator)
     {
         var strassen = await Database.LoadRecords(typ);
+        // Each route takes its destination's overlaps, so these must be loaded first.
+        await FeldElementeManager.GetInstance().DWegeGeladen;
 
         foreach (var strasse in strassen.Values)
         {

@@ -22,6 +22,7 @@ public class FeldElementeManager
     private Dictionary<string, AbstractElement> _feldElemente = new();
     private Dictionary<string, Record> _feldElementeZustand = new();
     private readonly TaskCompletionSource<bool> _zustaendeGeladen = new();
+    private readonly TaskCompletionSource<bool> _dWegeGeladen = new();
     
     private Dictionary<string, List<Record>> _dWege = new();
     private Dictionary<string, Record> _dWegeBySignalName = new();
@@ -115,7 +116,13 @@ public class FeldElementeManager
             
             _dWegElemente[weg.Id] = (await Database.LoadRecordsForParent("DWegElement", weg.Id, "Order", Database.ASC, Database.Numeric)).Values.ToList();
         }
+        _dWegeGeladen.TrySetResult(true);
     }
+
+    /// <summary>
+    /// Completes once the overlaps and their elements are loaded.
+    /// </summary>
+    public Task DWegeGeladen => _dWegeGeladen.Task;
 
     public static FeldElementeManager GetInstance()
     {

@@ -1,5 +1,6 @@
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Text.Json;
 using Shared.Database.Driver.InMemoryFilesystem;
 using Shared.Settings;
@@ -58,6 +59,26 @@ namespace Tests.Shared
 
             string listing = Assert.Single(await Send(port, new[] { "LoadRecords###Lok" }));
             Assert.Equal(300, JsonSerializer.Deserialize<Dictionary<string, string>>(listing).Count);
+        }
+
+        [Fact]
+        public async Task TextWithTheSeparatorOrACharacterCutBetweenTwoReadsIsStoredWhole()
+        {
+            using var db = new TestDatabase();
+            int port = await StartServer(db);
+            Assert.Equal("OK", Assert.Single(await Send(port, new[] { "WriteRecord###Lok###1###a###b" })));
+
+            using var connection = new TcpClient();
+            await connection.ConnectAsync(IPAddress.Loopback, port);
+            var stream = connection.GetStream();
+            byte[] befehl = Encoding.UTF8.GetBytes("WriteRecord###Lok###2###ä\r\n");
+            int schnitt = Array.IndexOf(befehl, (byte)0xC3) + 1;
+            await stream.WriteAsync(befehl.AsMemory(0, schnitt));
+            await Task.Delay(200);
+            await stream.WriteAsync(befehl.AsMemory(schnitt));
+            Assert.Equal("OK", await new StreamReader(stream).ReadLineAsync());
+
+            Assert.Equal(new[] { "a###b", "ä" }, await Send(port, new[] { "GetRecord###Lok###1", "GetRecord###Lok###2" }));
         }
 
         /// <summary>

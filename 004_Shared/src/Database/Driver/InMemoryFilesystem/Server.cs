@@ -259,7 +259,8 @@ public class Server : Filesystem.Filesystem
                         $"[Server] Empfangen von {client.Client.RemoteEndPoint}: {logData.Substring(0, Math.Min(logData.Length, 100))}");
 
                     string response;
-                    string[] parts = data.Split("###");
+                    // The record's content is the last part and may itself hold the separator.
+                    string[] parts = data.Split("###", 4);
                     await _commandLock.WaitAsync(token);
                     try
                     {
@@ -401,6 +402,9 @@ private void NotifyConnectedClients()
     {
         var messageBuilder = new StringBuilder();
         byte[] buffer = new byte[8192];
+        // Keeps the bytes of a character that a read cut until the next read completes it.
+        var decoder = Encoding.UTF8.GetDecoder();
+        char[] chars = new char[Encoding.UTF8.GetMaxCharCount(buffer.Length)];
 
         while (!token.IsCancellationRequested)
         {
@@ -411,8 +415,7 @@ private void NotifyConnectedClients()
                 break; // Verbindung geschlossen
             }
 
-            string chunk = Encoding.UTF8.GetString(buffer, 0, bytesRead);
-            messageBuilder.Append(chunk);
+            messageBuilder.Append(chars, 0, decoder.GetChars(buffer, 0, bytesRead, chars, 0));
 
             // Prüfen ob Delimiter am Ende
             if (messageBuilder.ToString().EndsWith(MESSAGE_DELIMITER))

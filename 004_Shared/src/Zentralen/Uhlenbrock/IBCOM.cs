@@ -26,6 +26,8 @@ namespace Shared.Zentralen.Uhlenbrock
         private IBCOM(Record settings)
         {
             _settings = settings;
+            // The config form stores the chosen port as COMPort.
+            _portName = _settings.GetTextValue("COMPort", _portName);
         }
 
         public static IBCOM Create(Record settings)
